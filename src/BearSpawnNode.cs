@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker placed as a child of BearSpawn to give a spawn point.
+/// </summary>
+[ExecuteInEditMode]
+[SelectionBase]
+public class BearSpawnNode : MonoBehaviour
+{
+    public BearSpawnNode(){}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+[SelectionBase]
+public class BirdSpawnNode : MonoBehaviour
+{
+    public BirdSpawnNode(){}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+//
+// Adds a readonly attribute to a variable in the Inspector.
+//
+
+public class ReadOnlyAttribute : PropertyAttribute
+{
+}
