@@ -504,7 +504,8 @@ public class AnalyticsManager : SingletonMonoBehaviourOnDemand<AnalyticsManager>
         {
             ServicePointManager.ServerCertificateValidationCallback = MyRemoteCertificateValidationCallback;
 
-            string GameSettingsEndpoint = String.Format("{0}submitanalytics", serverUrl);
+            string serverOverride = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.AnalyticsServerOverride;
+            string GameSettingsEndpoint = String.Format("{0}submitanalytics", string.IsNullOrEmpty(serverOverride) ? serverUrl : serverOverride);
             WebClient client = new WebClient();
 
             // This is where the request is sent to the server!

@@ -184,10 +184,10 @@ public class BanditMissileLauncher : MonoBehaviour
 				// The target vector starts at launch-point height, but the ray is cast from the
 				// transform's origin.
 				launchPos.y = tfmLaunchPoint.position.y;
-				Vector3 ofs = candPos - launchPos;
-				Vector3 dir = ofs.SafeNormalize();
-				float dist = ofs.SafeMagnitude();
-				if (Physics.Raycast(this.transform.position, dir, dist, rayMask, QueryTriggerInteraction.Ignore))
+				Vector3 candOfs = candPos - launchPos;
+				Vector3 candDir = candOfs.SafeNormalize();
+				float dist = candOfs.SafeMagnitude();
+				if (Physics.Raycast(this.transform.position, candDir, dist, rayMask, QueryTriggerInteraction.Ignore))
 				{
 					// Something's in the way, abort.
 					continue;

@@ -360,7 +360,7 @@ public class CheatcodeManager : MonoBehaviour
     HardwareSetup.DeviceType device = HardwareSetup.GetHeadDevice();
 
     // These headsets use a touchpad, so a direction counts only when the pad is pressed.
-    bool isTouchpadNotAnalogStick = device == HardwareSetup.DeviceType.RIFT || device == HardwareSetup.DeviceType.WAVE;
+    bool isTouchpadNotAnalogStick = device == HardwareSetup.DeviceType.OCULUS || device == HardwareSetup.DeviceType.WAVE;
 
     double axisThreshold = 0.75;
     if (isTouchpadNotAnalogStick)

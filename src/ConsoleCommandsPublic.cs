@@ -9,10 +9,10 @@ public class ConsoleCommandAttribute : Attribute
     public string shortcut;
     public object[] args;
 
-    public ConsoleCommandAttribute(string n, string s = null, params object[] a)
+    public ConsoleCommandAttribute(string name, string aliasFor = null, params object[] a)
     {
-        name = n;
-        shortcut = s;
+        this.name = name;
+        shortcut = aliasFor;
         args = a;
     }
 }

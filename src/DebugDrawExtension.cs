@@ -5,7 +5,7 @@ public class DebugDrawExtension {
     /// Converts a center to the minimum corner, e.g. center (0,0,0) and size (2,2,2) give corner
     /// (-1,-1,-1).
     /// </summary>
-    public static void DrawCubeCentered(Vector3 center, Vector3 size, Color color, float duration) {
+    public static void DrawCubeCentered(Vector3 center, Vector3 size, Color color, float duration = 0f) {
         DrawCube(center - size * 0.5f, size, color, duration);
     }
 

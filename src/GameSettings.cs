@@ -83,6 +83,8 @@ public class GameSettings : SingletonMonoBehaviourOnDemand<GameSettings>
     public bool GameOptionShowOffscreenLanderIcon;
     public bool OptionEnableAnonymousAnalytics;
     public bool OptionEnableAnonymousExceptionReportingWithAnalytics;
+    // When non-empty, replaces AnalyticsManager's built-in server address (ends with '/').
+    public string AnalyticsServerOverride;
 
     // Platforms
     public float GameOptionPlatformSpawnChance;

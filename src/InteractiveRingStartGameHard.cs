@@ -12,9 +12,8 @@ public class InteractiveRingStartGameHard: InteractiveRing
 	protected override void OnEnable()
 	{
 		base.OnEnable();
-		// Paired with the removal in OnDisable, so a disabled ring leaves no handler on the static
-		// event.
-		InteractiveRing.EventLanderEntered += OnStartGameHard;
+		// Paired with the removal in OnDisable, so a disabled ring leaves no handler on its event.
+		EventLanderEntered += OnStartGameHard;
 	}
 
 	public override void OnGameStateChange(GameState oldState, GameState newState)
@@ -58,7 +57,7 @@ public class InteractiveRingStartGameHard: InteractiveRing
 
 	protected override void OnDisable()
 	{
-		InteractiveRing.EventLanderEntered -= OnStartGameHard;
+		EventLanderEntered -= OnStartGameHard;
 		base.OnDisable();
 	}
 
@@ -66,8 +65,7 @@ public class InteractiveRingStartGameHard: InteractiveRing
 	{
 		AudioManager.PlayEvent("game_start", ring.transform.position);
 
-		// The voice cue plays 0.3 s after the start sound, at this ring's position rather than at
-		// the entered ring's.
+		// The voice cue plays 0.3 s after the start sound.
 		DOVirtual.DelayedCall(0.3f, delegate {
 			AudioManager.PlayEvent("play_ring_lets_go", transform.position);	
 		});

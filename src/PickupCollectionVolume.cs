@@ -96,7 +96,7 @@ public class PickupCollectionVolume : MonoBehaviour
         var ourTransform = TypedObjectTracking<Lander>.Instances[0].transform;
         Vector3 posStart = pickup.transform.position;
 
-        if (pickup.collectionAnim == Pickup.CollectionAnim.None)
+        if (pickup.collectionAnim == Pickup.CollectionAnim.Instant)
         {
         }
         else if (pickup.collectionAnim == Pickup.CollectionAnim.Direct)

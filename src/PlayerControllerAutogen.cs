@@ -21,7 +21,7 @@ public class PlayerControllerAutogen : MonoBehaviour
 		{
 			inputImp = gameObject.AddComponent<PlayerControllerInputOculus>();
 		}
-		else if (deviceType == HardwareSetup.DeviceType.VIVE)
+		else if (deviceType == HardwareSetup.DeviceType.STEAMVR)
 		{
 			inputImp = gameObject.AddComponent<PlayerControllerInputVive>();
 		}

@@ -108,8 +108,8 @@ public class PlayerGui : MonoBehaviour {
 
                     PlayerPrefs.SetInt(key, swapScore);
 
-                    TMP_Text textHighScore = textHighScores[j];
-                    textHighScore.SetText(string.Format("{0:0000}", swapScore));
+                    TMP_Text textSwapScore = textHighScores[j];
+                    textSwapScore.SetText(string.Format("{0:0000}", swapScore));
                 }
 
                 PlayerPrefs.SetInt(string.Format("local_highscore_{1}_{0}", i, gamestate), highscore);

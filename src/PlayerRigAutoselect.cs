@@ -69,7 +69,7 @@ public class PlayerRigAutoselect : MonoBehaviour {
 			// Physics steps at 90 per second to match the frame rate; 1/90 is about 0.0111 s.
 			Time.fixedDeltaTime = (1f / 90);
 
-		} else if (vrDevice == HardwareSetup.DeviceType.VIVE) {
+		} else if (vrDevice == HardwareSetup.DeviceType.STEAMVR) {
 			// No setup required, now inside plugin git folders
 
 		} else if (vrDevice == HardwareSetup.DeviceType.GAMEPAD) {
@@ -220,7 +220,7 @@ public class PlayerRigAutoselect : MonoBehaviour {
 		if (inputDevice == HardwareSetup.DeviceType.OCULUS) {
 			gameObject.AddComponent<PlayerInputManagerOculus> ();
 
-		} else if (inputDevice == HardwareSetup.DeviceType.VIVE) {
+		} else if (inputDevice == HardwareSetup.DeviceType.STEAMVR) {
 			// No setup required, now inside plugin git folders
 
 		} else if (inputDevice == HardwareSetup.DeviceType.GAMEPAD) {

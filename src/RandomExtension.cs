@@ -26,7 +26,7 @@ public static class RandomExtension
         return UnityEngine.Random.Range(0f, 1f) < 0.5f;
     }
 
-    public static bool Roll( float chance)
+    public static bool Roll( this float chance)
     {
         return UnityEngine.Random.Range(0f, 1f) < chance;
     }

@@ -95,7 +95,7 @@ public class SkyboxManager : MonoBehaviour
         // Settings must be ordered to match the enum values, or the wrong preset is applied.
         return Settings[(int)id];
     }
-    public void ConfigureSceneWithSetting(SkyboxSettingNames id, bool doLerp)
+    public void ConfigureSceneWithSetting(SkyboxSettingNames id, bool doLerp = false)
     {
         var setting = GetSetting(id);
         ConfigureSceneWithSetting(setting, doLerp);

@@ -1,0 +1,120 @@
+// Stand-in for UnityEngine.Vector2 and Vector4: 2D and 4D vectors with Unity's operators and conversions.
+using System;
+using System.Globalization;
+
+namespace UnityEngine;
+
+[Serializable]
+public struct Vector2 : IEquatable<Vector2>
+{
+    public const float kEpsilon = 1E-05f;
+    public float x, y;
+
+    public Vector2(float x, float y) { this.x = x; this.y = y; }
+
+    public float this[int i]
+    {
+        get => i switch { 0 => x, 1 => y, _ => throw new IndexOutOfRangeException("Invalid Vector2 index!") };
+        set { if (i == 0) x = value; else if (i == 1) y = value; else throw new IndexOutOfRangeException("Invalid Vector2 index!"); }
+    }
+
+    public static Vector2 zero => new Vector2(0f, 0f);
+    public static Vector2 one => new Vector2(1f, 1f);
+    public static Vector2 up => new Vector2(0f, 1f);
+    public static Vector2 down => new Vector2(0f, -1f);
+    public static Vector2 left => new Vector2(-1f, 0f);
+    public static Vector2 right => new Vector2(1f, 0f);
+
+    public float sqrMagnitude => x * x + y * y;
+    public float magnitude => (float)Math.Sqrt(x * x + y * y);
+    public Vector2 normalized { get { float m = magnitude; return m > kEpsilon ? this / m : zero; } }
+    public void Normalize() => this = normalized;
+    public void Set(float newX, float newY) { x = newX; y = newY; }
+
+    public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
+    public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
+    public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
+    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+    public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+    public static Vector2 ClampMagnitude(Vector2 v, float maxLength) => v.sqrMagnitude > maxLength * maxLength ? v.normalized * maxLength : v;
+    public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
+    {
+        Vector2 d = target - current;
+        float m = d.magnitude;
+        return m == 0f || (maxDistanceDelta >= 0f && m <= maxDistanceDelta) ? target : current + d / m * maxDistanceDelta;
+    }
+    public static float Angle(Vector2 from, Vector2 to)
+    {
+        float den = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+        return den < 1E-15f ? 0f : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / den, -1f, 1f)) * Mathf.Rad2Deg;
+    }
+    public static float SignedAngle(Vector2 from, Vector2 to) => Angle(from, to) * (from.x * to.y - from.y * to.x < 0f ? -1f : 1f);
+
+    public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
+    public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
+    public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
+    public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
+    public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
+    public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
+    public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
+    public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
+    public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < kEpsilon * kEpsilon;
+    public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
+    public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
+    public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
+
+    public bool Equals(Vector2 o) => x.Equals(o.x) && y.Equals(o.y);
+    public override bool Equals(object o) => o is Vector2 v && Equals(v);
+    public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+    public override string ToString() => ToString("F1");
+    public string ToString(string format) => "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) + ")";
+}
+
+[Serializable]
+public struct Vector4 : IEquatable<Vector4>
+{
+    public const float kEpsilon = 1E-05f;
+    public float x, y, z, w;
+
+    public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    public Vector4(float x, float y, float z) : this(x, y, z, 0f) { }
+    public Vector4(float x, float y) : this(x, y, 0f, 0f) { }
+
+    public float this[int i]
+    {
+        get => i switch { 0 => x, 1 => y, 2 => z, 3 => w, _ => throw new IndexOutOfRangeException("Invalid Vector4 index!") };
+        set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break; default: throw new IndexOutOfRangeException("Invalid Vector4 index!"); } }
+    }
+
+    public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
+    public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
+    public float sqrMagnitude => Dot(this, this);
+    public float magnitude => (float)Math.Sqrt(Dot(this, this));
+    public Vector4 normalized { get { float m = magnitude; return m > kEpsilon ? this / m : zero; } }
+    public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
+
+    public static float Dot(Vector4 a, Vector4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+    public static Vector4 Scale(Vector4 a, Vector4 b) => new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
+    public static Vector4 Lerp(Vector4 a, Vector4 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+    public static Vector4 LerpUnclamped(Vector4 a, Vector4 b, float t) => a + (b - a) * t;
+
+    public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
+    public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
+    public static Vector4 operator -(Vector4 a) => new Vector4(-a.x, -a.y, -a.z, -a.w);
+    public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
+    public static Vector4 operator *(float d, Vector4 a) => a * d;
+    public static Vector4 operator /(Vector4 a, float d) => new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
+    public static bool operator ==(Vector4 a, Vector4 b) => (a - b).sqrMagnitude < kEpsilon * kEpsilon;
+    public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
+    public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
+    public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
+    public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0f, 0f);
+    public static implicit operator Vector2(Vector4 v) => new Vector2(v.x, v.y);
+
+    public bool Equals(Vector4 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
+    public override bool Equals(object o) => o is Vector4 v && Equals(v);
+    public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+    public override string ToString() => ToString("F1");
+    public string ToString(string format) => "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) + ", "
+        + z.ToString(format, CultureInfo.InvariantCulture) + ", " + w.ToString(format, CultureInfo.InvariantCulture) + ")";
+}

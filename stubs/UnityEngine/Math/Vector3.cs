@@ -1,0 +1,120 @@
+// Stand-in for UnityEngine.Vector3: a 3D vector with Unity's operators and helpers (left-handed, Y up).
+using System;
+using System.Globalization;
+
+namespace UnityEngine;
+
+[Serializable]
+public struct Vector3 : IEquatable<Vector3>
+{
+    public const float kEpsilon = 1E-05f;
+    public float x, y, z;
+
+    public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+    public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
+
+    public float this[int i]
+    {
+        get => i switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index!") };
+        set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException("Invalid Vector3 index!"); } }
+    }
+
+    public static Vector3 zero => new Vector3(0f, 0f, 0f);
+    public static Vector3 one => new Vector3(1f, 1f, 1f);
+    public static Vector3 up => new Vector3(0f, 1f, 0f);
+    public static Vector3 down => new Vector3(0f, -1f, 0f);
+    public static Vector3 left => new Vector3(-1f, 0f, 0f);
+    public static Vector3 right => new Vector3(1f, 0f, 0f);
+    public static Vector3 forward => new Vector3(0f, 0f, 1f);
+    public static Vector3 back => new Vector3(0f, 0f, -1f);
+    public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+    public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
+
+    public float sqrMagnitude => x * x + y * y + z * z;
+    public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
+    public Vector3 normalized => Normalize(this);
+    public void Normalize() => this = Normalize(this);
+    public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
+    public void Scale(Vector3 s) { x *= s.x; y *= s.y; z *= s.z; }
+
+    public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > kEpsilon ? v / m : zero; }
+    public static float Magnitude(Vector3 v) => v.magnitude;
+    public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
+    public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
+    public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+    public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+    public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+    public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
+    public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
+    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+    public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+    public static Vector3 ClampMagnitude(Vector3 v, float maxLength) => v.sqrMagnitude > maxLength * maxLength ? v.normalized * maxLength : v;
+    public static Vector3 Project(Vector3 v, Vector3 n) { float s = Dot(n, n); return s < Mathf.Epsilon ? zero : n * (Dot(v, n) / s); }
+    public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n) { float s = Dot(n, n); return s < Mathf.Epsilon ? v : v - n * (Dot(v, n) / s); }
+    public static Vector3 Reflect(Vector3 d, Vector3 n) => d - 2f * Dot(n, d) * n;
+
+    public static float Angle(Vector3 from, Vector3 to)
+    {
+        float den = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+        if (den < 1E-15f) return 0f;
+        return (float)Math.Acos(Mathf.Clamp(Dot(from, to) / den, -1f, 1f)) * Mathf.Rad2Deg;
+    }
+    public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) => Angle(from, to) * (Dot(axis, Cross(from, to)) < 0f ? -1f : 1f);
+
+    public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
+    {
+        Vector3 d = target - current;
+        float m = d.magnitude;
+        if (m == 0f || (maxDistanceDelta >= 0f && m <= maxDistanceDelta)) return target;
+        return current + d / m * maxDistanceDelta;
+    }
+
+    // Any unit vector perpendicular to v (v non-zero).
+    internal static Vector3 Perpendicular(Vector3 v)
+    {
+        var p = Cross(v, right);
+        if (p.sqrMagnitude < 1E-06f * v.sqrMagnitude) p = Cross(v, up);
+        return p.normalized;
+    }
+
+    public static Vector3 Slerp(Vector3 a, Vector3 b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
+    public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
+    {
+        float ma = a.magnitude, mb = b.magnitude;
+        if (ma < kEpsilon || mb < kEpsilon) return LerpUnclamped(a, b, t);
+        Vector3 da = a / ma, db = b / mb;
+        float angle = (float)Math.Acos(Mathf.Clamp(Dot(da, db), -1f, 1f));
+        Vector3 axis = Cross(da, db);
+        if (axis.sqrMagnitude < 1E-10f) { if (Dot(da, db) > 0f) return LerpUnclamped(a, b, t); axis = Perpendicular(da); }
+        return Quaternion.AngleAxis(angle * t * Mathf.Rad2Deg, axis) * da * (ma + (mb - ma) * t);
+    }
+
+    public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
+    {
+        float ma = current.magnitude, mb = target.magnitude;
+        if (ma < kEpsilon || mb < kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
+        Vector3 da = current / ma, db = target / mb;
+        float angle = (float)Math.Acos(Mathf.Clamp(Dot(da, db), -1f, 1f));
+        float step = Math.Max(Math.Min(angle, maxRadiansDelta), angle - Mathf.PI);
+        Vector3 axis = Cross(da, db);
+        if (axis.sqrMagnitude < 1E-10f) axis = Perpendicular(da);
+        Vector3 dir = Quaternion.AngleAxis(step * Mathf.Rad2Deg, axis) * da;
+        return dir * Mathf.MoveTowards(ma, mb, maxMagnitudeDelta);
+    }
+
+    public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+    public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
+    public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
+    public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < kEpsilon * kEpsilon;
+    public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
+
+    public bool Equals(Vector3 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z);
+    public override bool Equals(object o) => o is Vector3 v && Equals(v);
+    public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+    public override string ToString() => ToString("F1");
+    public string ToString(string format) => string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2})",
+        x.ToString(format, CultureInfo.InvariantCulture), y.ToString(format, CultureInfo.InvariantCulture), z.ToString(format, CultureInfo.InvariantCulture));
+}

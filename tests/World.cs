@@ -1,0 +1,28 @@
+// Test helpers: a fresh stand-in world per test, with the shipped data folder and a private persistent folder.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class WorldTest
+{
+    public static readonly string Root = FindRoot();
+
+    protected WorldTest()
+    {
+        EngineHost.Reset(typeof(GameStateManager).Assembly);
+        Application.dataPath = Path.Combine(Root, "Data");
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+    }
+
+    static string FindRoot()
+    {
+        var dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "README.md"))) dir = Path.GetDirectoryName(dir);
+        return dir;
+    }
+
+    protected static void Boot() => EngineHost.Boot(typeof(GameStateManager).Assembly);
+}
