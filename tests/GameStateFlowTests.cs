@@ -17,4 +17,15 @@ public class GameStateFlowTests : WorldTest
         Assert.Equal(GameState.FirstTimeStartup, GameStateManager.Instance.gameState);
         Assert.Contains((GameState.None, GameState.FirstTimeStartup), changes);
     }
+
+    [Fact]
+    public void KeyboardConsoleCommandF6ReachesTutorial()
+    {
+        Boot();
+        StepUntil(() => GameObject.Find("ConsoleCommandListener") != null);
+        EngineHost.Step(6);
+        Input.StandInPress(KeyCode.F6);
+        EngineHost.Step(2);
+        Assert.Equal(GameState.Tutorial, GameStateManager.Instance.gameState);
+    }
 }

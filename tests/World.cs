@@ -25,4 +25,16 @@ public abstract class WorldTest
     }
 
     protected static void Boot() => EngineHost.Boot(typeof(GameStateManager).Assembly);
+
+    // Steps frames until the condition holds, letting real time pass for the game's own threads.
+    protected static void StepUntil(Func<bool> condition, double seconds = 10)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < end, "condition not reached in time");
+            EngineHost.Step();
+            System.Threading.Thread.Sleep(1);
+        }
+    }
 }

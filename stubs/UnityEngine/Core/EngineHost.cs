@@ -69,13 +69,51 @@ namespace UnityEngine
             if (GameAssembly != null) ResetStatics(GameAssembly);
         }
 
+        // The game's static fields go back to their first values between tests: collections get their first content back.
+        static Dictionary<FieldInfo, (Type, object)> staticSnapshot;
+
+        static object CopyOf(object v) =>
+            v is Array a ? a.Clone()
+            : v is IDictionary d ? new Hashtable(d)
+            : v is IList l ? new ArrayList(l)
+            : v;
+
         static void ResetStatics(Assembly asm)
         {
-            foreach (var t in asm.GetTypes().Where(t => !t.ContainsGenericParameters))
+            var fields = asm.GetTypes().Where(t => !t.ContainsGenericParameters)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral);
+            if (staticSnapshot == null)
             {
-                foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                if (t.TypeInitializer != null) Call(() => t.TypeInitializer.Invoke(null, null));
+                staticSnapshot = new Dictionary<FieldInfo, (Type, object)>();
+                foreach (var f in fields)
+                {
+                    Call(() => RuntimeHelpers.RunClassConstructor(f.DeclaringType.TypeHandle));
+                    var v = f.GetValue(null);
+                    staticSnapshot[f] = (v?.GetType(), CopyOf(v));
+                }
+                return;
+            }
+            foreach (var kv in staticSnapshot)
+            {
+                var f = kv.Key; var (type, first) = kv.Value;
+                var now = f.GetValue(null);
+                if (first is Array a) { if (f.IsInitOnly) Array.Copy(a, (Array)now, a.Length); else f.SetValue(null, a.Clone()); }
+                else if (first is Hashtable h)
+                {
+                    var d = f.IsInitOnly ? (IDictionary)now : (IDictionary)Activator.CreateInstance(type);
+                    d.Clear();
+                    foreach (DictionaryEntry e in h) d.Add(e.Key, e.Value);
+                    if (!f.IsInitOnly) f.SetValue(null, d);
+                }
+                else if (first is ArrayList al)
+                {
+                    var l = f.IsInitOnly ? (IList)now : (IList)Activator.CreateInstance(type);
+                    l.Clear();
+                    foreach (var e in al) l.Add(e);
+                    if (!f.IsInitOnly) f.SetValue(null, l);
+                }
+                else if (!f.IsInitOnly) f.SetValue(null, first);
             }
         }
 
