@@ -26,6 +26,17 @@ public abstract class WorldTest
 
     protected static void Boot() => EngineHost.Boot(typeof(GameStateManager).Assembly);
 
+    // A prefab asset, as the project's assets would hold: it gets no messages until instantiated.
+    protected static GameObject Prefab(string name, params Type[] components) => EngineHost.BuildPrefab(() => new GameObject(name, components));
+
+    // The PrefabManager resource (Prefabs/Support/PrefabManager) holding the given prefabs by name.
+    protected static void RegisterPrefabs(params GameObject[] prefabs)
+    {
+        var manager = Prefab("PrefabManager", typeof(PrefabManager)).GetComponent<PrefabManager>();
+        manager.Prefabs = Array.ConvertAll(prefabs, p => new PrefabInfo { Name = p.name, PfbGameObject = p, Overrides = new PrefabOverride[0] });
+        EngineHost.RegisterResource("Prefabs/Support/PrefabManager", manager.gameObject);
+    }
+
     // Steps frames until the condition holds, letting real time pass for the game's own threads.
     protected static void StepUntil(Func<bool> condition, double seconds = 10)
     {
