@@ -53,14 +53,14 @@ public class PickupCollectionVolume : MonoBehaviour
             Pickup pickup = gameObject.GetComponent<Pickup>();
             // If Pickup component is missing, something's wrong or we're not supposed to get it.
             if (pickup == null || pickup.collected || pickup.dontPickup)
-                return;
+                continue;
 
             // Call filter event if we have one. Filter can disallow pickup by setting this to false
             bool isAllowed = true;
             if (onFilter != null)
                 onFilter(this, pickup, out isAllowed);
             if (isAllowed == false)
-                return;
+                continue;
 
             Collect(pickup);
         }

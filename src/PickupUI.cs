@@ -65,8 +65,7 @@ public class PickupUI : MonoBehaviour
 
     public bool AddPoint()
     {
-        // Post-increment: iconFull is the index of the slot being filled. The full icon shown is
-        // one index further on.
+        // Post-increment: iconFull is the index of the slot being filled.
         var iconFull = countFull++;
         if (iconsEmpty != null && iconFull < iconsEmpty.childCount)
         {
@@ -74,9 +73,9 @@ public class PickupUI : MonoBehaviour
         }
         // The bounds checks let calls past the child count still raise the count text without
         // showing icons.
-        if (iconsFull != null && iconFull + 1 < iconsFull.childCount)
+        if (iconsFull != null && iconFull < iconsFull.childCount)
         {
-            var xform = iconsFull.GetChild(iconFull + 1);
+            var xform = iconsFull.GetChild(iconFull);
             xform.gameObject.SetActive(true);
             xform.transform.localScale = Vector3.one * 0.0001f;
             xform.transform.DOScale(1, 0.3f).SetEase(Ease.OutBack, 2.0f);

@@ -1,6 +1,7 @@
 // Test helpers: a fresh stand-in world per test, with the shipped data folder and a private persistent folder.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -29,11 +30,16 @@ public abstract class WorldTest
     // A prefab asset, as the project's assets would hold: it gets no messages until instantiated.
     protected static GameObject Prefab(string name, params Type[] components) => EngineHost.BuildPrefab(() => new GameObject(name, components));
 
-    // The PrefabManager resource (Prefabs/Support/PrefabManager) holding the given prefabs by name.
+    // The PrefabManager resource (Prefabs/Support/PrefabManager) holding the given prefabs by name;
+    // one named after a PrefabNames value (with or without "Pfb") sits at that value's index.
     protected static void RegisterPrefabs(params GameObject[] prefabs)
     {
         var manager = Prefab("PrefabManager", typeof(PrefabManager)).GetComponent<PrefabManager>();
-        manager.Prefabs = Array.ConvertAll(prefabs, p => new PrefabInfo { Name = p.name, PfbGameObject = p, Overrides = new PrefabOverride[0] });
+        var names = Enum.GetNames(typeof(PrefabNames));
+        Func<string, GameObject> named = n => Array.Find(prefabs, p => p.name == n || p.name == "Pfb" + n);
+        Func<GameObject, PrefabInfo> info = p => new PrefabInfo { Name = p.name, PfbGameObject = p, Overrides = new PrefabOverride[0] };
+        manager.Prefabs = Array.ConvertAll(names, n => named(n) is GameObject p ? info(p) : new PrefabInfo { Name = n, Overrides = new PrefabOverride[0] })
+            .Concat(prefabs.Where(p => !names.Any(n => named(n) == p)).Select(info)).ToArray();
         EngineHost.RegisterResource("Prefabs/Support/PrefabManager", manager.gameObject);
     }
 
