@@ -84,7 +84,7 @@ public class Lander : MonoBehaviour
 	private float lastTriggerThrust;
 
 	private float triggerLimitFactor;
-	public float TargetTimescale = 1f;
+	public float TargetTimescale { get { return SingletonMonoBehaviourOnDemand<PauseTimeScaleManager>.Instance.LanderTargetTimeScale; } set { SingletonMonoBehaviourOnDemand<PauseTimeScaleManager>.Instance.LanderTargetTimeScale = value; } }
 
 	private float nextSlamTime;
 

@@ -62,6 +62,7 @@ public abstract class LanderWorld : WorldTest
         l.pickupCollectionVolume = Child(go, "CollectionVolume", typeof(PickupCollectionVolume)).GetComponent<PickupCollectionVolume>();
         l.meshSpaceShip = Child(go, "Mesh", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
         l.meshSpaceShip.sharedMaterials = new[] { new Material(Shader.Find("Ship")) };
+        l.rotationPivot = Child(go, "Pivot").transform;
         l.TimerText = Child(go, "Timer", typeof(TextMeshPro)).GetComponent<TextMeshPro>();
         l.renDestinationArrow = Child(Child(go, "ArrowRoot"), "Arrow", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
         l.landerLostIcon = Child(go, "LostIcon");
@@ -71,10 +72,10 @@ public abstract class LanderWorld : WorldTest
     });
 
     // Leaves the start-up states behind and starts a round.
-    protected static void StartRound(GameState state = GameState.Game)
+    protected static void StartRound()
     {
         StepUntil(() => GameStateManager.Instance.gameState == GameState.FirstTimeStartup);
-        GameStateManager.Instance.ChangeGameState(state);
+        GameStateManager.Instance.ChangeGameState(GameState.Game);
     }
 
     // Flies the lander in a straight line to the point, a unit per frame.
