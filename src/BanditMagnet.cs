@@ -218,6 +218,10 @@ public class BanditMagnet : CivilianVehicle
 			if (stealCounter < 0f) {
 				stealCounter += stealInterval;
 
+				if (stealLimit <= 0f) {
+					break;
+				}
+
 				// Take the money from the lander!
 				SingletonMonoBehaviourOnDemand<GameStatusManager>.Instance.money--;
 				// Money is clamped at zero, but the coin visual and counters still run when there
@@ -250,12 +254,6 @@ public class BanditMagnet : CivilianVehicle
 				});
 				coin.transform.DOScale(0f, 0.4f).SetEase(Ease.InBack);
 				Destroy(coin, 0.25f);
-
-				// The break happens after the coin effect, so the coin that hits the limit is
-				// shown but not counted.
-				if (stealLimit <= 0f) {
-					break;
-				}
 
 				--stealLimit;
 				++stolenTotal;
