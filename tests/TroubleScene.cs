@@ -47,7 +47,9 @@ public abstract class BanditWorld : WorldTest, IDisposable
     protected void BuildScene(params GameObject[] prefabs)
     {
         var camera = new GameObject("Camera", typeof(Camera)) { tag = "MainCamera" };
-        new GameObject("Player", typeof(Player)).GetComponent<Player>().head = camera.transform;
+        var player = new GameObject("Player", typeof(Player)).GetComponent<Player>();
+        player.head = camera.transform;
+        player.movableRig = Part<PlayerMoveableRig>("Rig", player.gameObject);
 
         var clip = AudioClip.Create("clip", 44100, 1, 44100, false);
         var audio = Prefab("AudioManager", typeof(AudioManager)).GetComponent<AudioManager>();
@@ -141,7 +143,7 @@ public abstract class BanditWorld : WorldTest, IDisposable
         d.rotator = Part<BanditMineRotator>("Rotator", p);
     }, typeof(BoxCollider), typeof(BanditMineDropper));
 
-    protected static GameObject MinePrefab() => Tree("BanditMine", "Projectile", p =>
+    protected static GameObject MinePrefab(string name = "BanditMine") => Tree(name, "Projectile", p =>
     {
         p.GetComponent<Rigidbody>().isKinematic = true;
         Part<BanditMineTrigger>("Trigger", p);
@@ -171,4 +173,45 @@ public abstract class BanditWorld : WorldTest, IDisposable
         m.ScanSphere.gameObject.AddComponent<BanditScanBubble>();
         m.ExclamationPoint = Node("Exclamation", p).transform;
     }, typeof(Rigidbody), typeof(BoxCollider), typeof(BanditMagnet));
+
+    // The skybox manager a level holds, with its Day, Night and Summer settings in enum order.
+    protected static void Sky()
+    {
+        var sky = Prefab("SkyboxManager", typeof(SkyboxManager)).GetComponent<SkyboxManager>();
+        sky.SkyboxLerpMaterial = new Material(Shader.Find("Lerp"));
+        sky.Settings = Array.ConvertAll(Enum.GetNames(typeof(SkyboxSettingNames)), n => new SkyboxSettings
+        { Name = n, SkyboxMaterial = new Material(Shader.Find("Skybox")) { name = n }, DisableWhileInThisSetting = new List<GameObject>(), EnableWhileInThisSetting = new List<GameObject>() });
+        UnityEngine.Object.Instantiate(sky.gameObject);
+    }
+
+    protected static GameObject HoneyPrefab() => Tree("PickupHoneyBigOrb", "Collectible", p => p.GetComponent<PickupHoney>().HoneyTrail = Part<TrailRenderer>("Trail", p),
+        typeof(Rigidbody), typeof(SphereCollider), typeof(PickupHoney));
+
+    protected static GameObject BossPrefab() => Tree("BanditBulletHellBoss", "Default", p =>
+    {
+        p.GetComponent<Rigidbody>().isKinematic = true;
+        var screen = Node("ScoreBillboardMobile", Node("ScoreBillboard", p));
+        Mesh<MeshRenderer>("TVScreen", screen);
+        Mesh<MeshRenderer>("IconMoneyMesh", screen);
+        Part<TextMeshPro>("TextCoins", screen);
+        Part<TextMeshPro>("TextAnger", screen);
+        GameObject Arm(string side, string hand)
+        {
+            var arm = Node(side, p);
+            Node(side + "Elbow", arm);
+            Node(side + "Wrist", arm);
+            var h = Node(side + "Hand", arm, typeof(Rigidbody));
+            h.GetComponent<Rigidbody>().useGravity = false;
+            h.GetComponent<Rigidbody>().drag = 10f;
+            return Node(hand, h);
+        }
+        Mesh<MeshRenderer>("Mesh1_Model", Node("MagnetEffect", Node("Magnet", Arm("Left", "PfbBanditMagnet"))));
+        var holder = Arm("Right", "GunHolder");
+        Part<Animator>("BossHand", holder);
+        p.GetComponent<BanditBulletHellBoss>().GunPoints = new[] { Node("GunPoint", holder).transform };
+        var raccoon = Node("RaccoonMaster", Node("RaccoonMinePlatform", Node("Visuals", Node("BanditCockpit", p))), typeof(Animator));
+        Mesh<MeshRenderer>("RaccoonMaster:RaccoonMesh", raccoon);
+        var joint = raccoon;
+        foreach (var j in new[] { "Hips", "Back", "Neck", "HeadPhysics", "Head", "Glasses" }) joint = Node("RaccoonMaster:Joint" + j, joint);
+    }, typeof(Rigidbody), typeof(BanditBulletHellBoss));
 }

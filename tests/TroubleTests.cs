@@ -8,19 +8,19 @@ public class TroubleTests : BanditWorld
 {
     TroubleManager Trouble;
 
-    void Play(GameState state, params GameObject[] prefabs)
+    void Play(params GameObject[] prefabs)
     {
         BuildScene(prefabs);
         Trouble = new GameObject("TroubleManager", typeof(TroubleManager)).GetComponent<TroubleManager>();
         StepUntil(() => GameStateManager.Instance.gameState == GameState.FirstTimeStartup);
-        GameStateManager.Instance.ChangeGameState(state);
+        GameStateManager.Instance.ChangeGameState(GameState.Game);
     }
 
     [Fact]
     public void GameRollsTroubleIntoTheWeightedBanditWithItsDangerArrowAndLeavingClearsIt()
     {
         GameSettings.Instance.TroubleChanceWeightBanditMissiles = GameSettings.Instance.TroubleChanceWeightBanditMines = 0f;
-        Play(GameState.Game, MagnetPrefab());
+        Play(MagnetPrefab());
         EngineHost.RunUntil(() => TypedObjectTracking<BanditMagnet>.Instances.Count > 0);
         var magnet = TypedObjectTracking<BanditMagnet>.Instances[0];
         Assert.True(Time.time > GameSettings.Instance.TroubleStartDelay);
@@ -36,7 +36,7 @@ public class TroubleTests : BanditWorld
     [Fact]
     public void MagnetThatSeesTheLanderPullsItStealsEveryEighthSecondWithinItsLimitAndAWreckingHitPaysBack()
     {
-        Play(GameState.Game, MagnetPrefab());
+        Play(MagnetPrefab());
         GameStatusManager.Instance.money = 30;
         TroubleManager.ConsoleSpawnBanditMagnet();
         EngineHost.Step();
@@ -69,7 +69,7 @@ public class TroubleTests : BanditWorld
     [Fact]
     public void LauncherLandsScansAndFiresABarrageWhoseHitDropsThePassengerAndTakesGameTime()
     {
-        Play(GameState.Game, LauncherPrefab(), MissilePrefab());
+        Play(LauncherPrefab(), MissilePrefab());
         var dock = Dock(Vector3.zero);
         Lander.transform.position = new Vector3(0f, 2f, 15f);
         Lander.CurrentPassenger = Object.Instantiate(PassengerPrefab()).GetComponent<BearPassenger>();
@@ -93,7 +93,7 @@ public class TroubleTests : BanditWorld
     [Fact]
     public void LaunchersAndDroppersLandOnlyAtASiloWithNoBanditDocked()
     {
-        Play(GameState.Game, LauncherPrefab(), DropperPrefab());
+        Play(LauncherPrefab(), DropperPrefab());
         TroubleManager.ConsoleSpawnBanditMissileLauncher();
         Assert.Empty(TypedObjectTracking<BanditMissileLauncher>.Instances);
         var dock = Dock(Vector3.zero);
@@ -107,7 +107,7 @@ public class TroubleTests : BanditWorld
     [Fact]
     public void MineDropperLandsDropsItsShotsAsArmedMinesThatItsRotatorTurnsAndLeavesWhenTheyAreGone()
     {
-        Play(GameState.Game, DropperPrefab(), MinePrefab());
+        Play(DropperPrefab(), MinePrefab());
         var dock = Dock(new Vector3(0f, 0f, 40f));
         TroubleManager.ConsoleSpawnBanditMineDropper();
         var dropper = dock.GetComponentInChildren<BanditMineDropper>();
@@ -130,7 +130,7 @@ public class TroubleTests : BanditWorld
     [Fact]
     public void TriggeredMinePulsesThenExplodesHittingTheLanderAndTheMinesWithinItsRadius()
     {
-        Play(GameState.Game, MinePrefab());
+        Play(MinePrefab());
         BanditMine Mine(float x, float z) => PrefabManager.Instantiate(PrefabNames.BanditMine, new Vector3(x, 0f, z), Quaternion.identity).GetComponent<BanditMine>();
         var near = Mine(0f, 10f);
         var chained = Mine(4f, 10f);
@@ -151,7 +151,7 @@ public class TroubleTests : BanditWorld
     [Fact]
     public void DrillAndLaserHitAFlyingLanderOnceAndLetAnInvincibleOnePass()
     {
-        Play(GameState.Game, DrillPrefab());
+        Play(DrillPrefab());
         var drill = PrefabManager.Instantiate(PrefabNames.ProjectileDrill, new Vector3(0f, 0f, 10f), Quaternion.identity);
         var laser = ParticleManager.PlayEffect("MineLaser", new Vector3(0f, 0f, -10f), Quaternion.identity);
         float roundEnds = GameStatusManager.Instance.RoundEnds;
