@@ -12,7 +12,7 @@ public class BulletHellTests : BanditWorld
 
     void Enter(GameState state, params GameObject[] prefabs)
     {
-        BuildScene(prefabs);
+        BuildBanditScene(prefabs);
         Sky();
         Board = new GameObject("Leaderboard", typeof(LeaderboardManager)).GetComponent<LeaderboardManager>();
         TaxiStop = new GameObject("TaxiStop").transform;
@@ -53,7 +53,7 @@ public class BulletHellTests : BanditWorld
     {
         new GameObject("AnalyticsManager", typeof(AnalyticsManager));
         Enter(GameState.BulletHell, BossPrefab(), MinePrefab(), MinePrefab("BanditMineBlack"), MissilePrefab(), DrillPrefab(), HoneyPrefab());
-        EventManager.Instance.EventLanderFrenzyStart(Lander);
+        EventManager.Instance.EventLanderFrenzyStart(lander);
         var boss = TypedObjectTracking<BanditBulletHellBoss>.Instances.Single();
         var anger = boss.transform.Find("ScoreBillboard/ScoreBillboardMobile/TextAnger").GetComponent<TMPro.TMP_Text>();
         var angers = new List<string>();

@@ -4,11 +4,10 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 
-public abstract class BanditWorld : WorldTest, IDisposable
+public abstract class BanditWorld : LanderWorld, IDisposable
 {
     protected readonly List<string> Exceptions = new List<string>();
     readonly Application.LogCallback log;
-    protected Lander Lander;
 
     protected BanditWorld()
     {
@@ -19,14 +18,9 @@ public abstract class BanditWorld : WorldTest, IDisposable
 
     public void Dispose() => Application.logMessageReceived -= log;
 
-    protected static GameObject Node(string name, GameObject parent, params Type[] types)
-    {
-        var go = new GameObject(name, types);
-        if (parent != null) go.transform.SetParent(parent.transform, false);
-        return go;
-    }
+    protected static GameObject Node(string name, GameObject parent, params Type[] types) => Child(parent, name, types);
 
-    protected static T Part<T>(string name, GameObject parent) where T : Component => Node(name, parent, typeof(T)).GetComponent<T>();
+    protected static T Part<T>(string name, GameObject parent) where T : Component => Child(parent, name, typeof(T)).GetComponent<T>();
 
     protected static R Mesh<R>(string name, GameObject parent) where R : Renderer
     {
@@ -35,64 +29,28 @@ public abstract class BanditWorld : WorldTest, IDisposable
         return r;
     }
 
-    protected static GameObject Tree(string name, string layer, Action<GameObject> fill, params Type[] types) => EngineHost.BuildPrefab(() =>
+    protected static GameObject Tree(string name, string layer, Action<GameObject> fill, params Type[] types) => Build(() =>
     {
-        var root = new GameObject(name, types);
-        root.layer = LayerMask.NameToLayer(layer);
+        var root = new GameObject(name, types) { layer = Layer(layer) };
         fill(root);
         return root;
     });
 
-    // The player rig, the audio, particle and popup resources, the given prefabs and a flying lander at the origin.
-    protected void BuildScene(params GameObject[] prefabs)
+    // The lander scene with the player's rig, the particle effects the bandits need and the lander flying, held back by drag.
+    protected void BuildBanditScene(params GameObject[] prefabs)
     {
-        var camera = new GameObject("Camera", typeof(Camera)) { tag = "MainCamera" };
-        var player = new GameObject("Player", typeof(Player)).GetComponent<Player>();
-        player.head = camera.transform;
-        player.movableRig = Part<PlayerMoveableRig>("Rig", player.gameObject);
-
-        var clip = AudioClip.Create("clip", 44100, 1, 44100, false);
-        var audio = Prefab("AudioManager", typeof(AudioManager)).GetComponent<AudioManager>();
-        audio.AudioSourcePrefab = Prefab("Source", typeof(AudioSource));
-        audio.Events = Array.ConvertAll(new[] { "ship_flying", "ship_thruster", "game_timer_low_alert", "bandit_magnet_beam" }, n => new AudioEvent { Name = n, Clips = new[] { clip }, Loop = true });
-        UnityEngine.Object.Instantiate(audio.gameObject).name = "AudioManager";
-
+        BuildScene(prefabs);
+        Player.Instance.movableRig = Part<PlayerMoveableRig>("Rig", Player.Instance.gameObject);
         var particles = Prefab("ParticleManager", typeof(ParticleManager)).GetComponent<ParticleManager>();
         particles.Effects = new[] { LaserEffect(), new ParticleEffect { Name = "SunglassesShine", ParticlePrefab = Prefab("Shine", typeof(ParticleSystem)), Overrides = new ParticleEffectSystemType[0] } };
         EngineHost.RegisterResource("Prefabs/Support/ParticleManager", particles.gameObject);
-
-        EngineHost.RegisterResource("Prefabs/UI/PfbPopupMessage", Tree("PfbPopupMessage", "Default", p => Part<TextMeshPro>("Text", p), typeof(GamePopupMessage)));
-        EngineHost.RegisterResource("Prefabs/UI/PfbPopupMessageLOC", Tree("PfbPopupMessageLOC", "Default", p => Node("Text", p, typeof(TextMeshPro), typeof(I2.Loc.Localize)), typeof(GamePopupMessage)));
-        RegisterPrefabs(prefabs);
-
-        Lander = UnityEngine.Object.Instantiate(LanderPrefab()).GetComponent<Lander>();
-        Lander.landerState = Lander.LanderState.Flying;
-        Lander.body.isKinematic = false;
-        Lander.body.useGravity = false;
+        lander.landingScanner = Part<LanderLandingScanner>("Scanner", lander.gameObject);
+        lander.thrusterRingParticles = Part<ParticleSystem>("Ring", lander.gameObject);
+        lander.landerState = Lander.LanderState.Flying;
+        lander.body.isKinematic = lander.body.useGravity = false;
+        lander.body.drag = 2f;
+        lander.body.mass = 5f;
     }
-
-    static GameObject LanderPrefab() => Tree("Lander", "Lander", p =>
-    {
-        p.GetComponent<SphereCollider>().radius = 1f;
-        p.GetComponent<Rigidbody>().drag = 2f;
-        p.GetComponent<Rigidbody>().mass = 5f;
-        var l = p.GetComponent<Lander>();
-        l.trails = new TrailRenderer[0];
-        l.thrusters = new ParticleSystem[0];
-        l.thrusterGroundParticles = l.thrusterBoostParticles = l.thrusterRingParticles = Part<ParticleSystem>("Thrust", p);
-        l.pickupCollectionVolume = Part<PickupCollectionVolume>("Pickups", p);
-        l.meshSpaceShip = Mesh<MeshRenderer>("Ship", p);
-        l.pfbWeapon = Prefab("Weapon", typeof(LanderWeapon));
-        l.weaponSlot = Node("WeaponSlot", p).transform;
-        l.rotationPivot = Node("Pivot", p).transform;
-        l.ThrustCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-        l.TimerText = Part<TextMeshPro>("Timer", p);
-        l.renDestinationArrow = Mesh<MeshRenderer>("Arrow", Node("ArrowPivot", p));
-        l.landingScanner = Part<LanderLandingScanner>("Scanner", p);
-        l.landingScanner.rayTargets = new Transform[0];
-        l.landerLostIcon = Node("LostIcon", p);
-        Node("Icon", Node("ArrowPickupCrate", Node("PfbNotificationArrowLander", l.landerLostIcon)));
-    }, typeof(Rigidbody), typeof(SphereCollider), typeof(Lander));
 
     protected static GameObject Coin() => Tree("Coin", "Collectible", p => p.GetComponent<Pickup>().ValueMoney = 1, typeof(SphereCollider), typeof(Pickup));
 

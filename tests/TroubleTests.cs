@@ -10,7 +10,7 @@ public class TroubleTests : BanditWorld
 
     void Play(params GameObject[] prefabs)
     {
-        BuildScene(prefabs);
+        BuildBanditScene(prefabs);
         Trouble = new GameObject("TroubleManager", typeof(TroubleManager)).GetComponent<TroubleManager>();
         StepUntil(() => GameStateManager.Instance.gameState == GameState.FirstTimeStartup);
         GameStateManager.Instance.ChangeGameState(GameState.Game);
@@ -41,13 +41,13 @@ public class TroubleTests : BanditWorld
         TroubleManager.ConsoleSpawnBanditMagnet();
         EngineHost.Step();
         var magnet = TypedObjectTracking<BanditMagnet>.Instances[0];
-        Lander.transform.position = magnet.transform.position + new Vector3(0f, 0f, 8f);
+        lander.transform.position = magnet.transform.position + new Vector3(0f, 0f, 8f);
         var steals = new List<float>();
         float closest = 8f;
         EngineHost.RunUntil(() =>
         {
             if (GameStatusManager.Instance.money < 30 - steals.Count) steals.Add(Time.time);
-            closest = Mathf.Min(closest, (Lander.transform.position - magnet.transform.position).magnitude);
+            closest = Mathf.Min(closest, (lander.transform.position - magnet.transform.position).magnitude);
             return magnet.departing;
         });
         Assert.True(closest < 6f);
@@ -56,10 +56,10 @@ public class TroubleTests : BanditWorld
         Assert.Equal(0.125f, (steals[9] - steals[0]) / 9f, 2);
 
         var bear = Object.Instantiate(WreckingBear(), magnet.transform.position + Vector3.back * 4f, Quaternion.identity).GetComponent<BearPassengerWrecking>();
-        bear.ConnectedLander = Lander;
+        bear.ConnectedLander = lander;
         bear.GetComponent<Rigidbody>().isKinematic = false;
         bear.GetComponent<Rigidbody>().velocity = Vector3.right * 5f;
-        Lander.transform.position = magnet.transform.position + Vector3.forward * 4f;
+        lander.transform.position = magnet.transform.position + Vector3.forward * 4f;
         EngineHost.Step(20);
         Assert.Equal(30, GameStatusManager.Instance.money);
         Assert.Equal(0, magnet.stolenTotal);
@@ -71,8 +71,8 @@ public class TroubleTests : BanditWorld
     {
         Play(LauncherPrefab(), MissilePrefab());
         var dock = Dock(Vector3.zero);
-        Lander.transform.position = new Vector3(0f, 2f, 15f);
-        Lander.CurrentPassenger = Object.Instantiate(PassengerPrefab()).GetComponent<BearPassenger>();
+        lander.transform.position = new Vector3(0f, 2f, 15f);
+        lander.CurrentPassenger = Object.Instantiate(PassengerPrefab()).GetComponent<BearPassenger>();
         int aborts = 0;
         EventManager.Instance.EventOnAbort += (l, from, to) => aborts++;
         float roundEnds = GameStatusManager.Instance.RoundEnds;
@@ -83,7 +83,7 @@ public class TroubleTests : BanditWorld
         Assert.Equal(0f, launcher.transform.position.y, 2);
         var missiles = new HashSet<BanditMissile>();
         EngineHost.RunUntil(() => { missiles.UnionWith(TypedObjectTracking<BanditMissile>.Instances); return missiles.Count >= 3 && TypedObjectTracking<BanditMissile>.Instances.Count == 0; });
-        Assert.Null(Lander.CurrentPassenger);
+        Assert.Null(lander.CurrentPassenger);
         Assert.Equal(1, aborts);
         Assert.Equal(roundEnds - GameSettings.Instance.LanderDamageStunLoseGameTime, GameStatusManager.Instance.RoundEnds);
         Assert.Equal(3, missiles.Count);
@@ -137,7 +137,7 @@ public class TroubleTests : BanditWorld
         var far = Mine(0f, 20f);
         EngineHost.Step(100);
         float roundEnds = GameStatusManager.Instance.RoundEnds, start = Time.time;
-        Lander.transform.position = new Vector3(-4f, 0f, 10f);
+        lander.transform.position = new Vector3(-4f, 0f, 10f);
         EngineHost.RunUntil(() => near == null);
         Assert.InRange(Time.time - start, 1.2f, 1.35f);
         Assert.Equal(roundEnds - GameSettings.Instance.LanderDamageStunLoseGameTime, GameStatusManager.Instance.RoundEnds);
@@ -157,17 +157,17 @@ public class TroubleTests : BanditWorld
         float roundEnds = GameStatusManager.Instance.RoundEnds;
         void FlyThrough(GameObject hazard)
         {
-            Lander.transform.position = hazard.transform.position;
+            lander.transform.position = hazard.transform.position;
             EngineHost.Step(3);
-            Lander.transform.position = Vector3.zero;
+            lander.transform.position = Vector3.zero;
             EngineHost.Step(110);
         }
-        EventManager.Instance.EventLanderFrenzyStart(Lander);
+        EventManager.Instance.EventLanderFrenzyStart(lander);
         FlyThrough(drill);
         FlyThrough(laser.gameObject);
         Assert.True(drill != null && laser != null);
         Assert.Equal(roundEnds, GameStatusManager.Instance.RoundEnds);
-        EventManager.Instance.EventLanderFrenzyEnd(Lander);
+        EventManager.Instance.EventLanderFrenzyEnd(lander);
         FlyThrough(drill);
         FlyThrough(laser.gameObject);
         Assert.True(drill == null && laser == null);
