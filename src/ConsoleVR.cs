@@ -96,6 +96,7 @@ public class ConsoleVR : SingletonMonoBehaviourOnDemand<ConsoleVR>
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
     public static void AutoInputWatch()
     {
+        ConsoleVR consoleVR = Instance;
     }
 
     public static bool InputGetControllerValid()
