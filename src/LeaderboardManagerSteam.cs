@@ -126,7 +126,7 @@ public class LeaderboardManagerSteam : MonoBehaviour
         SteamAPICall_t uploadResult = SteamUserStats.UploadLeaderboardScore(LeaderboardHandle, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, currentScore, null, 0);
         Uploaded.Set(uploadResult);
 
-        while(complete)
+        while(!complete)
             yield return null;
 
         Manager.StatsFinishedUploading = true;
