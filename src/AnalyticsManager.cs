@@ -469,6 +469,7 @@ public class AnalyticsManager : SingletonMonoBehaviourOnDemand<AnalyticsManager>
 
         Debug.LogFormat("Submitting analytics: {0}", JsonString);
 
+        BusySending = true;
         Thread postUrlThread = new Thread(SubmitUrl);
         postUrlThread.Start();
 
@@ -497,8 +498,6 @@ public class AnalyticsManager : SingletonMonoBehaviourOnDemand<AnalyticsManager>
             BusySending = false;
             return;
         }
-
-        BusySending = true;
 
         try
         {
