@@ -104,9 +104,7 @@ public class AudioManager : MonoBehaviour
       return source;
     }
 
-    // Keeps the last slot unused: with PoolSize 4 at most 3 sources are created before stealing
-    // starts.
-    if (audioEvent.SourceIndex < audioEvent.SourcePool.Length - 1)
+    if (audioEvent.SourceIndex < audioEvent.SourcePool.Length)
     {
       GameObject p = GameObject.Instantiate(Instance.AudioSourcePrefab, position, Quaternion.identity) as GameObject;
       p.SetActive(true);
@@ -253,6 +251,7 @@ public class AudioManager : MonoBehaviour
     {
       e.PlayIndex = 0;
     }
+    e.TimeLastPlayed = Time.time;
 
     // With no clips listed, the source keeps whatever clip it already had.
     if (e.Clips.Length > 0)

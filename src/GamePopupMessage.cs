@@ -169,7 +169,7 @@ public class GamePopupMessage : MonoBehaviour {
 
     public GamePopupMessage LocalLift(float distance, float time)
     {
-        StartCoroutine(DoLift(distance, time));
+        StartCoroutine(DoLocalLift(distance, time));
         return this;
     }
 

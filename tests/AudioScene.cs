@@ -4,7 +4,7 @@ using UnityEngine;
 public static class AudioScene
 {
     public static AudioEvent Event(string name, float seconds = 1f, bool loop = false) =>
-        new AudioEvent { Name = name, Loop = loop, Clips = new[] { AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false) } };
+        new AudioEvent { Name = name, Loop = loop, DoNotPool = loop, Clips = new[] { AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false) } };
 
     // Registers Prefabs/Support/AudioManager holding the events; returns the prefab's AudioManager.
     public static AudioManager Register(params AudioEvent[] events)
