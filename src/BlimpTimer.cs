@@ -17,7 +17,7 @@ public class BlimpTimer : MonoBehaviour
     /// MM, SS and MS mark where digits are written in place; the indexes are taken once in Start,
     /// so these markers must stay the same length.
     /// </summary>
-    private string timeFormat = "<size=80%>MM:</size><size=100%>SS</size><size=50%>:MS</size>";
+    private string timeFormat = string.Copy("<size=80%>MM:</size><size=100%>SS</size><size=50%>:MS</size>");
 
     private Vector3 startPos;
 

@@ -26,10 +26,10 @@ public class GameStatusManager : SingletonMonoBehaviourOnDemand<GameStatusManage
 	/// Mutable buffers overwritten in place by ReplaceAtRaw; the positions used below assume these
 	/// exact lengths and separator positions.
 	/// </summary>
-	private string				TimeRemainingStringFormatMMSS	= "MM:SS";
-	private string				TimeRemainingStringFormatSSMS	= "SS:MS";
-	private string				TimeRemainingStringFormatSS	= "SS";
-	private string				TimeRemainingStringFormatMS	= "MS";
+	private string				TimeRemainingStringFormatMMSS	= string.Copy("MM:SS");
+	private string				TimeRemainingStringFormatSSMS	= string.Copy("SS:MS");
+	private string				TimeRemainingStringFormatSS	= string.Copy("SS");
+	private string				TimeRemainingStringFormatMS	= string.Copy("MS");
 
 
 	[ConsoleCommand("status.time10000")]

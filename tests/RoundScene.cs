@@ -14,6 +14,8 @@ public abstract class RoundScene : WorldTest
             .Select(n => new AudioEvent { Name = n, Loop = n != "game_timer_mid_alert", DeactivateWhenFinished = false, Clips = new[] { AudioClip.Create(n, 44100, 1, 44100, false) } }).ToArray();
         EngineHost.RegisterResource("Prefabs/Support/AudioManager", audio.gameObject);
         EngineHost.RegisterResource("Prefabs/Support/ParticleManager", Prefab("ParticleManager", typeof(ParticleManager)));
+        RegisterPrefabs();
+        AudioManager.EnsureInstance();
         var head = new GameObject("Head", typeof(Camera)) { tag = "MainCamera" };
         head.transform.position = new Vector3(0, 5, -20);
         var player = Inactive("Player");
@@ -27,6 +29,14 @@ public abstract class RoundScene : WorldTest
 
     // The state machine's own start: None, then FirstTimeStartup after five frames.
     protected static void Startup() => StepUntil(() => States.gameState == GameState.FirstTimeStartup);
+
+    // The player holds the trigger (through the radial check, or to take off) until the lander flies, then lets go.
+    protected static void Launch(Lander lander)
+    {
+        Pad.SetAxis("Thruster", 1);
+        StepUntil(() => lander.landerState == Lander.LanderState.Flying);
+        Pad.SetAxis("Thruster", 0);
+    }
 
     protected static GameObject Inactive(string name)
     {
