@@ -63,7 +63,7 @@ namespace UnityEngine
             foreach (var g in SceneRoots()) Call(() => DestroyNow(g));
             foreach (var g in gameObjects.ToArray()) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             gameObjects.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear(); resources.Clear();
-            Time.ResetClock(); Input.ResetKeys(); PlayerPrefs.Forget();
+            Time.ResetClock(); Input.ResetKeys(); PlayerPrefs.Forget(); Application.platform = RuntimePlatform.LinuxPlayer;
             QuitRequested = HasQuit = false;
             Resetting?.Invoke();
             if (GameAssembly != null) ResetStatics(GameAssembly);

@@ -77,7 +77,7 @@ namespace UnityEngine
         static readonly List<(KeyCode key, bool press)> pending = new List<(KeyCode, bool)>();
         static readonly HashSet<KeyCode> tapped = new HashSet<KeyCode>();
 
-        public static bool backButtonLeavesApp { get; set; }
+        public static bool backButtonLeavesApp { get; set; }    // on Android the back key (Escape) then quits, as Unity
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static bool GetKey(KeyCode key) => held.Contains(key);
@@ -98,6 +98,7 @@ namespace UnityEngine
                 if (press && held.Add(key)) down.Add(key);
                 else if (!press && held.Remove(key)) up.Add(key);
             }
+            if (backButtonLeavesApp && Application.platform == RuntimePlatform.Android && down.Contains(KeyCode.Escape)) Application.Quit();
         }
 
         internal static void ResetKeys() { held.Clear(); down.Clear(); up.Clear(); pending.Clear(); tapped.Clear(); backButtonLeavesApp = false; }
@@ -145,7 +146,7 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isMobilePlatform => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;   // set by the host part
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
         public static string version => "1.0";
