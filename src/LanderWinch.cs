@@ -530,7 +530,7 @@ public  class LanderWinch : LanderWeapon   {
 				RocketPiece	rpc				= heldObject.GetComponent<RocketPiece>();
 				ConnectionSlotMale
 							male			= heldObject.GetComponentInChildren<ConnectionSlotMale>();
-				if ( male ) {
+				if ( rpc && male ) {
 					var	body			= rpc.GetComponent<Rigidbody>();
 					// Force is applied at the held part's own male slot, so the part hangs
 					// slot-side down.
