@@ -376,10 +376,9 @@ public class Lander : MonoBehaviour
 
 	public void FixedUpdate()
 	{
-		// Cleared before the early return so thruster effects and audio fade out during Finish and
-		// Tutorial.
+		// Cleared before the early return so thruster effects and audio fade out during Finish.
 		lastTriggerThrust = 0f;
-		if (SingletonMonoBehaviourOnDemand<GameStateManager>.Instance.gameState == GameState.Finish || SingletonMonoBehaviourOnDemand<GameStateManager>.Instance.gameState == GameState.Tutorial)
+		if (SingletonMonoBehaviourOnDemand<GameStateManager>.Instance.gameState == GameState.Finish)
 		{
 			return;
 		}

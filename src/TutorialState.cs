@@ -556,6 +556,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			} else {
 				counter = 0;
 				beginAudio = false;
+				sfxChargeLoop.Stop();
 			}
 			if (thrust < 0.1f && d <= 0) {
 				arrowMat.SetColor("_EmissionColor", Color.black);
@@ -634,6 +635,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			} else {
 				counter = 0;
 				beginAudio = false;
+				sfxChargeLoop.Stop();
 			}
 			if (thrust < 0.1f && d >= 0) {
 				arrowMat.SetColor("_EmissionColor", Color.black);
@@ -711,6 +713,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			} else {
 				counter = 0;
 				beginAudio = false;
+				sfxChargeLoop.Stop();
 			}
 			if (thrust < 0.1f && d <= 0) {
 				arrowMat.SetColor("_EmissionColor", Color.black);
@@ -770,6 +773,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			} else {
 				counter = 0;
 				beginAudio = false;
+				sfxChargeLoop.Stop();
 			}
 			if (forceSkipTutorialStep) {
 				counter = 1;
@@ -782,6 +786,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			radial.SetProgress(counter);
 			yield return null;
 		}
+		sfxChargeLoop.Stop();
 		AudioManager.PlayEvent("play_ring_lets_go", transform.position);
 
 		// Stopping capture before turning gravity back on hands control of the craft back to the
