@@ -52,7 +52,7 @@ public class DropoffZone : LandingZone
 
 		statusMaterialColorTop = StatusMaterial.GetColor("_ColorTop");
 
-		statusMaterialColorBot = StatusMaterial.GetColor("_ColorBot");
+		statusMaterialColorBot = StatusMaterial.GetColor("_ColorBottom");
 
 		// The ring is hidden until this zone becomes a dropoff target.
 		DropoffRing.gameObject.SetActive(false);
@@ -289,8 +289,7 @@ public class DropoffZone : LandingZone
 		Order = go.GetComponent<BearOrder>();
 		Order.StartOrderRequest(this, dest);
 
-		// The destination is marked PickupReady here, but the order is placed on this zone.
-		dest.SetStatus(DropoffStatus.PickupReady);
+		SetStatus(DropoffStatus.PickupReady);
 	}
 
 	public bool TrySpawnOrder()

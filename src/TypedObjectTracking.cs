@@ -36,9 +36,10 @@ public static class TypedObjectTracking<T>
 
 	public static void DestroyAll()
 	{
-		while (Instances.Count > 0)
+		// Destroy is deferred to the end of the frame, so the list is walked rather than emptied.
+		for (int i = Instances.Count - 1; i >= 0; i--)
 		{
-			UnityEngine.Object.Destroy(Instances[0].gameObject);
+			UnityEngine.Object.Destroy(Instances[i].gameObject);
 		}
 	}
 

@@ -176,6 +176,8 @@ public abstract class DeliveryScene : WorldTest
         zone.tfmLanding = Child(go, "Landing").transform;
         zone.StatusRenderer = Add<MeshRenderer>(go, "Status");
         zone.StatusRenderer.sharedMaterial = Mat();
+        zone.StatusRenderer.sharedMaterial.SetColor("_ColorTop", Color.yellow);
+        zone.StatusRenderer.sharedMaterial.SetColor("_ColorBottom", Color.red);
         var parent = Child(go, "RingParent");
         parent.transform.localPosition = Vector3.up * 6;
         var ring = Child(parent, "Ring", typeof(SphereCollider), typeof(DropoffRing));

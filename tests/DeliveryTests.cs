@@ -55,4 +55,70 @@ public class DeliveryTests : DeliveryScene
         Assert.Empty(TypedObjectTracking<NotificationArrow>.Instances);
         AssertNoExceptions();
     }
+
+    [Fact]
+    public void OrdersFollowWeightsCappedByCompletedOrdersAndLeavingGameClearsThem()
+    {
+        CoinPrefab();
+        var orders = new[] { OrderPrefab<BearOrderTaxi>(PrefabNames.BearOrderTaxi, PrefabNames.BearPassengerTaxi), OrderPrefab<BearOrderWrecking>(PrefabNames.BearOrderWrecking, PrefabNames.BearPassengerWrecking) };
+        BuildScene(orders);
+        for (int i = 0; i < 5; i++) Zone(Quaternion.Euler(0, 72 * i, 0) * Vector3.forward * 40, orders, new[] { 0f, 1f });
+        StartGame();
+        StepUntil(() => Zones.Any(z => z.Status == DropoffStatus.PickupReady));
+        EngineHost.Step(60);
+        var ready = Zones.Single(z => z.Status == DropoffStatus.PickupReady);
+        Assert.IsType<BearOrderTaxi>(TypedObjectTracking<BearOrder>.Instances.Single());
+        Assert.Equal(Color.red, ready.StatusRenderer.material.GetColor("_ColorBottom"));
+
+        GameStateManager.Instance.ChangeGameState(GameState.Finish);
+        EngineHost.Step(10);
+        Assert.Empty(TypedObjectTracking<BearOrder>.Instances);
+        Assert.All(Zones, z => Assert.True(z.Status == DropoffStatus.Empty && z.isActiveAndEnabled));
+
+        StartGame();
+        GameStatusManager.Instance.OrdersCompleted = 3;
+        StepUntil(() => TypedObjectTracking<BearOrder>.Instances.Count > 0);
+        Assert.Equal(3, Zones.Count(z => z.Status == DropoffStatus.PickupReady));
+        Assert.All(TypedObjectTracking<BearOrder>.Instances, o => Assert.IsType<BearOrderWrecking>(o));
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void AbortFailsThePassengerHidesTheRingAndOrdersComeAgain()
+    {
+        var orders = TaxiScene();
+        Zone(new Vector3(40, 0, 0), orders);
+        var to = Zone(new Vector3(-40, 0, 0), orders);
+        StartGame();
+        StepUntil(() => Zones.Any(z => z.Status == DropoffStatus.PickupReady));
+        to = PickUp(Zones.Single(z => z.Status == DropoffStatus.PickupReady)).Dropoff;
+        var passenger = Lander.CurrentPassenger;
+        WaitDropoffReady(to);
+
+        Assert.True(Lander.ForceDropPassenger());
+        EngineHost.Step();
+        Assert.Equal(new[] { "pickup", "abort" }, events);
+        Assert.Equal(DropoffStatus.Empty, to.Status);
+        Assert.False(to.DropoffRing.gameObject.activeSelf);
+        StepUntil(() => passenger == null && TypedObjectTracking<NotificationArrow>.Instances.Count == 0);
+        StepUntil(() => Zones.Any(z => z.Status == DropoffStatus.PickupReady));
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void DebugOrderReadiesItsOwnZone()
+    {
+        var orders = TaxiScene();
+        Zone(new Vector3(40, 0, 0), orders);
+        Zone(new Vector3(-40, 0, 0), orders);
+        StartGame();
+        EngineHost.Step(3);
+        Manager.pfbDebugTaxi = orders[0];
+        Manager.DebugMakeOrderTaxi();
+        var zone = TypedObjectTracking<BearOrder>.Instances.Single().Pickup;
+        Assert.Equal(DropoffStatus.PickupReady, zone.Status);
+        Assert.Equal(DropoffStatus.Empty, Zones.Single(z => z != zone).Status);
+        Assert.IsType<BearPassengerTaxi>(PickUp(zone));
+        AssertNoExceptions();
+    }
 }
