@@ -292,7 +292,7 @@ public class BearPassengerCollection : BearPassenger
 			top.isKinematic = false;
 			bottom.isKinematic = false;
 			var topCollider = containerTop.GetComponent<Collider>();
-			var bottomCollider = containerTop.GetComponent<Collider>();
+			var bottomCollider = containerBottom.GetComponent<Collider>();
 			topCollider.enabled = true;
 			bottomCollider.enabled = true;
 			top.AddForce(Vector3.up * 1500, ForceMode.Acceleration);

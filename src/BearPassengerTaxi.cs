@@ -110,7 +110,7 @@ public class BearPassengerTaxi : BearPassenger
 			bodyTop.isKinematic = false;
 			bodyBottom.isKinematic = false;
 			Collider colliderTop = containerTop.GetComponent<Collider>();
-			Collider colliderBottom = containerTop.GetComponent<Collider>();
+			Collider colliderBottom = containerBottom.GetComponent<Collider>();
 			colliderTop.enabled = true;
 			colliderBottom.enabled = true;
 			bodyTop.AddForce(Vector3.up * 1500f, ForceMode.Acceleration);

@@ -39,8 +39,15 @@ public class BearPassengerWrecking : BearPassenger
 	protected override void OnEnable()
 	{
 		base.OnEnable();
+		TypedObjectTracking<BearPassengerWrecking>.OnEnable(this);
 		LastPickupCalled = Time.time;
 		Body = GetComponent<Rigidbody>();
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
+		TypedObjectTracking<BearPassengerWrecking>.OnDisable(this);
 	}
 
     protected override void Update()

@@ -125,10 +125,10 @@ public class BearPassenger : MonoBehaviour
       {
         // The nearest goal is taken at once while no goal has been recorded; after that, changes
         // are limited to one per cooldown of 1 s.
-        if ((LastGoal == null) || ((LastGoal != goalArrow.Tracking) && (Time.time > LastGoalChange + GoalChangeCooldown)))
+        if ((LastGoal == null) || ((LastGoal != nearestGoal) && (Time.time > LastGoalChange + GoalChangeCooldown)))
         {
           LastGoalChange = Time.time;
-          goalArrow.Tracking = nearestGoal;
+          LastGoal = goalArrow.Tracking = nearestGoal;
         }
 
       }

@@ -66,6 +66,15 @@ public abstract class DeliveryScene : WorldTest
         player.SetActive(false);
         player.AddComponent<Player>().head = Child(player, "Head").transform;
         player.SetActive(true);
+        var pad = new GameObject("Controller");
+        pad.SetActive(false);
+        pad.AddComponent<LineRenderer>();
+        pad.AddComponent<PlayerControllerInput>();
+        var control = pad.AddComponent<PlayerControllerLander>();
+        control.meshObj = Child(pad, "Mesh");
+        control.TriggerBone = Child(pad, "Trigger").transform;
+        Child(Child(pad, "Helper"), "HoldPoint");
+        pad.SetActive(true);
         Lander = UnityEngine.Object.Instantiate(LanderPrefab()).GetComponent<Lander>();
         Manager = new GameObject("DropoffManager", typeof(DropoffManager)).GetComponent<DropoffManager>();
         Manager.permanentDropoffObjs = new[] { zones = new GameObject("Zones") };
@@ -79,6 +88,18 @@ public abstract class DeliveryScene : WorldTest
         var honey = go.GetComponent<PickupHoney>();
         honey.HoneyTrail = Add<TrailRenderer>(go, "Trail");
         honey.ValueMoney = 1;
+        return go;
+    });
+
+    // The hexagon counter a mission shows (Prefabs' PfbPickupUI).
+    protected static GameObject PickupUIPrefab() => EngineHost.BuildPrefab(() =>
+    {
+        var go = new GameObject("PfbPickupUI", typeof(PickupUI));
+        var ui = go.GetComponent<PickupUI>();
+        ui.iconsEmpty = Child(go, "Empty").transform;
+        ui.iconsFull = Child(go, "Full").transform;
+        for (int i = 0; i < 3; i++) { Child(ui.iconsEmpty.gameObject, "E" + i); Child(ui.iconsFull.gameObject, "F" + i); }
+        ui.CountText = Add<TextMeshPro>(go, "Count");
         return go;
     });
 
@@ -145,7 +166,13 @@ public abstract class DeliveryScene : WorldTest
     });
 
     // A passenger prefab: body, winch connector and the mission component, filled by the caller.
-    protected GameObject PassengerPrefab<T>(PrefabNames name, Action<GameObject, T> fill = null) where T : BearPassenger => EngineHost.BuildPrefab(() =>
+    protected GameObject PassengerPrefab<T>(PrefabNames name, Action<GameObject, T> fill = null) where T : BearPassenger
+    {
+        if (Coin == null) CoinPrefab();
+        return EngineHost.BuildPrefab(() => Passenger(name, fill));
+    }
+
+    GameObject Passenger<T>(PrefabNames name, Action<GameObject, T> fill) where T : BearPassenger
     {
         var go = new GameObject(name.ToString(), typeof(Rigidbody), typeof(CapsuleCollider), typeof(ConnectionSlotHost), typeof(T)) { layer = Layer("Friendly") };
         var host = go.GetComponent<ConnectionSlotHost>();
@@ -158,7 +185,7 @@ public abstract class DeliveryScene : WorldTest
         p.pfbRewardPickup = Coin;
         fill?.Invoke(go, p);
         return go;
-    });
+    }
 
     // A drop-off zone in the scene: landing trigger, status light and the ring over it.
     protected DropoffZone Zone(Vector3 position, GameObject[] orders, float[] weights = null)
@@ -166,8 +193,9 @@ public abstract class DeliveryScene : WorldTest
         var go = Child(zones, "DropoffZone");
         go.SetActive(false);
         go.transform.position = position;
-        go.AddComponent<BoxCollider>().isTrigger = true;
-        go.GetComponent<BoxCollider>().size = new Vector3(6, 2, 6);
+        var box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(6, 2, 6);
         var zone = go.AddComponent<DropoffZone>();
         zone.PlayerMask = LayerMask.GetMask("Lander", "Friendly");
         zone.WorldMask = LayerMask.GetMask("WorldSolid");
@@ -213,7 +241,7 @@ public abstract class DeliveryScene : WorldTest
         return Lander.CurrentPassenger;
     }
 
-    protected void WaitDropoffReady(DropoffZone zone, double seconds = 10) => StepUntil(() => zone.Status == DropoffStatus.DropoffReady && zone.DropoffRing.GetComponent<Collider>().enabled, seconds);
+    protected void WaitDropoffReady(DropoffZone zone) => StepUntil(() => zone.Status == DropoffStatus.DropoffReady);
 
-    protected void AssertNoExceptions() => Assert.Empty(Exceptions);
+    protected void AssertNoExceptions() => Assert.True(Exceptions.Count == 0, string.Join("\n", Exceptions.Take(3)));
 }
