@@ -44,7 +44,7 @@ public class BasketForBear : MonoBehaviour
 			// pulled again.
 			for (int j = 0; j < ParentPassenger.AlreadyCollectedIndex; j++) 
 			{
-				if(col == ParentPassenger.AlreadyCollected[j])
+				if(col.gameObject == ParentPassenger.AlreadyCollected[j])
 				{
 					alreadyCollected = true;
 					break;

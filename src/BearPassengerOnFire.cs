@@ -41,7 +41,6 @@ public class BearPassengerOnFire : BearPassenger
 		TimerFollowRoutine = StartCoroutine(DoTimerFollowLander(lander));
 		FireAmount = 1f;
 		StartCoroutine(DoTimerCountdown());
-		StartCoroutine(DoTimerFollowLander(lander));
 	}
 
 	public void OnWindZoneEntered()

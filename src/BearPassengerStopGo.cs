@@ -77,7 +77,7 @@ public class BearPassengerStopGo : BearPassenger
         var switchCount = 0;
         var maxSwitchCount = 3;
         var player = Player.Instance.head;
-        // The first switch makes the opening phase GO, because wantsToStop starts false.
+        // The first switch makes the opening phase STOP, because wantsToStop starts false.
         yield return StartCoroutine(DoSwitchState(landerBody.position));
         while (true)
         {

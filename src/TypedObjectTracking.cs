@@ -168,6 +168,7 @@ public static class TypedObjectTracking<T>
 				}
 			}
 
+			if (closest == null) break;
 			list.Add(closest);
 		}
 
