@@ -235,9 +235,7 @@ public class Grid
     // Immediate one shot query
     public bool QueryPath(Query query)
     {
-        // Reset clears the limits to -1, so after this reset the search runs unbounded whatever
-        // limits the constructor set.
-        query.Reset(query.allowUnwalkableTarget);
+        query.Reset(query.allowUnwalkableTarget, query.openSetLimit, query.closedSetLimit);
 
         // Add start condition
         query.openSet.Add(query.srcNode);
@@ -276,7 +274,7 @@ public class Grid
     // Gradually progress query - sometimes required when we have larger grid and more complex graphs requiring
     // much calculations - we can then divide this work across multiple frames
     public IEnumerator DoQueryPath(Query query, int rate=1) {
-        query.Reset(query.allowUnwalkableTarget);
+        query.Reset(query.allowUnwalkableTarget, query.openSetLimit, query.closedSetLimit);
         query.runningCoroutine = true;
         
 

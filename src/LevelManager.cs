@@ -38,6 +38,8 @@ public class LevelManager : SingletonMonoBehaviourOnDemand<LevelManager> {
 
 	private int CurrentDropoffCount;
 
+	private EventManager.DropoffEvent dropoffHandler;
+
 	#endregion
 
 
@@ -167,9 +169,10 @@ public class LevelManager : SingletonMonoBehaviourOnDemand<LevelManager> {
     private void OnGameStateChanged(GameState oldState, GameState newState) {
 		if (oldState == GameState.Game || oldState == GameState.GameHard) {
             DespawnAll();
-			// Stopping the loop here ends spawning, but the dropoff handler added in DoGameLoop
-			// stays subscribed and is added again on every new game.
+			// Stopping the loop here ends spawning, and the dropoff handler added in DoGameLoop goes
+			// with it.
 			loopFunc.StopAndNullify(this);
+			SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventOnDropoff -= dropoffHandler;
 
 			// Cleanup dead birds
 			var instances = TypedObjectTracking<BirdUnit>.Instances;
@@ -239,7 +242,7 @@ public class LevelManager : SingletonMonoBehaviourOnDemand<LevelManager> {
 		bool spawnAnother = false;
 		// The lottery is re-sorted only when OrdersCompleted equals some type's
 		// AppearAfterDropoffCount, which is the moment that type becomes drawable.
-		SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventOnDropoff += (lander, fromZone, toZone) => {
+		SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventOnDropoff += dropoffHandler = (lander, fromZone, toZone) => {
 			++CurrentDropoffCount;
 			foreach (Platform platform in this.PossiblePlatforms) {
 				if (platform.AppearAfterDropoffCount == SingletonMonoBehaviourOnDemand<GameStatusManager>.Instance.OrdersCompleted)

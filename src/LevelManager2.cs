@@ -166,7 +166,7 @@ public class LevelManager2 : SingletonMonoBehaviourOnDemand<LevelManager2> {
 			DisableAll();
 			ChooseGroups();
 		}
-		// This handler is added again on every game start and is never removed.
+		SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventOnDropoff -= OnDropoff;
 		SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventOnDropoff += OnDropoff;
 
 

@@ -69,7 +69,7 @@ public class Mover : MonoBehaviour {
 	private void Tick(float dt) {
 		// With no target set, the component moves its own transform.
 		targetTransform	= targetTransform == null	? transform					: targetTransform;
-		targetBody		= targetBody == null		? targetBody				: targetTransform.GetComponent<Rigidbody>();
+		targetBody		= targetBody == null		? targetTransform.GetComponent<Rigidbody>()	: targetBody;
 
 		x			+= dt * d;
 		

@@ -192,14 +192,11 @@ public static class QEase
                     return 0.5f * (time * time * (((overshoot *= 1.525f) + 1) * time - overshoot));
                 return 0.5f * ((time -= 2) * time * (((overshoot *= 1.525f) + 1) * time + overshoot) + 2);
             case Ease.InBounce:
-                // Bounce helpers take (t, b, c, d), but duration is passed as the start offset b,
-                // overshoot as the change c, and period as the duration d, so the scaling differs
-                // from the other cases.
-                return BounceEaseIn(time, duration, overshoot, period);
+                return BounceEaseIn(time, 0, 1, duration);
             case Ease.OutBounce:
-                return BounceEaseOut(time, duration, overshoot, period);
+                return BounceEaseOut(time, 0, 1, duration);
             case Ease.InOutBounce:
-                return BounceEaseInOut(time, duration, overshoot, period);
+                return BounceEaseInOut(time, 0, 1, duration);
         }
 
         //Default tweening is Ease.OutQuad

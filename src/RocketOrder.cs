@@ -210,6 +210,7 @@ public class RocketOrderManager : SingletonMonoBehaviourOnDemand<RocketOrderMana
     {
         GameStatusManager gsm = SingletonMonoBehaviourOnDemand<GameStatusManager>.Instance;
         gsm.OrdersCompleted++;
+        for (int i = 0; i < order.built.Count; i++) order.built[i] = true;
 
         foreach (RocketOrderPanel p in TypedObjectTracking<RocketOrderPanel>.Instances)
         {

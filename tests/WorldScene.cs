@@ -1,0 +1,99 @@
+// Scene pieces the world tests share: support resources, the player's camera, objects, drop-off zones and a lander body.
+using System;
+using System.Linq;
+using I2.Loc;
+using TMPro;
+using UnityEngine;
+
+public abstract class WorldSceneTest : WorldTest
+{
+    protected WorldSceneTest() => UnityEngine.Random.InitState(7);
+
+    // What every scene holds: the audio, particle and popup resources, the player's camera and the round status.
+    protected static void Support(params string[] audioEvents)
+    {
+        var audio = Prefab("AudioManager", typeof(AudioManager)).GetComponent<AudioManager>();
+        audio.AudioSourcePrefab = Prefab("AudioSource", typeof(AudioSource));
+        audio.Events = Array.ConvertAll(audioEvents.Concat(new[] { "game_timer_low_alert", "bear_chatter" }).ToArray(), n => new AudioEvent { Name = n, Loop = true, DeactivateWhenFinished = false, Clips = new[] { AudioClip.Create(n, 44100, 1, 44100, false) } });
+        EngineHost.RegisterResource("Prefabs/Support/AudioManager", audio.gameObject);
+        var particles = Prefab("ParticleManager", typeof(ParticleManager)).GetComponent<ParticleManager>();
+        particles.Effects = Array.ConvertAll(new[] { "CageHit", "WindBarrier" }, n => new ParticleEffect { Name = n, ParticlePrefab = Prefab(n, typeof(ParticleSystem)), Overrides = new ParticleEffectSystemType[0] });
+        EngineHost.RegisterResource("Prefabs/Support/ParticleManager", particles.gameObject);
+        EngineHost.RegisterResource("Prefabs/UI/PfbPopupMessage", Prefab("Popup", typeof(GamePopupMessage), typeof(TextMeshPro)));
+        EngineHost.RegisterResource("Prefabs/UI/PfbPopupMessageLOC", Prefab("PopupLOC", typeof(GamePopupMessage), typeof(TextMeshPro), typeof(Localize)));
+        Go("Camera", null, new Vector3(0, 2, -10), typeof(Camera)).tag = "MainCamera";
+        Go("Player", null, Vector3.zero, typeof(Player));
+        Boot();
+        _ = GameStatusManager.Instance;
+    }
+
+    // Steps past the start-up and changes the state as the game does.
+    protected static void Enter(GameState state)
+    {
+        StepUntil(() => GameStateManager.Instance.gameState != GameState.None);
+        GameStateManager.Instance.ChangeGameState(state);
+    }
+
+    protected static void Near(Vector3 expected, Vector3 actual, float within = 0.01f) =>
+        Xunit.Assert.True(Vector3.Distance(expected, actual) < within, $"{actual} is not near {expected}");
+
+    protected static void Seconds(float s) => EngineHost.Step((int)Math.Ceiling(s / EngineHost.FrameStep));
+
+    protected static GameObject Go(string name, Transform parent, Vector3 local, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        go.transform.localPosition = local;
+        foreach (var t in components) go.AddComponent(t);
+        go.SetActive(true);
+        return go;
+    }
+
+    protected static T Add<T>(GameObject go, Action<T> set) where T : Component
+    {
+        bool active = go.activeSelf;
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        set(c);
+        go.SetActive(active);
+        return c;
+    }
+
+    protected static GameObject Box(string name, Transform parent, Vector3 local, Vector3 size, string layer, bool trigger = false)
+    {
+        var go = Go(name, parent, local, typeof(BoxCollider));
+        go.layer = LayerMask.NameToLayer(layer);
+        var box = go.GetComponent<BoxCollider>();
+        box.size = size;
+        box.isTrigger = trigger;
+        return go;
+    }
+
+    // A drop-off zone as the platform prefabs hold it: status renderer and (hidden) ring.
+    protected static DropoffZone Zone(Transform parent, Vector3 local)
+    {
+        var go = Go("Zone", parent, local);
+        go.SetActive(false);
+        var status = Go("Status", go.transform, Vector3.zero, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        status.sharedMaterial = new Material(Shader.Find("Zone"));
+        var ring = Go("Ring", go.transform, Vector3.zero);
+        ring.SetActive(false);
+        ring.AddComponent<DropoffRing>();
+        var zone = go.AddComponent<DropoffZone>();
+        zone.StatusRenderer = status;
+        zone.DropoffRing = ring.GetComponent<DropoffRing>();
+        go.SetActive(true);
+        return zone;
+    }
+
+    // A body on the Lander layer carrying the Lander component, whose own flight code is not running.
+    protected static Lander LanderBody(Vector3 pos)
+    {
+        var go = Go("Lander", null, pos, typeof(SphereCollider), typeof(Rigidbody));
+        go.layer = LayerMask.NameToLayer("Lander");
+        go.GetComponent<Rigidbody>().useGravity = false;
+        var pivot = Go("Pivot", go.transform, Vector3.zero).transform;
+        return Add<Lander>(go, l => { l.enabled = false; l.rotationPivot = pivot; l.body = go.GetComponent<Rigidbody>(); });
+    }
+}
