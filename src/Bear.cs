@@ -92,6 +92,8 @@ public class Bear : MonoBehaviour
 
     public void StartThink()
     {
+        thinkFunc = DoThink();
+        StartCoroutine(thinkFunc);
     }
 
     public void StopThink()
@@ -109,6 +111,12 @@ public class Bear : MonoBehaviour
 
     public IEnumerator DoThink()
     {
+        if (sfxChat == null)
+        {
+            sfxChat = AudioManager.PlayEventAttachTransform("bear_chatter", transform);
+            sfxChatEvent = AudioManager.Instance.TryFindEvent("bear_chatter");
+            sfxChat.Pause();
+        }
         while(true)
         {
             yield return new WaitForSeconds(Random.Range(0.5f, 4f));

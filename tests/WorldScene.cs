@@ -70,6 +70,20 @@ public abstract class WorldSceneTest : WorldTest
         return go;
     }
 
+    // A body that floats where it is put, as the floor or its joint would hold it (the stand-in has no solver).
+    protected static GameObject Body(string name, Vector3 pos, string layer)
+    {
+        var go = Go(name, null, pos, typeof(SphereCollider), typeof(Rigidbody));
+        go.layer = LayerMask.NameToLayer(layer);
+        go.GetComponent<Rigidbody>().useGravity = false;
+        return go;
+    }
+
+    protected static int Named(string name) => UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name == name);
+
+    protected static bool Popup(string text) => UnityEngine.Object.FindObjectsOfType<TMP_Text>().Any(t => t.text == text)
+        || UnityEngine.Object.FindObjectsOfType<Localize>().Any(l => l.Term == text);
+
     // A drop-off zone as the platform prefabs hold it: status renderer and (hidden) ring.
     protected static DropoffZone Zone(Transform parent, Vector3 local)
     {
@@ -87,13 +101,21 @@ public abstract class WorldSceneTest : WorldTest
         return zone;
     }
 
-    // A body on the Lander layer carrying the Lander component, whose own flight code is not running.
+    // A body on the Lander layer carrying the Lander component, whose own flight code is off; it is tracked as the Lander tracks itself.
     protected static Lander LanderBody(Vector3 pos)
     {
         var go = Go("Lander", null, pos, typeof(SphereCollider), typeof(Rigidbody));
         go.layer = LayerMask.NameToLayer("Lander");
         go.GetComponent<Rigidbody>().useGravity = false;
         var pivot = Go("Pivot", go.transform, Vector3.zero).transform;
-        return Add<Lander>(go, l => { l.enabled = false; l.rotationPivot = pivot; l.body = go.GetComponent<Rigidbody>(); });
+        var lander = Add<Lander>(go, l => { l.enabled = false; l.rotationPivot = pivot; l.body = go.GetComponent<Rigidbody>(); });
+        go.AddComponent<LanderTracking>();
+        return lander;
+    }
+
+    class LanderTracking : MonoBehaviour
+    {
+        void OnEnable() => TypedObjectTracking<Lander>.OnEnable(GetComponent<Lander>());
+        void OnDisable() => TypedObjectTracking<Lander>.OnDisable(GetComponent<Lander>());
     }
 }
