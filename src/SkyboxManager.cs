@@ -113,9 +113,7 @@ public class SkyboxManager : MonoBehaviour
         RenderSettings.ambientSkyColor = setting.SkyColor;
         RenderSettings.ambientEquatorColor = setting.EquatorColor;
         RenderSettings.ambientGroundColor = setting.GroundColor;
-        // This value is overwritten two lines below by AmbientIntensity, so only that one takes
-        // effect.
-        RenderSettings.ambientIntensity = setting.EnvironmentReflectionIntensityMultiplier;
+        RenderSettings.reflectionIntensity = setting.EnvironmentReflectionIntensityMultiplier;
         RenderSettings.reflectionBounces = setting.EnvironmentReflectionBounces;
         RenderSettings.ambientIntensity = setting.AmbientIntensity;
 

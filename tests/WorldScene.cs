@@ -101,6 +101,25 @@ public abstract class WorldSceneTest : WorldTest
         return zone;
     }
 
+    // LevelManager2 with its two sides, each holding two groups of six platforms with a drop-off zone.
+    protected static LevelManager2 Level2(float x = 50)
+    {
+        GameObject Side(string name, float sx)
+        {
+            var side = Go(name, null, new Vector3(sx, 0, 0));
+            for (int g = 0; g < 2; g++)
+            {
+                var group = Go("Group", side.transform, Vector3.zero);
+                for (int p = 0; p < 6; p++) Zone(Go("Platform", group.transform, new Vector3(0, 0, p * 10)).transform, Vector3.up);
+            }
+            side.AddComponent<RandomGroup>();
+            return side;
+        }
+        var left = Side("Left", -x);
+        var right = Side("Right", x);
+        return Add<LevelManager2>(Go("Level2", null, Vector3.zero), m => { m.randomGroupLeftObj = left; m.randomGroupRightObj = right; });
+    }
+
     // A body on the Lander layer carrying the Lander component, whose own flight code is off; it is tracked as the Lander tracks itself.
     protected static Lander LanderBody(Vector3 pos)
     {

@@ -52,25 +52,11 @@ public class WorldTests : WorldSceneTest
         Assert.Empty(Object.FindObjectsOfType<DropoffZone>());
     }
 
-    static GameObject Side(string name, float x)
-    {
-        var side = Go(name, null, new Vector3(x, 0, 0));
-        for (int g = 0; g < 2; g++)
-        {
-            var group = Go("Group", side.transform, Vector3.zero);
-            for (int p = 0; p < 6; p++) Zone(Go("Platform", group.transform, new Vector3(0, 0, p * 10)).transform, Vector3.up);
-        }
-        side.AddComponent<RandomGroup>();
-        return side;
-    }
-
     [Fact]
     public void LevelManager2RaisesInitialPlatformsAndRollsOneMorePerDropoffWhateverTheGamesPlayed()
     {
         Support();
-        var left = Side("Left", -50);
-        var right = Side("Right", 50);
-        Add<LevelManager2>(Go("Level2", null, Vector3.zero), m => { m.randomGroupLeftObj = left; m.randomGroupRightObj = right; });
+        Level2();
         int Raised() => Object.FindObjectsOfType<DropoffZone>().Length;
         Assert.Equal(0, Raised());
 
@@ -189,15 +175,6 @@ public class WorldTests : WorldSceneTest
         Assert.Equal((3, 1), (Pieces().Length, factory.supply));
     }
 
-    static GameObject Body(string name, Vector3 pos, string layer)
-    {
-        var go = Go(name, null, pos, typeof(SphereCollider), typeof(Rigidbody));
-        go.layer = LayerMask.NameToLayer(layer);
-        go.GetComponent<Rigidbody>().useGravity = false;
-        return go;
-    }
-
-    static int Named(string name) => Object.FindObjectsOfType<Transform>().Count(t => t.name == name);
 
     [Fact]
     public void RefineryMakesTheColourItsSwitchesSetAndItsDoorSwallowsPieces()
