@@ -9,12 +9,12 @@ public abstract class WorldSceneTest : WorldTest
 {
     protected WorldSceneTest() => UnityEngine.Random.InitState(7);
 
-    // What every scene holds: the audio, particle and popup resources, the player's camera and the round status.
-    protected static void Support(params string[] audioEvents)
+    // What every scene holds: audio, particle and popup resources, the player's camera and the round status.
+    protected static void Support()
     {
         var audio = Prefab("AudioManager", typeof(AudioManager)).GetComponent<AudioManager>();
         audio.AudioSourcePrefab = Prefab("AudioSource", typeof(AudioSource));
-        audio.Events = Array.ConvertAll(audioEvents.Concat(new[] { "game_timer_low_alert", "bear_chatter" }).ToArray(), n => new AudioEvent { Name = n, Loop = true, DeactivateWhenFinished = false, Clips = new[] { AudioClip.Create(n, 44100, 1, 44100, false) } });
+        audio.Events = Array.ConvertAll(new[] { "game_timer_low_alert", "bear_chatter" }, n => new AudioEvent { Name = n, Loop = true, DeactivateWhenFinished = false, Clips = new[] { AudioClip.Create(n, 44100, 1, 44100, false) } });
         EngineHost.RegisterResource("Prefabs/Support/AudioManager", audio.gameObject);
         var particles = Prefab("ParticleManager", typeof(ParticleManager)).GetComponent<ParticleManager>();
         particles.Effects = Array.ConvertAll(new[] { "CageHit", "WindBarrier" }, n => new ParticleEffect { Name = n, ParticlePrefab = Prefab(n, typeof(ParticleSystem)), Overrides = new ParticleEffectSystemType[0] });
@@ -27,7 +27,6 @@ public abstract class WorldSceneTest : WorldTest
         _ = GameStatusManager.Instance;
     }
 
-    // Steps past the start-up and changes the state as the game does.
     protected static void Enter(GameState state)
     {
         StepUntil(() => GameStateManager.Instance.gameState != GameState.None);
@@ -84,7 +83,6 @@ public abstract class WorldSceneTest : WorldTest
     protected static bool Popup(string text) => UnityEngine.Object.FindObjectsOfType<TMP_Text>().Any(t => t.text == text)
         || UnityEngine.Object.FindObjectsOfType<Localize>().Any(l => l.Term == text);
 
-    // A drop-off zone as the platform prefabs hold it: status renderer and (hidden) ring.
     protected static DropoffZone Zone(Transform parent, Vector3 local)
     {
         var go = Go("Zone", parent, local);
@@ -101,7 +99,6 @@ public abstract class WorldSceneTest : WorldTest
         return zone;
     }
 
-    // LevelManager2 with its two sides, each holding two groups of six platforms with a drop-off zone.
     protected static LevelManager2 Level2(float x = 50)
     {
         GameObject Side(string name, float sx)
@@ -123,9 +120,7 @@ public abstract class WorldSceneTest : WorldTest
     // A body on the Lander layer carrying the Lander component, whose own flight code is off; it is tracked as the Lander tracks itself.
     protected static Lander LanderBody(Vector3 pos)
     {
-        var go = Go("Lander", null, pos, typeof(SphereCollider), typeof(Rigidbody));
-        go.layer = LayerMask.NameToLayer("Lander");
-        go.GetComponent<Rigidbody>().useGravity = false;
+        var go = Body("Lander", pos, "Lander");
         var pivot = Go("Pivot", go.transform, Vector3.zero).transform;
         var lander = Add<Lander>(go, l => { l.enabled = false; l.rotationPivot = pivot; l.body = go.GetComponent<Rigidbody>(); });
         go.AddComponent<LanderTracking>();
@@ -134,7 +129,8 @@ public abstract class WorldSceneTest : WorldTest
 
     class LanderTracking : MonoBehaviour
     {
-        void OnEnable() => TypedObjectTracking<Lander>.OnEnable(GetComponent<Lander>());
-        void OnDisable() => TypedObjectTracking<Lander>.OnDisable(GetComponent<Lander>());
+        Lander lander;
+        void OnEnable() => TypedObjectTracking<Lander>.OnEnable(lander = GetComponent<Lander>());
+        void OnDisable() => TypedObjectTracking<Lander>.OnDisable(lander);
     }
 }

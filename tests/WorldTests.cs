@@ -98,7 +98,6 @@ public class WorldTests : WorldSceneTest
         Assert.Equal(new[] { src, dst }, path);
     }
 
-    // A rocket piece as its prefab holds it: a slot host with a male slot below and a winch slot above.
     static GameObject Piece(RocketPiece.RocketPieceType type, Vector3 pos)
     {
         var go = Go(type.ToString(), null, pos, typeof(Rigidbody), typeof(ConfigurableJoint), typeof(ConnectionSlotHost), typeof(BoxCollider));
@@ -174,7 +173,6 @@ public class WorldTests : WorldSceneTest
         Seconds(1.1f);
         Assert.Equal((3, 1), (Pieces().Length, factory.supply));
     }
-
 
     [Fact]
     public void RefineryMakesTheColourItsSwitchesSetAndItsDoorSwallowsPieces()
