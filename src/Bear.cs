@@ -111,15 +111,15 @@ public class Bear : MonoBehaviour
 
     public IEnumerator DoThink()
     {
-        if (sfxChat == null)
-        {
-            sfxChat = AudioManager.PlayEventAttachTransform("bear_chatter", transform);
-            sfxChatEvent = AudioManager.Instance.TryFindEvent("bear_chatter");
-            sfxChat.Pause();
-        }
         while(true)
         {
             yield return new WaitForSeconds(Random.Range(0.5f, 4f));
+            if (sfxChat == null)
+            {
+                sfxChat = AudioManager.PlayEventAttachTransform("bear_chatter", transform);
+                sfxChatEvent = AudioManager.Instance.TryFindEvent("bear_chatter");
+                sfxChat.Pause();
+            }
 
             yield return new WaitForSeconds(Random.Range(2.5f, 5f));
             
