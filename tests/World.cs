@@ -15,8 +15,11 @@ public abstract class WorldTest
     {
         EngineHost.Reset(typeof(GameStateManager).Assembly);
         Application.dataPath = Path.Combine(Root, "Data");
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        if (lastPersistent != null && Directory.Exists(lastPersistent)) Directory.Delete(lastPersistent, true);
+        Application.persistentDataPath = lastPersistent = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
     }
+
+    static string lastPersistent;
 
     static string FindRoot()
     {
