@@ -8,11 +8,11 @@ public class DeliveryTests : DeliveryScene
 {
     readonly List<string> events = new List<string>();
 
-    GameObject[] TaxiScene()
+    GameObject[] TaxiScene(params GameObject[] more)
     {
         CoinPrefab();
         var taxi = OrderPrefab<BearOrderTaxi>(PrefabNames.BearOrderTaxi, PrefabNames.BearPassengerTaxi);
-        BuildScene(taxi, PassengerPrefab<BearPassengerTaxi>(PrefabNames.BearPassengerTaxi, (go, p) => { p.TfmTimer = Child(go, "Timer").transform; p.mobileDestroy = true; p.mobilePassengerMesh = Child(go, "Mesh").transform; }));
+        BuildScene(more.Concat(new[] { taxi, PassengerPrefab<BearPassengerTaxi>(PrefabNames.BearPassengerTaxi, (go, p) => { p.TfmTimer = Child(go, "Timer").transform; p.mobileDestroy = true; p.mobilePassengerMesh = Child(go, "Mesh").transform; }) }).ToArray());
         EventManager.Instance.EventOnPickup += (l, f, t) => events.Add("pickup");
         EventManager.Instance.EventOnDropoff += (l, f, t) => events.Add("dropoff");
         EventManager.Instance.EventOnAbort += (l, f, t) => events.Add("abort");
@@ -53,6 +53,33 @@ public class DeliveryTests : DeliveryScene
         StepUntil(() => passenger == null && status.money > 0);
         Assert.True(status.RoundEnds > ends);
         Assert.Empty(TypedObjectTracking<NotificationArrow>.Instances);
+        AssertNoExceptions();
+    }
+
+    [Fact] // Job 9: with the drop chance sure to pass, a delivery's rewards end with a golden bear fragment.
+    public void DeliveryDropsAGoldenBearFragmentWhenTheDropChancePasses()
+    {
+        var golden = new[] { typeof(PickupGoldenBear), typeof(PickupGoldenBearFragment) }.Select(t => EngineHost.BuildPrefab(() =>
+        {
+            var go = new GameObject(t.Name, typeof(SphereCollider), t);
+            t.GetField("HoneyTrail")?.SetValue(go.GetComponent(t), Child(go, "Trail", typeof(TrailRenderer)).GetComponent<TrailRenderer>());
+            return go;
+        })).ToArray();
+        var orders = TaxiScene(golden);
+        var settings = GameSettings.Instance;
+        settings.GameOptionGoldenBears = settings.GameOptionGoldenBearsImmediateStart = true;
+        settings.GameOptionGoldenBearsRandomFragmentSpawns = false;
+        settings.GoldenBearFragmentSpawnOnDropoffChancePerPickup = settings.GoldenBearFragmentSpawnOnDropoffChanceCap = 1f;
+        Zone(new Vector3(40, 0, 0), orders);
+        Zone(new Vector3(-40, 0, 0), orders);
+        StartGame();
+        StepUntil(() => Zones.Any(z => z.Status == DropoffStatus.PickupReady));
+        var to = Zones.Single(z => z.Status != DropoffStatus.PickupReady);
+        PickUp(Zones.Single(z => z.Status == DropoffStatus.PickupReady));
+        Assert.Empty(TypedObjectTracking<PickupGoldenBearFragment>.Instances);
+        WaitDropoffReady(to);
+        MoveLander(to.DropoffRing.transform.position);
+        StepUntil(() => TypedObjectTracking<PickupGoldenBearFragment>.Instances.Count == 1);
         AssertNoExceptions();
     }
 
