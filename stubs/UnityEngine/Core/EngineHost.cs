@@ -31,6 +31,7 @@ namespace UnityEngine
         public static void Boot(Assembly game)
         {
             GameAssembly = game;
+            copiedFields.Clear();
             // Unity gives no order among these methods; this host takes the assembly's types last to first.
             var methods = game.GetTypes().Reverse().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>())).Where(x => x.a != null).ToList();
@@ -59,7 +60,7 @@ namespace UnityEngine
 
         public static void Reset(Assembly game = null)
         {
-            if (game != null) GameAssembly = game;
+            if (game != null) { GameAssembly = game; copiedFields.Clear(); }
             foreach (var g in SceneRoots()) Call(() => DestroyNow(g));
             foreach (var g in gameObjects.ToArray()) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             gameObjects.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear(); resources.Clear();
@@ -466,7 +467,16 @@ namespace UnityEngine
 
         static bool IsGameType(Type t) => t.Assembly == GameAssembly;
 
-        static IEnumerable<FieldInfo> CopiedFields(Type type)
+        // The fields Instantiate copies, worked out once per type (they depend on GameAssembly).
+        static readonly Dictionary<Type, FieldInfo[]> copiedFields = new Dictionary<Type, FieldInfo[]>();
+
+        static FieldInfo[] CopiedFields(Type type)
+        {
+            if (!copiedFields.TryGetValue(type, out var fields)) copiedFields[type] = fields = SerializedFields(type).ToArray();
+            return fields;
+        }
+
+        static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (var t = type; t != null && !baseTypes.Contains(t); t = t.BaseType)
                 foreach (var f in t.GetFields(AnyInstance))
