@@ -74,17 +74,7 @@ namespace StringLeakTest
             {
                 builder.Append('0');
             }
-
-            // Writes the digits most significant first.
-            long divisor = 1;
-            for (int d = 1; d < digits; d++)
-            {
-                divisor *= 10;
-            }
-            for (; divisor > 0; divisor /= 10)
-            {
-                builder.Append((char)('0' + (number / divisor) % 10));
-            }
+            builder.Append(number);
         }
     }
 }
