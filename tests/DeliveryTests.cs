@@ -19,15 +19,25 @@ public class DeliveryTests : DeliveryScene
         return new[] { taxi };
     }
 
-    [Fact]
-    public void OrderIsPickedUpCarriedAndDeliveredThroughTheRing()
+    // Two zones offering the orders, then a game.
+    void StartWithTwoZones(GameObject[] orders)
     {
-        var orders = TaxiScene();
         Zone(new Vector3(40, 0, 0), orders);
         Zone(new Vector3(-40, 0, 0), orders);
         StartGame();
+    }
+
+    DropoffZone FirstOrderZone()
+    {
         StepUntil(() => Zones.Any(z => z.Status == DropoffStatus.PickupReady));
-        var from = Zones.Single(z => z.Status == DropoffStatus.PickupReady);
+        return Zones.Single(z => z.Status == DropoffStatus.PickupReady);
+    }
+
+    [Fact]
+    public void OrderIsPickedUpCarriedAndDeliveredThroughTheRing()
+    {
+        StartWithTwoZones(TaxiScene());
+        var from = FirstOrderZone();
         var to = Zones.Single(z => z != from);
         var status = GameStatusManager.Instance;
         float ends = status.RoundEnds;
@@ -70,12 +80,10 @@ public class DeliveryTests : DeliveryScene
         settings.GameOptionGoldenBears = settings.GameOptionGoldenBearsImmediateStart = true;
         settings.GameOptionGoldenBearsRandomFragmentSpawns = false;
         settings.GoldenBearFragmentSpawnOnDropoffChancePerPickup = settings.GoldenBearFragmentSpawnOnDropoffChanceCap = 1f;
-        Zone(new Vector3(40, 0, 0), orders);
-        Zone(new Vector3(-40, 0, 0), orders);
-        StartGame();
-        StepUntil(() => Zones.Any(z => z.Status == DropoffStatus.PickupReady));
-        var to = Zones.Single(z => z.Status != DropoffStatus.PickupReady);
-        PickUp(Zones.Single(z => z.Status == DropoffStatus.PickupReady));
+        StartWithTwoZones(orders);
+        var from = FirstOrderZone();
+        var to = Zones.Single(z => z != from);
+        PickUp(from);
         Assert.Empty(TypedObjectTracking<PickupGoldenBearFragment>.Instances);
         WaitDropoffReady(to);
         MoveLander(to.DropoffRing.transform.position);
@@ -113,12 +121,8 @@ public class DeliveryTests : DeliveryScene
     [Fact]
     public void AbortFailsThePassengerHidesTheRingAndOrdersComeAgain()
     {
-        var orders = TaxiScene();
-        Zone(new Vector3(40, 0, 0), orders);
-        var to = Zone(new Vector3(-40, 0, 0), orders);
-        StartGame();
-        StepUntil(() => Zones.Any(z => z.Status == DropoffStatus.PickupReady));
-        to = PickUp(Zones.Single(z => z.Status == DropoffStatus.PickupReady)).Dropoff;
+        StartWithTwoZones(TaxiScene());
+        var to = PickUp(FirstOrderZone()).Dropoff;
         var passenger = Lander.CurrentPassenger;
         WaitDropoffReady(to);
 
@@ -136,9 +140,7 @@ public class DeliveryTests : DeliveryScene
     public void DebugOrderReadiesItsOwnZone()
     {
         var orders = TaxiScene();
-        Zone(new Vector3(40, 0, 0), orders);
-        Zone(new Vector3(-40, 0, 0), orders);
-        StartGame();
+        StartWithTwoZones(orders);
         EngineHost.Step(3);
         Manager.pfbDebugTaxi = orders[0];
         Manager.DebugMakeOrderTaxi();
