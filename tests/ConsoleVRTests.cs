@@ -10,7 +10,8 @@ public class ConsoleVRTests : WorldTest
     public void GripAndTrackpadOpenMenuAndTriggerRunsCommand()
     {
         Boot();
-        StepUntil(() => ConsoleCommands.Commands.Count > 0);
+        // An earlier test's collecting thread may fill the command list at once: wait for the start-up states too.
+        StepUntil(() => ConsoleCommands.Commands.Count > 0 && GameStateManager.Instance.gameState == GameState.FirstTimeStartup);
         new GameObject("Camera", typeof(Camera)).tag = "MainCamera";
         var controller = new GameObject("Controller");
         var helper = new GameObject("Helper");
