@@ -532,6 +532,11 @@ public class Lander : MonoBehaviour
 
 	public void Update()
 	{
+		// The lander is paused while a pause menu stops the game.
+		if (IsPaused != (SingletonMonoBehaviourOnDemand<PauseTimeScaleManager>.Instance.MenuTargetTimeScale == 0f))
+		{
+			SetPaused(!IsPaused);
+		}
 		UpdateCommon();
 		if (landerState == LanderState.Landed)
 		{
@@ -592,6 +597,23 @@ public class Lander : MonoBehaviour
 		if (floor != null && base.transform.position.y < floor.transform.position.y && SingletonMonoBehaviourOnDemand<GameStateManager>.Instance.gameState != GameState.BulletHell)
 		{
 			Respawn();
+		}
+	}
+
+	private void SetPaused(bool paused)
+	{
+		IsPaused = paused;
+		if (PauseMessage != null)
+		{
+			PauseMessage.SetActive(paused);
+		}
+		if (paused)
+		{
+			PauseFollowRoutine = StartCoroutine(DoPauseFollowCamera());
+		}
+		else
+		{
+			this.StopAndNullify(ref PauseFollowRoutine);
 		}
 	}
 

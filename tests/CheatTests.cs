@@ -8,12 +8,15 @@ using static GameCheatInput;
 public class CheatTests : LanderWorld
 {
     CheatcodeManager cheats;
+    PauseMenu menu;
     static Rewired.Player Pad => Rewired.ReInput.players.GetPlayer("Lander1");
     static GameSettings Settings => GameSettings.Instance;
 
     void BuildCheatScene(GameObject friendBot = null)
     {
         BuildScene();
+        menu = BuildPauseMenu();
+        lander.PauseMessage = new GameObject("PauseMessage");
         Object.Instantiate(Build(() =>
         {
             var go = new GameObject("PfbPlayerControllerLanderGamepad", typeof(PlayerControllerInputGamepad), typeof(PlayerControllerLander));
@@ -36,12 +39,15 @@ public class CheatTests : LanderWorld
         Pause(true);
     }
 
-    // The pause menu stops time; the lander is marked paused, which is when cheats are read.
+    // Escape opens the game's pause menu, which pauses the lander (cheats are read only then) and shows
+    // its pause message over it; closing the menu unpauses the lander and hides the message.
     void Pause(bool paused)
     {
-        PauseTimeScaleManager.Instance.MenuTargetTimeScale = paused ? 0f : 1f;
-        lander.IsPaused = paused;
-        EngineHost.Step();
+        if (paused) Input.StandInPress(KeyCode.Escape);
+        else menu.Close();
+        EngineHost.Step(2);
+        Assert.Equal((paused, paused), (lander.IsPaused, lander.PauseMessage.activeSelf));
+        if (paused) Assert.Equal(lander.transform.position + Vector3.up * 4.5f, lander.PauseMessage.transform.position);
     }
 
     static void Enter(params GameCheatInput[] code)

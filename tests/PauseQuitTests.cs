@@ -10,15 +10,7 @@ public class PauseQuitTests : RoundScene
 
     public PauseQuitTests()
     {
-        var go = Inactive("PauseMenu");
-        Part(go, "BeamNode");
-        foreach (var (name, y) in new[] { ("Resume", 3), ("Return", 1), ("Tutorial", -1), ("Quit", -3) })
-        {
-            Part(go, "ScaleNode/" + name + "/Hover");
-            go.transform.Find("ScaleNode/" + name).gameObject.AddComponent<BoxCollider>().transform.localPosition = new Vector3(0, y, 0);
-        }
-        menu = go.AddComponent<PauseMenu>();
-        go.SetActive(true);
+        menu = BuildPauseMenu();
         var pad = new GameObject("Controller");
         tip = Part(pad, "Helper/HoldPoint").transform;
         pad.AddComponent<PlayerControllerInputGamepad>();

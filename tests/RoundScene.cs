@@ -38,29 +38,6 @@ public abstract class RoundScene : WorldTest
         Pad.SetAxis("Thruster", 0);
     }
 
-    protected static GameObject Inactive(string name)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    // Makes the children named by a path like "A/B" under parent; the last gets the components.
-    protected static GameObject Part(GameObject parent, string path, params Type[] components)
-    {
-        var t = parent.transform;
-        var names = path.Split('/');
-        foreach (var name in names.Take(names.Length - 1))
-        {
-            var next = t.Find(name);
-            if (next == null) (next = new GameObject(name).transform).SetParent(t, false);
-            t = next;
-        }
-        var go = new GameObject(names.Last(), components);
-        go.transform.SetParent(t, false);
-        return go;
-    }
-
     protected static T Part<T>(GameObject parent, string path) where T : Component => Part(parent, path, typeof(T)).GetComponent<T>();
 
     protected static T Painted<T>(T renderer) where T : Renderer

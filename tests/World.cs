@@ -46,6 +46,45 @@ public abstract class WorldTest
         EngineHost.RegisterResource("Prefabs/Support/PrefabManager", manager.gameObject);
     }
 
+    protected static GameObject Inactive(string name)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    // Makes the children named by a path like "A/B" under parent; the last gets the components.
+    protected static GameObject Part(GameObject parent, string path, params Type[] components)
+    {
+        var t = parent.transform;
+        var names = path.Split('/');
+        foreach (var name in names.Take(names.Length - 1))
+        {
+            var next = t.Find(name);
+            if (next == null) (next = new GameObject(name).transform).SetParent(t, false);
+            t = next;
+        }
+        var go = new GameObject(names.Last(), components);
+        go.transform.SetParent(t, false);
+        return go;
+    }
+
+
+    // The scene's pause menu: PauseMenu's Awake needs its nodes and the four buttons, each with a collider and a Hover child.
+    protected static PauseMenu BuildPauseMenu()
+    {
+        var go = Inactive("PauseMenu");
+        Part(go, "BeamNode");
+        foreach (var (name, y) in new[] { ("Resume", 3), ("Return", 1), ("Tutorial", -1), ("Quit", -3) })
+        {
+            Part(go, "ScaleNode/" + name + "/Hover");
+            go.transform.Find("ScaleNode/" + name).gameObject.AddComponent<BoxCollider>().transform.localPosition = new Vector3(0, y, 0);
+        }
+        var menu = go.AddComponent<PauseMenu>();
+        go.SetActive(true);
+        return menu;
+    }
+
     // Steps frames until the condition holds, letting real time pass for the game's own threads.
     protected static void StepUntil(Func<bool> condition, double seconds = 10)
     {
