@@ -74,7 +74,12 @@ public class GameSettingsSerializeHelper : SingletonMonoBehaviourOnDemand<GameSe
         Debug.LogFormat("Loaded settings: '{0}.{1}'", filenameNoExt, ext);
         JsonUtility.FromJsonOverwrite(json, output);
 
-        int hashcode = json.GetHashCode();
+        // The same text gives the same hash in every start (string.GetHashCode differs per process).
+        int hashcode = 0;
+        foreach (char c in json)
+        {
+            hashcode = hashcode * 31 + c;
+        }
         return hashcode;
     }
 }

@@ -29,7 +29,7 @@ public class SettingsTests : WorldTest
         int hash = GameSettingsSerializeHelper.Instance.ReadSingle<GameSettings>("Short", GameSettings.Instance);
         expected["RoundTimeSeconds"] = 42;
         Assert.True(JToken.DeepEquals(expected, Live()));
-        Assert.Equal(File.ReadAllText(Path.Combine(dir, "GameSettings", "Short.json")).GetHashCode(), hash);
+        Assert.Equal(-2096137566, hash); // the same in every start, so leaderboard names stay the same
         Assert.Equal(-1, GameSettingsSerializeHelper.Instance.ReadSingle<GameSettings>("Missing", GameSettings.Instance));
 
         GameSettings.SettingsReload();
