@@ -63,12 +63,6 @@ public class Bear : MonoBehaviour
             RandomizeOutfit();
         }
         StartCoroutine(DoCheckDeathFall());
-        if (animator != null)
-        {
-            // The Animator is disabled right after it is cached, so until something enables it
-            // again, the animation triggers set by this class have no visible effect.
-            animator.enabled = false;
-        }
     }
 
     protected virtual void OnDisable()

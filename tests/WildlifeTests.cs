@@ -96,7 +96,7 @@ public class WildlifeTests : WorldSceneTest
         StepUntil(() =>
         {
             walked = Mathf.Max(walked, bears.Zip(start, (b, p) => (b.transform.position - p).FlattenXZ().magnitude).Max());
-            return walked > 0.5f && bears.Any(b => acts.Any(b.GetComponentInChildren<Animator>().GetBool)) && bears.Any(b => b.GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying));
+            return walked > 0.5f && bears.Any(b => b.GetComponentInChildren<Animator>() is var a && a.enabled && acts.Any(a.GetBool)) && bears.Any(b => b.GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying));
         }, 30);
     }
 }
