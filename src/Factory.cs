@@ -130,6 +130,6 @@ public class Factory : MonoBehaviour
 		if (supplyCountText == null)
 			return;
 		
-		supplyCountText.text = string.Empty;
+		supplyCountText.text = IsInfiniteSupply() ? string.Empty : supply.ToString();
 	}
 }

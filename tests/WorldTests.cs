@@ -155,7 +155,7 @@ public class WorldTests : WorldSceneTest
         var crew = EngineHost.BuildPrefab(() => Go("Crew", null, Vector3.zero, typeof(Rigidbody), typeof(SphereCollider), typeof(TMPro.TextMeshPro)));
         crew.GetComponent<Rigidbody>().useGravity = false;
         Add<RocketPieceCrew>(crew, c => c.occupyText = crew.GetComponent<TMPro.TextMeshPro>());
-        var factory = Add<FactoryCrew>(Go("Factory", null, Vector3.zero), f => { f.pfbPieces = new[] { crew }; f.tfmSpawn = f.transform; f.tfmShipmentDelivery = Go("Delivery", f.transform, new Vector3(0, 5, 0)).transform; f.supplyMax = f.supply = 2; });
+        var factory = Add<FactoryCrew>(Go("Factory", null, Vector3.zero, typeof(TMPro.TextMeshPro)), f => { f.supplyCountText = f.GetComponent<TMPro.TextMeshPro>(); f.pfbPieces = new[] { crew }; f.tfmSpawn = f.transform; f.tfmShipmentDelivery = Go("Delivery", f.transform, new Vector3(0, 5, 0)).transform; f.supplyMax = f.supply = 2; });
         var shuttle = Add<FactoryShipment>(Go("Shuttle", null, new Vector3(30, 5, 0)), s => s.factoryObj = factory.gameObject);
         RocketPieceCrew[] Pieces() => Object.FindObjectsOfType<RocketPieceCrew>();
 
@@ -163,7 +163,7 @@ public class WorldTests : WorldSceneTest
         Assert.Equal("3/3", Assert.Single(Pieces()).occupyText.text);
         Pieces()[0].transform.position = Vector3.up * 20;
         Seconds(1.1f);
-        Assert.Equal((2, 0), (Pieces().Length, factory.supply));
+        Assert.Equal((2, 0, "0"), (Pieces().Length, factory.supply, factory.supplyCountText.text));
         Pieces().First(p => p.transform.position.y < 1).transform.position = Vector3.left * 20;
         Seconds(1.1f);
         Assert.Equal(2, Pieces().Length);
@@ -171,7 +171,7 @@ public class WorldTests : WorldSceneTest
         StepUntil(() => factory.supply == 2, 60);
         Near(factory.tfmShipmentDelivery.position, shuttle.transform.position);
         Seconds(1.1f);
-        Assert.Equal((3, 1), (Pieces().Length, factory.supply));
+        Assert.Equal((3, 1, "1"), (Pieces().Length, factory.supply, factory.supplyCountText.text));
     }
 
     [Fact]
