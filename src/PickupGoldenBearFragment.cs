@@ -26,10 +26,9 @@ public class PickupGoldenBearFragment : Pickup
     IEnumerator DoDestruct()
     {
         yield return new WaitForSeconds(SingletonMonoBehaviourOnDemand<GameSettings>.Instance.GoldenBearFragmentLifetime);
-        // When its lifetime ends, the fragment becomes uncollectable and shrinks away, but the
-        // object itself is not destroyed here.
         selfCollider.enabled = false;
-        transform.DOScale(Vector3.zero, 0.4f).SetEase(Ease.InElastic);
+        yield return transform.DOScale(Vector3.zero, 0.4f).SetEase(Ease.InElastic).WaitForCompletion();
+        Destroy(gameObject);
     }
 
     public override void OnCollectEnd(PickupCollectionVolume volume)

@@ -62,6 +62,17 @@ public class GoldenTests : LanderWorld
         Assert.False(Manager.GoldenDropChanceCheck());
     }
 
+    [Fact] // A fragment that expires shrinks away and is gone, so it no longer counts against the bear.
+    public void ExpiredFragmentsMakeRoomForNewOnes()
+    {
+        BuildBearScene();
+        GameSettings.Instance.GoldenBearFragmentLifetime = 1;
+        StartRound();
+        for (int i = 0; i < GameSettings.Instance.GoldenBearFragments; i++) Fragment(10 + 5 * i);
+        EngineHost.Step(75);
+        Assert.NotNull(Manager.TrySpawnGoldenBearFragmentReward());
+    }
+
     [Fact] // The drop chance grows by its step each check, so with a step of 0.34 no more than two checks in a row miss.
     public void GoldenDropChanceGrowsUntilAHitStartsItAgain()
     {
