@@ -81,6 +81,8 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 	private bool			forceSkipTutorialStep = false;
 
 	private Coroutine		tutorialCoroutine = null;
+	private bool			offerTutorial;
+	private string			buttonTerm;
 	private Coroutine		CaptureRoutine = null;
 	private Coroutine		TutorialRoutine = null;
 
@@ -121,6 +123,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			sprite = controllerMobile;
 		}
 		localize.SetTerm(term, "NormalFont");
+		buttonTerm = term;
 		controllerSprite.sprite = sprite;
 
 		// Reading .material gives this renderer its own material instance, which DoFlash then
@@ -136,7 +139,8 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 		
 		// The flag is stored before the tutorial starts, so the lesson is offered automatically
 		// only once unless ForceTutorialAlways is set.
-		if (GameSettings.Instance.ForceTutorialAlways || !PlayerPrefs.HasKey("TutorialPlayed")) {
+		offerTutorial = GameSettings.Instance.ForceTutorialAlways || !PlayerPrefs.HasKey("TutorialPlayed");
+		if (offerTutorial) {
 			PlayerPrefs.SetInt("TutorialPlayed", 1);
 
 			// Any pending delayed start is stopped first, so at most one delayed start is ever
@@ -174,7 +178,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 
 	public void OnGameStateChanged(GameState oldState, GameState newState)
 	{
-		if (newState == GameState.FirstTimeStartup) {
+		if (newState == GameState.FirstTimeStartup && offerTutorial) {
 			if (tutorialCoroutine != null) {
 				StopCoroutine(tutorialCoroutine);
 			}
@@ -224,9 +228,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			tutorialNode.gameObject.SetActive(true);
 			tutorialNode.transform.DOScale(1, 0.25f).SetDelay(0.25f);
 
-			// Every instruction text uses the touchpad term, whatever device was detected in
-			// OnEnable.
-			string input = "TAXI/BUTTON_TOUCHPAD";
+			string input = buttonTerm;
 			textLeft.text = string.Format(LOC.Get("TAXI/TUTORIAL_INSTRUCT_LEFT"), LOC.Get(input));
 			textRight.text = string.Format(LOC.Get("TAXI/TUTORIAL_INSTRUCT_RIGHT"), LOC.Get(input));
 			textForward.text = string.Format(LOC.Get("TAXI/TUTORIAL_INSTRUCT_FORWARD"), LOC.Get(input));

@@ -85,6 +85,30 @@ public class TutorialTests : RigWorld
         Assert.Equal(GameState.FirstTimeStartup, GameStateManager.Instance.gameState);
     }
 
+    [Theory] // The lesson is offered once: with TutorialPlayed saved a start stays out of it, unless ForceTutorialAlways is set.
+    [InlineData(false, GameState.FirstTimeStartup)]
+    [InlineData(true, GameState.Tutorial)]
+    public void ALaterStartSkipsTheTutorialUnlessForced(bool force, GameState after)
+    {
+        PlayerPrefs.SetInt("TutorialPlayed", 1);
+        GameSettings.Instance.ForceTutorialAlways = force;
+        Scene("oculus");
+        Tutorial();
+        EngineHost.Step(30);
+        Assert.Equal(after, GameStateManager.Instance.gameState);
+    }
+
+    [Theory] // The instructions name the detected device's thrust button.
+    [InlineData("vive", "Hold the trigger to thrust upward")]
+    [InlineData("daydream", "Hold the touchpad to thrust upward")]
+    public void InstructionsNameTheDevicesButton(string device, string thrust)
+    {
+        Scene(device);
+        var tutorial = Tutorial();
+        StepUntil(() => GameStateManager.Instance.gameState == GameState.Tutorial);
+        Assert.Equal(thrust, tutorial.textThruster.text);
+    }
+
     [Fact]
     public void FirstStartTooltipShowsUntilTheLanderFlies()
     {
