@@ -186,7 +186,10 @@ public class AmbientSounds : MonoBehaviour
                 yield return new WaitForSeconds(1.0f);
 
                 AudioSource bgm = AudioManager.PlayEvent("music_leaderboard");
-                bgm.priority = 32;
+                if (bgm != null)
+                {
+                    bgm.priority = 32;
+                }
 
                 while (newGameState == currState)
                 {

@@ -46,7 +46,7 @@ public class AnalyticsTests : WorldTest
             server.Prefixes.Add($"http://127.0.0.1:{port}/");
             server.Start();
             var request = server.GetContextAsync();
-            StartGame(true);
+            var analytics = StartGame(true);
             var holder = new GameObject("Lander");
             holder.SetActive(false);
             var lander = holder.AddComponent<Lander>();
@@ -69,7 +69,7 @@ public class AnalyticsTests : WorldTest
             var answer = Encoding.UTF8.GetBytes("OK");
             context.Response.OutputStream.Write(answer, 0, answer.Length);
             context.Response.Close();
-            StepUntil(() => log.Contains("Response from server: OK"));
+            StepUntil(() => !analytics.BusySending);
 
             Assert.Equal("/submitanalytics", context.Request.Url.AbsolutePath);
             Assert.Equal(100, session.CurrentScore);
@@ -95,13 +95,14 @@ public class AnalyticsTests : WorldTest
     }
 
     [Fact]
-    public void ServerDownLogsErrorAndGameGoesOn()
+    public void ServerDownLeavesTheSessionsExceptionsAloneAndGameGoesOn()
     {
         var analytics = StartGame(true);
         GameStateManager.Instance.ChangeGameState(GameState.Finish);
         Assert.True(analytics.BusySending);
         StepUntil(() => !analytics.BusySending);
-        Assert.Contains("The analytics server might be down. Not a big deal!", log);
+        // The upload thread's error messages are not the main thread's: the session does not record them.
+        Assert.Empty(AnalyticsManager.CurrentSession.Exceptions);
         GameStateManager.Instance.ChangeGameState(GameState.Title);
         Assert.Equal(GameState.Title, AnalyticsManager.CurrentSession.SessionState);
     }

@@ -58,14 +58,21 @@ public class AudioEffectsTests : WorldTest
         Assert.Equal(2, AudioManager.Instance.transform.childCount);
     }
 
+    // The ambient sounds of a scene with the given audio events, once the game has reached FirstTimeStartup.
+    static GameStateManager StartMusic(params AudioEvent[] events)
+    {
+        AudioScene.Register(events);
+        new GameObject("Ambient", typeof(AmbientSounds));
+        var states = GameStateManager.Instance;
+        StepUntil(() => states.gameState == GameState.FirstTimeStartup);
+        return states;
+    }
+
     [Fact]
     public void AmbientSoundsPlayTheMusicOfEachState()
     {
         var loops = new[] { "amb_wind", "music_lobby", "music_uke", "music_main_loop", "starbear_revenge", "music_leaderboard" }.Select(n => AudioScene.Event(n, 1f, true));
-        AudioScene.Register(loops.Append(AudioScene.Event("music_main_intro", 0.5f)).Append(AudioScene.Event("boss_music_loop", 0.5f)).ToArray());
-        new GameObject("Ambient", typeof(AmbientSounds));
-        var states = GameStateManager.Instance;
-        StepUntil(() => states.gameState == GameState.FirstTimeStartup);
+        var states = StartMusic(loops.Append(AudioScene.Event("music_main_intro", 0.5f)).Append(AudioScene.Event("boss_music_loop", 0.5f)).ToArray());
         states.ChangeGameState(GameState.Title);
         EngineHost.Step(2);
         Assert.Equal(new[] { "amb_wind", "music_lobby" }, Playing());
@@ -91,6 +98,32 @@ public class AudioEffectsTests : WorldTest
         Assert.Equal(new[] { "amb_wind" }, Playing());
         EngineHost.Step(10);
         Assert.Equal(new[] { "amb_wind", "music_leaderboard" }, Playing());
+    }
+
+    [Fact]
+    public void MusicGoesOnAfterAFinishWithoutLeaderboardMusic()
+    {
+        var states = StartMusic(AudioScene.Event("amb_wind", 1f, true), AudioScene.Event("music_lobby", 1f, true));
+        states.ChangeGameState(GameState.Finish);
+        EngineHost.Step(60);
+        states.ChangeGameState(GameState.Title);
+        EngineHost.Step(2);
+        Assert.Equal(new[] { "amb_wind", "music_lobby" }, Playing());
+    }
+
+    [Fact]
+    public void FrenzyPausesTheGameMusicAndResumesItWhereItWas()
+    {
+        var states = StartMusic(AudioScene.Event("amb_wind", 5f, true), AudioScene.Event("music_uke", 5f, true), AudioScene.Event("music_main_intro", 0.2f), AudioScene.Event("music_main_loop", 5f, true));
+        states.ChangeGameState(GameState.Game);
+        EngineHost.Step(40);
+        var music = Object.FindObjectsOfType<AudioSource>().Single(s => s.isPlaying && s.name != "amb_wind");
+        float before = music.time;
+        EventManager.Instance.EventLanderFrenzyStart(null);
+        EngineHost.Step();
+        EventManager.Instance.EventLanderFrenzyEnd(null);
+        EngineHost.Step();
+        Assert.True(music.isPlaying && music.time > before, $"{before} s, then {music.time} s");
     }
 
     [Fact]

@@ -101,7 +101,8 @@ namespace UnityEngine
             Advance();
             if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
             var s = S;
-            s.paused = false; s.position = 0f;
+            if (s.paused) s.paused = false;   // a paused source resumes where it was
+            else s.position = 0f;
             s.playing = clip != null;
         }
         public void Stop() { Advance(); var s = S; s.playing = s.paused = false; s.position = 0f; }

@@ -18,6 +18,9 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
         public static bool HasQuit { get; private set; }
         internal static bool BuildingPrefab;
+        // The host part's thread, which boots or resets the world and runs its frames.
+        static System.Threading.Thread frameThread;
+        internal static bool OnFrameThread => System.Threading.Thread.CurrentThread == frameThread;
 
         static readonly List<GameObject> gameObjects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -31,6 +34,7 @@ namespace UnityEngine
         public static void Boot(Assembly game)
         {
             GameAssembly = game;
+            frameThread = System.Threading.Thread.CurrentThread;
             copiedFields.Clear();
             // Unity gives no order among these methods; this host takes the assembly's types last to first.
             var methods = game.GetTypes().Reverse().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -61,6 +65,7 @@ namespace UnityEngine
         public static void Reset(Assembly game = null)
         {
             if (game != null) { GameAssembly = game; copiedFields.Clear(); }
+            frameThread = System.Threading.Thread.CurrentThread;
             foreach (var g in SceneRoots()) Call(() => DestroyNow(g));
             foreach (var g in gameObjects.ToArray()) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             gameObjects.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear(); resources.Clear();

@@ -139,7 +139,8 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        internal static void RaiseLog(string c, string s, LogType t) => logMessageReceived?.Invoke(c, s, t);
+        // Raised only for messages logged on the thread that runs the frames, as the engine does.
+        internal static void RaiseLog(string c, string s, LogType t) { if (EngineHost.OnFrameThread) logMessageReceived?.Invoke(c, s, t); }
 
         public static string dataPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "Data");
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "standin-persistent");
