@@ -52,7 +52,7 @@ public class BlimpTimer : MonoBehaviour
             this.StopAndNullify(ref threadMoneyCounter);
             this.StopAndNullify(ref threadBobbing);
 
-            if (newState == GameState.Game || newState == GameState.GameHard)
+            if (newState == GameState.Game || newState == GameState.GameHard || newState == GameState.BulletHell)
             {
                 if (Timer != null)
                 {
@@ -74,11 +74,13 @@ public class BlimpTimer : MonoBehaviour
                     AudioManager.PlayEvent("blimp_spawn", transform.position);
                 });
 
-                threadGameTimer = StartCoroutine(HandleGameTimer(timeFormat, minIndex, secIndex, msIndex));
+                // BulletHell counts the time up, the other rounds count it down.
+                threadGameTimer = StartCoroutine(newState == GameState.BulletHell
+                    ? HandleGameTimerCountUp(timeFormat, minIndex, secIndex, msIndex)
+                    : HandleGameTimer(timeFormat, minIndex, secIndex, msIndex));
                 threadMoneyCounter = StartCoroutine(HandleMoneyCounter());
                 threadBobbing = StartCoroutine(DoMoveUpDown());
             }
-            // BulletHell counts as a round for despawning but not for spawning here.
             if (oldState == GameState.Game || oldState == GameState.BulletHell || oldState == GameState.GameHard)
             {
                 AudioManager.PlayEvent("blimp_despawn", transform.position);
@@ -94,9 +96,18 @@ public class BlimpTimer : MonoBehaviour
         };
     }
 
+    /// <summary>
+    /// Bobs the blimp half a unit up and down about startPos.
+    /// </summary>
     IEnumerator DoMoveUpDown()
     {
-        yield break;
+        var rb = GetComponent<Rigidbody>();
+
+        while (true)
+        {
+            rb.MovePosition(startPos + Vector3.up * Mathf.Sin(Time.time) * 0.5f);
+            yield return new WaitForFixedUpdate();
+        }
     }
 
     IEnumerator HandleMoneyCounter()

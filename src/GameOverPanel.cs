@@ -51,8 +51,23 @@ public class GameOverPanel : MonoBehaviour
 
     private Coroutine RadialCheckRoutine;
 
+    // Read once, so every new high score shows the text at its full size.
+    private Vector3 highScoreTextScale;
+
+    private void Awake()
+    {
+        if (HighScoreText != null)
+        {
+            highScoreTextScale = HighScoreText.localScale;
+        }
+    }
+
     private void OnEnable()
     {
+        if (HighScoreText != null)
+        {
+            HighScoreText.gameObject.SetActive(false);
+        }
         if (BulletHellUnlockedText != null)
         {
             BulletHellUnlockedText.gameObject.SetActive(false);
@@ -84,7 +99,23 @@ public class GameOverPanel : MonoBehaviour
 
     private void OnNewHighscore(int old, int newScore)
     {
-        
+        if (HighScoreText != null)
+        {
+            StartCoroutine(DoShowBanner(HighScoreText, highScoreTextScale));
+        }
+    }
+
+    /// <summary>
+    /// Pops the banner in to fullScale, holds it 5 seconds, then shrinks and hides it.
+    /// </summary>
+    private IEnumerator DoShowBanner(Transform banner, Vector3 fullScale)
+    {
+        banner.localScale = Vector3.zero;
+        banner.gameObject.SetActive(true);
+        yield return banner.DOScale(fullScale, 0.25f).SetEase(Ease.OutBack).WaitForCompletion();
+        yield return new WaitForSeconds(5f);
+        yield return banner.DOScale(0f, 0.25f).SetEase(Ease.InBack).WaitForCompletion();
+        banner.gameObject.SetActive(false);
     }
 
     public void OnGameStateChange(GameState oldState, GameState newState)
@@ -183,12 +214,7 @@ public class GameOverPanel : MonoBehaviour
                     // The current scale is read as the target size. If it is read while a previous
                     // tween has left it at zero, the banner tweens to zero.
                     Vector3 fullScale = BulletHellUnlockedText.localScale;
-                    BulletHellUnlockedText.localScale = Vector3.zero;
-                    BulletHellUnlockedText.gameObject.SetActive(true);
-                    yield return BulletHellUnlockedText.DOScale(fullScale, 0.25f).SetEase(Ease.OutBack).WaitForCompletion();
-                    yield return new WaitForSeconds(5f);
-                    yield return BulletHellUnlockedText.DOScale(0f, 0.25f).SetEase(Ease.InBack).WaitForCompletion();
-                    BulletHellUnlockedText.gameObject.SetActive(false);
+                    yield return DoShowBanner(BulletHellUnlockedText, fullScale);
                 }   
             }   
 
@@ -212,12 +238,7 @@ public class GameOverPanel : MonoBehaviour
                 if (HardModeUnlockedText != null)
                 {
                     Vector3 fullScale = HardModeUnlockedText.localScale;
-                    HardModeUnlockedText.localScale = Vector3.zero;
-                    HardModeUnlockedText.gameObject.SetActive(true);
-                    yield return HardModeUnlockedText.DOScale(fullScale, 0.25f).SetEase(Ease.OutBack).WaitForCompletion();
-                    yield return new WaitForSeconds(5f);
-                    yield return HardModeUnlockedText.DOScale(0f, 0.25f).SetEase(Ease.InBack).WaitForCompletion();
-                    HardModeUnlockedText.gameObject.SetActive(false);
+                    yield return DoShowBanner(HardModeUnlockedText, fullScale);
                 }   
             }   
 

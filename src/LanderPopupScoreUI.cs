@@ -42,14 +42,21 @@ public class LanderPopupScoreUI : MonoBehaviour
         };
     }
 
+    /// <summary>
+    /// Hides the time and score between rounds; the follow routine keeps running.
+    /// </summary>
     public void OnGameStateChanged(GameState oldState, GameState newState)
     {
         if (oldState == GameState.Game || oldState == GameState.GameHard)
         {
+            TextTime.enabled = false;
+            TextScore.enabled = false;
         }
 
         if (newState == GameState.Game || newState == GameState.GameHard)
         {
+            TextTime.enabled = true;
+            TextScore.enabled = true;
         }
     }
 

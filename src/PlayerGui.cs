@@ -130,7 +130,7 @@ public class PlayerGui : MonoBehaviour {
         StringBuilder builder = new StringBuilder();
         int lastMilliseconds = 0;
 
-        this.textMeshScore.text = string.Format("{0:0000}", 0);
+        this.textMeshScore.text = string.Format("{0:0000}", moneyCurr);
 
         while(true) {    
 

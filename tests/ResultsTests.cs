@@ -28,6 +28,7 @@ public class ResultsTests : RoundScene
         p.LabelHighestCoins = Part<TextMeshPro>(go, "ScaleNode/Highest");
         p.HardModeUnlockedText = Part(go, "ScaleNode/HardModeUnlocked").transform;
         p.BulletHellUnlockedText = Part(go, "ScaleNode/BulletHellUnlocked").transform;
+        p.HighScoreText = Part(go, "ScaleNode/HighScore").transform;
         p.HoverRings = Part<ParticleSystem>(go, "HoverRings");
         p.Confetti = Part(go, "Confetti");
         p.UseLocalHighscore = true;
@@ -54,6 +55,7 @@ public class ResultsTests : RoundScene
     static BlimpTimer Blimp()
     {
         var go = Inactive("Blimp");
+        go.AddComponent<Rigidbody>().isKinematic = true;
         var b = go.AddComponent<BlimpTimer>();
         b.Timer = Part<TextMeshPro>(go, "Timer");
         b.Score = Part<TextMeshPro>(go, "Score");
@@ -148,5 +150,65 @@ public class ResultsTests : RoundScene
         Assert.False(PlayerPrefs.HasKey("HardModeUnlocked"));
         Assert.False(newHighScore);
         Assert.Equal(1000, PlayerPrefs.GetInt("HighScore"));
+    }
+
+    [Fact]
+    public void ANewHighScoreShowsItsTextAtFullSizeEveryRound()
+    {
+        GameSettings.Instance.RoundTimeSeconds = 2;
+        MakeLander(Vector3.zero);
+        var text = Panel().HighScoreText;
+        Startup();
+        Assert.False(text.gameObject.activeSelf);
+        Pad.SetAxis("Thruster", 1);
+        foreach (var money in new[] { 100, 200 })
+        {
+            States.ChangeGameState(GameState.Game);
+            GameStatusManager.Instance.AddMoney(money);
+            StepUntil(() => text.gameObject.activeSelf && text.localScale == Vector3.one);
+            StepUntil(() => !text.gameObject.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void BlimpSpawnsForBulletHellCountingUpAndBobsAboutItsStart()
+    {
+        var blimp = Blimp();
+        Startup();
+        States.ChangeGameState(GameState.BulletHell);
+        float low = 0, high = 0;
+        StepUntil(() => { var y = blimp.transform.position.y; low = Mathf.Min(low, y); high = Mathf.Max(high, y); return Time.time > 4.5f; });
+        Assert.True(blimp.gameObject.activeSelf);
+        Assert.StartsWith("<size=80%>00:</size><size=100%>04</size>", blimp.Timer.text);
+        Assert.True(low < 0 && high > 0);
+    }
+
+    [Fact]
+    public void LanderPopupHidesItsTimeAndScoreBetweenRoundsAndKeepsFollowing()
+    {
+        MakeLander(Vector3.zero);
+        var popup = Popup();
+        Startup();
+        States.ChangeGameState(GameState.Game);
+        States.ChangeGameState(GameState.Finish);
+        EngineHost.Step(2);
+        Assert.False(popup.TextTime.enabled || popup.TextScore.enabled);
+        States.ChangeGameState(GameState.GameHard);
+        GameStatusManager.Instance.AddMoney(5);
+        EngineHost.Step(2);
+        Assert.True(popup.TextTime.enabled && popup.TextScore.enabled);
+        Assert.Equal("0005", popup.TextScore.text);
+    }
+
+    [Fact]
+    public void HudShowsTheInitialMoneyWhenARoundStarts()
+    {
+        GameSettings.Instance.GameMoneyInitial = 7;
+        MakeLander(Vector3.zero);
+        var gui = Gui();
+        Startup();
+        States.ChangeGameState(GameState.Game);
+        EngineHost.Step(2);
+        Assert.Equal("0007", gui.textMeshScore.text);
     }
 }
