@@ -184,7 +184,7 @@ public class ResultsTests : RoundScene
     }
 
     [Fact]
-    public void LanderPopupHidesItsTimeAndScoreBetweenRoundsAndKeepsFollowing()
+    public void LanderPopupHidesItsTimeAndScoreBetweenRounds()
     {
         MakeLander(Vector3.zero);
         var popup = Popup();
