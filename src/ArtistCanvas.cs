@@ -19,7 +19,8 @@ public class ArtistCanvas : MonoBehaviour
     private void OnEnable()
     {
         // Reset the canvas if we enable the object again.
-        Canvas = new RenderTexture(256, 256, 32);
+        if (Canvas == null)
+            Canvas = new RenderTexture(256, 256, 32);
         CanvasRenderer.material.SetTexture("_MainTex", Canvas);
         Graphics.Blit(DefaultTexture, Canvas);
         WrittenTo = false;
