@@ -1053,8 +1053,8 @@ public class BanditBulletHellBoss : MonoBehaviour
                 {
                     yield return null;
 
-                    // Continue here only skips the turn toward the lander, so a null drill still
-                    // reaches the trail access below.
+                    // Continue here only skips the turn toward the lander; a null drill is
+                    // skipped after the wait below.
                     if(newBody == null)
                     {
                         continue;
@@ -1063,6 +1063,11 @@ public class BanditBulletHellBoss : MonoBehaviour
                     var dirToLander = (lander.transform.position - newBody.transform.position).normalized;
                     var lookRotLander = Quaternion.LookRotation(dirToLander, Vector3.up);
                     newBody.transform.rotation = Quaternion.Slerp(newBody.transform.rotation, lookRotLander, Time.deltaTime * 10f);
+                }
+
+                if (newBody == null)
+                {
+                    continue;
                 }
 
                 var trail = newBody.GetComponentInChildren<TrailRenderer>();
