@@ -16,6 +16,7 @@ public class BanditMine : MonoBehaviour
     private Rigidbody body;
     private bool hitObject = false;
     private bool exploded = false;
+    private bool detonating = false;
 
     public GameObject mineLeft;
     public GameObject mineRight;
@@ -105,6 +106,8 @@ public class BanditMine : MonoBehaviour
 
     public void TriggerDetonation(bool instant = false)
     {
+        if (detonating && !instant) return;
+        detonating = true;
         foreach (var rotator in AutoMovementRotators) rotator.enabled = true;
         foreach (ParticleSystem sys in effectsNonArmedPfx)
         {

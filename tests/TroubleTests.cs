@@ -149,6 +149,23 @@ public class TroubleTests : BanditWorld
     }
 
     [Fact]
+    public void MineAlreadyCountingDownKeepsItsCountdownAndCountsOnceWhenASecondBlastReachesIt()
+    {
+        new GameObject("AnalyticsManager", typeof(AnalyticsManager));
+        Play(MinePrefab());
+        var mine = PrefabManager.Instantiate(PrefabNames.BanditMine, new Vector3(0f, 0f, 10f), Quaternion.identity).GetComponent<BanditMine>();
+        EngineHost.Step(10);
+        float start = Time.time;
+        mine.TriggerDetonation();
+        EngineHost.Step(30);
+        mine.TriggerDetonation();
+        EngineHost.RunUntil(() => mine == null);
+        Assert.InRange(Time.time - start, 1.2f, 1.35f);
+        Assert.Equal(1, AnalyticsManager.CurrentSession.TriggeredMine);
+        Assert.Empty(Exceptions);
+    }
+
+    [Fact]
     public void DrillAndLaserHitAFlyingLanderOnceAndLetAnInvincibleOnePass()
     {
         Play(DrillPrefab());
