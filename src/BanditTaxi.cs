@@ -45,6 +45,10 @@ public class BanditTaxi : CivilianVehicle
 
 			Bear bear = instances[UnityEngine.Random.Range(0, instances.Count)];
 			yield return DoFlyTo(bear.gameObject, Vector3.up * 1.5f, true, 5.0f, 5.0f, 30.0f, 20.0f);
+			if (!bear)
+			{
+				continue;
+			}
 			
 			// Snap to a better position.
 			bear.transform.DOMove(this.transform.position, 0.2f);
@@ -69,10 +73,13 @@ public class BanditTaxi : CivilianVehicle
 			StopCoroutine(carry);
 			
 			// Go away.
-			bear.GetComponent<Rigidbody>().isKinematic = false;
-			foreach(Collider bearCollider in bear.GetComponentsInChildren<Collider>())
+			if (bear)
 			{
-				bearCollider.enabled = true;
+				bear.GetComponent<Rigidbody>().isKinematic = false;
+				foreach(Collider bearCollider in bear.GetComponentsInChildren<Collider>())
+				{
+					bearCollider.enabled = true;
+				}
 			}
 			
 			yield return new WaitForSeconds(1.0f);
