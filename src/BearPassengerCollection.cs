@@ -322,7 +322,8 @@ public class BearPassengerCollection : BearPassenger
 		DestroyPickups();
 		if (onCollectCallback != null)
 		{
-			// Only the lander volume's subscription is removed here.
+			// Both volumes' subscriptions are removed here.
+			pickupCollectionVolume.onCollected -= onCollectCallback;
 			pickupCollectionVolumeLander.onCollected -= onCollectCallback;
 			onCollectCallback = null;
 		}
@@ -339,6 +340,7 @@ public class BearPassengerCollection : BearPassenger
 		base.OnLanderDropoff(zone);
 		if (onCollectCallback != null)
 		{
+			pickupCollectionVolume.onCollected -= onCollectCallback;
 			pickupCollectionVolumeLander.onCollected -= onCollectCallback;
 			onCollectCallback = null;
 		}
