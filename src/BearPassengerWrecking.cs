@@ -201,9 +201,13 @@ public class BearPassengerWrecking : BearPassenger
 	{
 		base.OnLanderDropoffFail();
         // Crates already destroyed are still in the list only if they were not removed on
-        // breaking; each one left shrinks and is then destroyed.
+        // breaking; each one still present shrinks and is then destroyed.
         foreach (GameObject crate in SpawnedCrates)
         {
+            if (crate == null)
+            {
+                continue;
+            }
             crate.transform.DOScale(0f, 0.2f).OnComplete(delegate
             {
                 Object.Destroy(crate.gameObject);

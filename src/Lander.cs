@@ -1095,6 +1095,7 @@ public class Lander : MonoBehaviour
 		{
 			BearPassengerWrecking component2 = CurrentPassenger.GetComponent<BearPassengerWrecking>();
 			List<GameObject> spawnedCrates = component2.SpawnedCrates;
+			spawnedCrates.RemoveAll(crate => crate == null);
 			if (spawnedCrates.Count > 0)
 			{
 				DestructableCrate component3 = spawnedCrates[0].GetComponent<DestructableCrate>();
