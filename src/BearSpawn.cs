@@ -32,8 +32,8 @@ public class BearSpawn : MonoBehaviour
             Collider[] colliders = new Collider[8];
             int mask = LayerMask.GetMask("Friendly");
             var res = Physics.OverlapSphereNonAlloc(pos, 0.5f, colliders, mask);
-            // Skips nodes already holding a Friendly collider; if every node stays blocked the
-            // loop never ends.
+            // Skips nodes already holding a Friendly collider; while every node is blocked it
+            // retries each frame.
             if (res <= 0)
             {
                 // Spawn it
@@ -45,6 +45,10 @@ public class BearSpawn : MonoBehaviour
                 ParticleManager.PlayEffect("BearSpawn", pfxOffset);
                 bearCount--;
                 yield return new WaitForSeconds(0.5f);
+            }
+            else
+            {
+                yield return null;
             }
         }
     }

@@ -99,4 +99,23 @@ public class WildlifeTests : WorldSceneTest
             return walked > 0.5f && bears.Any(b => b.GetComponentInChildren<Animator>() is var a && a.enabled && acts.Any(a.GetBool)) && bears.Any(b => b.GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying));
         }, 30);
     }
+
+    [Fact]
+    public void BearSpawnLetsFramesRunWhileEveryNodeIsBlockedAndSpawnsOnceOneFrees()
+    {
+        Support();
+        RegisterPrefabs(Prefab("Bear"));
+        var spawn = Go("BearSpawn", null, Vector3.zero);
+        var blockers = new[] { -2, 2 }.Select(x => Box("Blocker", null, Go("Node", spawn.transform, new Vector3(x, 0, 0)).transform.position, Vector3.one, "Friendly")).ToArray();
+        spawn.AddComponent<BearSpawn>();
+
+        // Stepped off the test thread so a frame that never ends shows as a timeout.
+        var frames = System.Threading.Tasks.Task.Run(() => Seconds(4));
+        bool ran = frames.Wait(System.TimeSpan.FromSeconds(5));
+        blockers[0].transform.position = Vector3.up * 50;
+        Assert.True(ran && frames.Wait(System.TimeSpan.FromSeconds(5)), "frames stalled while every node was blocked");
+        Assert.Equal(0, Named("Bear(Clone)"));
+        Seconds(1);
+        Assert.Equal(1, Named("Bear(Clone)"));
+    }
 }
