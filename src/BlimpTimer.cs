@@ -81,7 +81,7 @@ public class BlimpTimer : MonoBehaviour
                 threadMoneyCounter = StartCoroutine(HandleMoneyCounter());
                 threadBobbing = StartCoroutine(DoMoveUpDown());
             }
-            if (oldState == GameState.Game || oldState == GameState.BulletHell || oldState == GameState.GameHard)
+            else if (oldState == GameState.Game || oldState == GameState.BulletHell || oldState == GameState.GameHard)
             {
                 AudioManager.PlayEvent("blimp_despawn", transform.position);
 

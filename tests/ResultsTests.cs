@@ -130,6 +130,21 @@ public class ResultsTests : RoundScene
         Assert.Equal("01:14", popup.TextTime.text);
     }
 
+    [Fact]
+    public void BlimpStaysShownWhenOneRoundStateFollowsAnother()
+    {
+        GameSettings.Instance.RoundTimeSeconds = 75;
+        MakeLander(Vector3.zero);
+        var blimp = Blimp();
+        Startup();
+        States.ChangeGameState(GameState.GameHard);
+        EngineHost.Step(12);
+        States.ChangeGameState(GameState.Game);
+        EngineHost.Step(60);
+        Assert.True(blimp.gameObject.activeSelf);
+        Assert.Equal(Vector3.one, blimp.transform.localScale);
+    }
+
     [Theory]
     [InlineData(GameState.Game, 249, false)]
     [InlineData(GameState.GameHard, 400, true)]
