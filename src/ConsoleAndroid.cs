@@ -13,6 +13,8 @@ public class ConsoleAndroid : SingletonMonoBehaviourOnDemand<ConsoleVR>
 
     private bool moveToView;
 
+    private bool openCloseHeld;
+
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
     public static void AutoInputWatch()
     {
@@ -240,10 +242,12 @@ public class ConsoleAndroid : SingletonMonoBehaviourOnDemand<ConsoleVR>
             return;
         }
 
-        if (InputGetControllerOpenClose())
+        bool openClose = InputGetControllerOpenClose();
+        if (openClose && !openCloseHeld)
         {
             Toggle();
         }
+        openCloseHeld = openClose;
 
         if (Root.activeSelf)
         {
