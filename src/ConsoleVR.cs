@@ -262,7 +262,9 @@ public class ConsoleVR : SingletonMonoBehaviourOnDemand<ConsoleVR>
         {
             while (Root.transform.childCount > 0)
             {
-                Destroy(Root.transform.GetChild(0).gameObject);
+                Transform oldChild = Root.transform.GetChild(0);
+                oldChild.SetParent(null, false);
+                Destroy(oldChild.gameObject);
             }
 
             lastCommands = ConsoleCommands.Commands;
