@@ -13,9 +13,19 @@ public class CustomRendererCamera : MonoBehaviour
 
     public void OnEnable()
     {
-        // The map is rebuilt on each enable, so command buffers already added to cameras are no
-        // longer tracked and are never removed.
+        // The map is rebuilt on each enable; command buffers added to cameras are removed in OnDisable.
         commandBuffers = new Dictionary<Camera, CommandBuffer>();
+    }
+
+    public void OnDisable()
+    {
+        foreach (KeyValuePair<Camera, CommandBuffer> entry in commandBuffers)
+        {
+            if (entry.Key != null)
+                entry.Key.RemoveCommandBuffer(CameraEvent.AfterEverything, entry.Value);
+            entry.Value.Release();
+        }
+        commandBuffers.Clear();
     }
 
     public void OnPreRender ()

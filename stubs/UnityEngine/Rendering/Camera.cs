@@ -43,6 +43,7 @@ namespace UnityEngine
 
         public void Render() { }
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) => buffers.Add((evt, buffer));
+        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) => buffers.Remove((evt, buffer));
         public int commandBufferCount => buffers.Count;
 
         // Half the view height at the given depth along the camera's forward axis.
@@ -80,6 +81,7 @@ namespace UnityEngine.Rendering
     {
         public string name { get; set; } = "";
         public void Clear() { }
+        public void Release() { }
         public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1f) { }
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material) { }
     }
