@@ -412,7 +412,7 @@ public class DropoffZone : LandingZone
 		StatusMaterial.DOKill(true);
 		// DOKill(true) brings running tweens to their end values first, so the new state starts
 		// from a settled scale and color.
-		StatusRenderer.DOKill(true);
+		StatusRenderer.transform.DOKill(true);
 
 		DropoffRing.StopSpawnAnim();
 

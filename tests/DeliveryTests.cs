@@ -137,6 +137,18 @@ public class DeliveryTests : DeliveryScene
     }
 
     [Fact]
+    public void ZoneReadiedRightAfterEmptyingKeepsItsStatusLightShown()
+    {
+        BuildScene();
+        var zone = Zone(new Vector3(40, 0, 0), new GameObject[0]);
+        EngineHost.Step(2);
+        zone.SetStatus(DropoffStatus.PickupReady);
+        EngineHost.Step(60);
+        Assert.True(zone.StatusRenderer.gameObject.activeSelf, "status light hidden while pickup-ready");
+        AssertNoExceptions();
+    }
+
+    [Fact]
     public void DebugOrderReadiesItsOwnZone()
     {
         var orders = TaxiScene();
