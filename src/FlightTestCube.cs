@@ -41,7 +41,7 @@ public class FlightTestCube : CivilianVehicle
 	protected IEnumerator DoFlyToPathDebug(GameObject target, Vector3 offset, bool dynamic, float speed, float distance, float timeLimit)
 	{
 		// IsBusy is set before the null check so the vehicle is marked busy for the whole flight;
-		// it is cleared only on the null-target exit.
+		// it is cleared on the null-target exit, and each DoFlyTo leg clears it as it ends.
 		IsBusy = true;
 
 		if (target == null)
@@ -52,7 +52,7 @@ public class FlightTestCube : CivilianVehicle
 		}
 
 		Vector3 src = transform.position;
-		Vector3 dst = target.transform.position;
+		Vector3 dst = target.transform.position + offset;
 
 		GridManager gridManager = SingletonMonoBehaviourOnDemand<GridManager>.Instance;
 		if (gridManager != null)
