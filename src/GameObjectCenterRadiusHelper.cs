@@ -41,7 +41,7 @@ public class GameObjectCenterRadiusHelper : MonoBehaviour
     {
         // While inactive, nothing is cached and scanned stays false. Callers get the previous
         // values, (0,0,0) and 0 at first, and the scan is retried on the next query.
-        if (!gameObject.activeSelf)
+        if (!gameObject.activeInHierarchy)
             return;
 
         sphereCollider = gameObject.GetComponent<SphereCollider>();
@@ -111,15 +111,15 @@ public class GameObjectCenterRadiusHelper : MonoBehaviour
         }
         if (selfRenderer)
         {
-            return (selfRenderer.bounds.size * maxScale).LargestDimensionXYZ() * 0.5f;
+            return selfRenderer.bounds.size.LargestDimensionXYZ() * 0.5f;
         }
         if (childCollider)
         {
-            return (childCollider.bounds.size * maxScale).LargestDimensionXYZ() * 0.5f;
+            return childCollider.bounds.size.LargestDimensionXYZ() * 0.5f;
         }
         if (childRenderer)
         {
-            return (childRenderer.bounds.size * maxScale).LargestDimensionXYZ() * 0.5f;
+            return childRenderer.bounds.size.LargestDimensionXYZ() * 0.5f;
         }
 
         return 0.0f;
