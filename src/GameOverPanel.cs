@@ -571,9 +571,11 @@ public class GameOverPanel : MonoBehaviour
             Vector3 labelHighestCoinsScale = LabelHighestCoins.transform.localScale;
             LabelHighestCoins.transform.DOPunchScale((labelHighestCoinsScale * 1.25f), 0.5f, 3, 0.5f);
 
-            // No null check here, unlike the confetti block above. This line assumes Confetti is
-            // assigned.
-            Confetti.SetActive(true);
+            // Confetti is optional, so it is only shown when assigned.
+            if (Confetti != null)
+            {
+                Confetti.SetActive(true);
+            }
             yield return new WaitForSeconds(3f);
             AudioManager.PlayEvent("new_hs_fireworks", transform.position);
 

@@ -109,6 +109,22 @@ public class ResultsTests : RoundScene
         Assert.False(PlayerPrefs.HasKey("BulletHellUnlocked"));
     }
 
+    [Fact]
+    public void ANewHighScoreWithoutConfettiStillFinishesCountingAndReturnsToTitle()
+    {
+        GameSettings.Instance.RoundTimeSeconds = 2;
+        MakeLander(Vector3.zero);
+        var panel = Panel();
+        panel.Confetti = null;
+        Startup();
+        Pad.SetAxis("Thruster", 1);
+        States.ChangeGameState(GameState.Game);
+        GameStatusManager.Instance.AddMoney(300);
+        StepUntil(() => States.gameState == GameState.Finish);
+        StepUntil(() => States.gameState == GameState.Title);
+        Assert.Equal(300, PlayerPrefs.GetInt("HighScore"));
+    }
+
     [Theory]
     [InlineData(GameState.Game)]
     [InlineData(GameState.GameHard)]
