@@ -152,9 +152,9 @@ public class GridManager : SingletonMonoBehaviourOnDemand<GridManager>
     public Vector3 GridToWorldCentered(int x, int y, int z) {
         var _cellSize = gridSize / cellCount;
         var v = new Vector3(x, y, z);
-        v = v * _cellSize;
-        // This gives the cell's minimum corner, not its centre, despite the method name. Cell
-        // (0,0,0) with span 128 maps to (-64,-64,-64).
+        v = (v + Vector3.one * 0.5f) * _cellSize;
+        // This gives the cell's centre. Cell (0,0,0) with span 128 and 16 cells maps to
+        // (-60,-60,-60).
         v = v - (Vector3.one * gridSize * 0.5f);
         if (useWorldPosition) v = v + transform.position;
         return v;
@@ -200,8 +200,8 @@ public class GridManager : SingletonMonoBehaviourOnDemand<GridManager>
             Color cso = Color.Lerp(Color.black, Color.white, 0.3f);
             cso.a = debugDrawAlphaQuery;
             foreach(var n in query.openSet) {
-                // Adding half a cell moves the corner-based position to the cell centre; since ss
-                // is one cell, subtracting half of it cancels that shift.
+                // Adding half a cell and, since ss is one cell, subtracting half of it cancel out,
+                // leaving the cell centre.
                 Vector3 p = GridToWorldCentered(n.x, n.y, n.z) + Vector3.one * cellSize * 0.5f - ss * 0.5f;
                 DebugDrawExtension.DrawCubeCentered(p, ss, cso, 0);
             }
