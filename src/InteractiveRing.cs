@@ -132,6 +132,7 @@ public class InteractiveRing : MonoBehaviour
                 // Hides 2.25 s after showing, i.e. 2 s fully visible after the 0.25 s pop-in.
                 InstructionsLabel.DOScale(0f, 0.25f).SetDelay(2.25f).SetEase(Ease.InBack).OnComplete(() =>
                 {
+                    InstructionsLabel.localScale = scale;
                     InstructionsLabel.gameObject.SetActive(false);
                 });
             }

@@ -83,6 +83,23 @@ public class TitleRingTests : RoundScene
     }
 
     [Fact]
+    public void InstructionsLabelPopsUpAgainOnASecondEntryAfterTheFirstHid()
+    {
+        var ring = Ring(typeof(InteractiveRing), new Vector3(0, 10, 20));
+        ring.InstructionsLabel = Part(ring.gameObject, "Instructions").transform;
+        var lander = OnTitle();
+        Enter(lander, ring);
+        StepUntil(() => !ring.InstructionsLabel.gameObject.activeSelf);
+        lander.transform.position = Vector3.zero;
+        ring.ScaleIn();
+        StepUntil(() => ring.GetComponent<Collider>().enabled);
+        Enter(lander, ring);
+        EngineHost.Step(50);
+        Assert.True(ring.InstructionsLabel.gameObject.activeSelf);
+        Assert.Equal(Vector3.one, ring.InstructionsLabel.localScale);
+    }
+
+    [Fact]
     public void LevelManagerHooksStartGameFromItsStartRingAndQuitFromItsExitRing()
     {
         var start = Ring(typeof(InteractiveRing), new Vector3(0, 10, 20));
