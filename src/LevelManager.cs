@@ -27,7 +27,7 @@ public class LevelManager : SingletonMonoBehaviourOnDemand<LevelManager> {
     #region Calculated internals
 
     /// <summary>
-    /// Each Platform appears Chance times, in one contiguous run per type; entries
+    /// Each Platform appears Chance times; entries
     /// 0..LotteryMaxValue are the ones that can currently be drawn.
     /// </summary>
     private Platform[] PlatformLottery;
@@ -325,7 +325,7 @@ public class LevelManager : SingletonMonoBehaviourOnDemand<LevelManager> {
 			return;
 		}
 
-		int swapCount = 0;
+		int swapCount = -1;
 
 		// Move the platform lottery items that have been maxed out, or have their dropoff count not reached yet
 		// to the maximum of the remaining lottery set so calculating the roll value is easier
@@ -338,17 +338,13 @@ public class LevelManager : SingletonMonoBehaviourOnDemand<LevelManager> {
 				continue;
 			}
 
-			// The swap assumes i is the start of the type's run and that its Chance entries fit
-			// before LotteryMaxValue; a run that is not contiguous mixes types.
-			for (var j = 0; j < platform.Chance; j++)
-			{
-				var lotteryEntry1 = PlatformLottery[i+j];
-				var lotteryEntry2 = PlatformLottery[LotteryMaxValue-j];
-				PlatformLottery[i+j] = lotteryEntry2;
-				PlatformLottery[LotteryMaxValue-j] = lotteryEntry1;
-			}
+			// Each entry is swapped on its own with the last drawable entry, so no run order is assumed.
+			var lotteryEntry1 = PlatformLottery[i];
+			var lotteryEntry2 = PlatformLottery[LotteryMaxValue];
+			PlatformLottery[i] = lotteryEntry2;
+			PlatformLottery[LotteryMaxValue] = lotteryEntry1;
 
-			LotteryMaxValue -= platform.Chance;
+			LotteryMaxValue -= 1;
 
 			// Iteration has to start over, because the array state we had before swapping is not necessarily equal
 			// to the array state after swapping, so we have no guarantee that index+1 is still the next valid platform to test
@@ -369,15 +365,12 @@ public class LevelManager : SingletonMonoBehaviourOnDemand<LevelManager> {
 				continue;
 			}
 
-			for (var j = 0; j < platform.Chance; j++)
-			{
-				var lotteryEntry1 = PlatformLottery[i + j];
-				var lotteryEntry2 = PlatformLottery[j + LotteryMaxValue + 1];
-				PlatformLottery[j + LotteryMaxValue + 1] = lotteryEntry1;
-				PlatformLottery[i + j] = lotteryEntry2;
-			}
+			var lotteryEntry1 = PlatformLottery[i];
+			var lotteryEntry2 = PlatformLottery[LotteryMaxValue + 1];
+			PlatformLottery[LotteryMaxValue + 1] = lotteryEntry1;
+			PlatformLottery[i] = lotteryEntry2;
 
-			LotteryMaxValue += platform.Chance;
+			LotteryMaxValue += 1;
 
 			// Iteration has to start over, because the array state we had before swapping is not necessarily equal
 			// to the array state after swapping, so we have no guarantee that index+1 is still the next valid platform to test

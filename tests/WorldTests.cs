@@ -53,6 +53,21 @@ public class WorldTests : WorldSceneTest
     }
 
     [Fact]
+    public void LevelManagerNeverDrawsATypeBeforeItsDropoffCount()
+    {
+        Support();
+        var types = new[] { new Platform { Prefab = PlatformPrefab("A"), AppearAfterDropoffCount = 1 },
+            new Platform { Prefab = PlatformPrefab("B"), LimitCount = 9 },
+            new Platform { Prefab = PlatformPrefab("C"), AppearAfterDropoffCount = 1 } };
+        var anchors = Enumerable.Range(0, 6).Select(i => new PlatformAnchor { Anchor = Go("Anchor", null, new Vector3(i * 10, 0, 0)).transform }).ToArray();
+        Add<LevelManager>(Go("Level", null, Vector3.zero), m => { m.StartingPlatformsCount = 6; m.PlatformAnchors = anchors; m.PossiblePlatforms = types; });
+
+        Enter(GameState.Game);
+        Seconds(4);
+        Assert.All(anchors, a => Assert.Equal("B", a.CurrentPlatform?.Prefab.name));
+    }
+
+    [Fact]
     public void LevelManager2RaisesInitialPlatformsAndRollsOneMorePerDropoffWhateverTheGamesPlayed()
     {
         Support();
