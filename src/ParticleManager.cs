@@ -221,6 +221,9 @@ public class ParticleManager : MonoBehaviour
     // Co-routine that polls the particle effect and will end when the particle effect ends
     IEnumerator DoHandleEffectEnd(ParticleEffect effect, ParticleSystem ps)
     {
+        // Wait a frame so the system has been started before it is polled.
+        yield return null;
+
         // Polled ten times a second; a looping effect keeps this coroutine alive until it is
         // stopped or destroyed.
         while (ps != null && ps.isPlaying)

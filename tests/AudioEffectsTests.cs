@@ -153,6 +153,29 @@ public class AudioEffectsTests : WorldTest
     }
 
     [Fact]
+    public void EffectWhoseSystemDoesNotPlayOnAwakeStillPlaysUntilItEnds()
+    {
+        var system = EngineHost.BuildPrefab(() =>
+        {
+            var ps = new GameObject("System", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+            var main = ps.main;
+            main.playOnAwake = false;
+            main.duration = 0.5f;
+            main.startLifetime = 0.1f;
+            return ps.gameObject;
+        });
+        var manager = EngineHost.BuildPrefab(() => new GameObject("ParticleManager", typeof(ParticleManager))).GetComponent<ParticleManager>();
+        manager.Effects = new[] { new ParticleEffect { Name = "Sparks", ParticlePrefab = system, Overrides = new ParticleEffectSystemType[0] } };
+        EngineHost.RegisterResource("Prefabs/Support/ParticleManager", manager.gameObject);
+
+        var sparks = ParticleManager.PlayEffect("Sparks", Vector3.zero);
+        EngineHost.Step(5);
+        Assert.True(sparks.gameObject.activeSelf && sparks.isPlaying, "effect hidden or stopped right after it was played");
+        EngineHost.Step(50);
+        Assert.False(sparks.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void PopupsShowTextOrTermLiftAndTimeOut()
     {
         GameObject Popup(string name, params System.Type[] text) => EngineHost.BuildPrefab(() =>
