@@ -109,7 +109,6 @@ public class PlayerControllerInput: MonoBehaviour
 			{
 				doOpenMenu = true;
 			}
-			doOpenMenu = false;
 			if (Input.GetKeyDown(KeyCode.Escape))
 			{
 				doOpenMenu = true;

@@ -44,6 +44,16 @@ public class PauseQuitTests : RoundScene
         Assert.Equal(1, Time.timeScale);
     }
 
+    [Fact]
+    public void GamepadPauseButtonOpensTheMenuAndStopsTime()
+    {
+        EngineHost.Step(2);
+        Pad.SetButton("Pause", true);
+        EngineHost.Step(30);
+        Assert.True(menu.state);
+        Assert.Equal(0, Time.timeScale);
+    }
+
     [Theory]
     [InlineData("Return", GameState.Title)]
     [InlineData("Tutorial", GameState.Tutorial)]
