@@ -118,9 +118,10 @@ public class PlayerControllerInputOculus : PlayerControllerInput
 
         Vector3 rot = OVRInput.GetLocalControllerAngularVelocity(controllerId);
 
-        // The angle-axis round trip yields a world-space angular velocity in radians per second
+        // The angle-axis split yields a world-space angular velocity in radians per second
         // when the rig rotates.
-        Quaternion.Euler(rot* Mathf.Rad2Deg).ToAngleAxis(out angle, out axis);
+        angle = rot.magnitude * Mathf.Rad2Deg;
+        axis = rot.normalized;
 
         if (movableRig)
         {
