@@ -122,9 +122,10 @@ public class PlayerControllerInputOculusGo : PlayerControllerInput
 
         Vector3 rot = OVRInput.GetLocalControllerAngularVelocity(controllerId);
 
-        // The angular velocity is converted through Euler degrees to angle-axis, then back to
+        // The angular velocity is split into angle (degrees) and axis, then back to
         // radians on a world axis.
-        Quaternion.Euler(rot* Mathf.Rad2Deg).ToAngleAxis(out angle, out axis);
+        angle = rot.magnitude * Mathf.Rad2Deg;
+        axis = rot.normalized;
 
         if (movableRig)
         {
