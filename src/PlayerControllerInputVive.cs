@@ -7,7 +7,7 @@ using Valve.VR;
 /// </summary>
 public class PlayerControllerInputVive : PlayerControllerInput
 {
-  private int deviceIndex;
+  private int deviceIndex = -1;
 
   private bool prevAxisTouch;
 
@@ -25,7 +25,7 @@ public class PlayerControllerInputVive : PlayerControllerInput
   public override void Update()
   {
     base.Update();
-    Vector2 axis = this.DeviceGetAxis();
+    Vector2 axis = this.deviceIndex < 0 ? Vector2.zero : this.DeviceGetAxis();
     // A pad at rest reads near zero, so any squared length above 0.001 (a radius of about 0.032)
     // counts as a touch.
     bool axisTouched = axis.sqrMagnitude > 0.001f;

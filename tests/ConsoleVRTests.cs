@@ -17,9 +17,9 @@ public class ConsoleVRTests : WorldTest
         var helper = new GameObject("Helper");
         helper.transform.SetParent(controller.transform);
         new GameObject("HoldPoint").transform.SetParent(helper.transform);
-        controller.AddComponent<PlayerControllerInputVive>();
+        controller.AddComponent<PlayerControllerInputVive>().OnConnected(1);
         controller.AddComponent<PlayerControllerLander>().TriggerBone = controller.transform;
-        var device = SteamVR_Controller.Input(0);
+        var device = SteamVR_Controller.Input(1);
         device.connected = true;
         device.SetPress(EVRButtonId.k_EButton_Grip, true);
         device.SetPress(EVRButtonId.k_EButton_SteamVR_Touchpad, true);
@@ -32,7 +32,7 @@ public class ConsoleVRTests : WorldTest
         Assert.Equal(new[] { "state", "tutorial" }, button.GetComponentsInChildren<TMPro.TextMeshPro>().Where(t => t.transform.parent == button).Select(t => t.text));
 
         device.SetPress(EVRButtonId.k_EButton_SteamVR_Touchpad, false);
-        controller.transform.position = button.position - controller.transform.forward * 3f;
+        device.position = button.position - controller.transform.forward * 3f;
         EngineHost.Step(3);
         Assert.NotEqual(GameState.Tutorial, GameStateManager.Instance.gameState);
         device.SetAxis(EVRButtonId.k_EButton_Axis1, new Vector2(1f, 0f));
