@@ -40,6 +40,8 @@ public class PlayerControllerLander : MonoBehaviour
 
   private Tween DisableControllerDelayed;
 
+  private EventManager.LanderBindToControllerEvent bindHandler;
+
   protected virtual void OnEnable()
   {
     TypedObjectTracking<PlayerControllerLander>.OnEnable(this);
@@ -53,13 +55,14 @@ public class PlayerControllerLander : MonoBehaviour
     }
     // Every bind event reaches every controller: the bound one takes the lander and all others
     // unbind.
-    SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventLanderBindToController += (EventManager.LanderBindToControllerEvent) ((currLander, controller) =>
+    this.bindHandler = (EventManager.LanderBindToControllerEvent) ((currLander, controller) =>
         {
             if (controller == this)
                 this.OnBindToLander(currLander);
             else
                 this.OnUnbindToLander(currLander);
         });
+    SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventLanderBindToController += this.bindHandler;
     SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventGameStateChanged += new EventManager.GameStateChangeEvent(this.OnGameStateChanged);
     // Jointed chain placement waits 0.1 seconds, then one more frame, so transforms are settled
     // first.
@@ -69,6 +72,7 @@ public class PlayerControllerLander : MonoBehaviour
   protected virtual void OnDisable()
   {
     TypedObjectTracking<PlayerControllerLander>.OnDisable(this);
+    SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventLanderBindToController -= this.bindHandler;
     SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventGameStateChanged -= new EventManager.GameStateChangeEvent(this.OnGameStateChanged);
   }
 
@@ -138,7 +142,7 @@ public class PlayerControllerLander : MonoBehaviour
   public void FixedUpdate()
   {
     // Stores the physics-step position so Update can move the joints by how far the controller
-    // went since.
+    // went since the last physics step or Update.
     this.localPosFixedUpdate = this.transform.localPosition;
   }
 
@@ -259,6 +263,7 @@ public class PlayerControllerLander : MonoBehaviour
     if ((double) Time.timeScale < 0.0010000000474974513 || (Object) this.dynamicJoints == (Object) null)
       return;
     Vector3 delta = this.transform.localPosition - this.localPosFixedUpdate;
+    this.localPosFixedUpdate = this.transform.localPosition;
     for (int index = 0; index < this.dynamicJoints.DynamicJoints.Length; ++index)
     {
       GameObject dynamicJoint = this.dynamicJoints.DynamicJoints[index];
