@@ -3,28 +3,31 @@ using UnityEngine;
 public class PlayerControllerLanderGamepad : PlayerControllerLander {
 
     /// <summary>
-    /// Subscribes a lambda to the bind event; whichever controller the event names binds to the
+    /// Subscribes a handler to the bind event; whichever controller the event names binds to the
     /// lander, and every other gamepad controller unbinds from it.
     /// </summary>
     protected override void OnEnable() {
         TypedObjectTracking<PlayerControllerLander>.OnEnable(this);
         input = GetComponent<PlayerControllerInput>();
 
-        SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventLanderBindToController += (Lander currLander, PlayerControllerLander controller) => {
-            if (controller == this) {
-                OnBindToLander(currLander);
-            } else {
-                OnUnbindToLander(currLander);
-            }
-        };
+        SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventLanderBindToController += OnLanderBindToController;
+    }
+
+    private void OnLanderBindToController(Lander currLander, PlayerControllerLander controller) {
+        if (controller == this) {
+            OnBindToLander(currLander);
+        } else {
+            OnUnbindToLander(currLander);
+        }
     }
 
     /// <summary>
-    /// Unregisters from type tracking and drops the input reference; the bind-event lambda added in
-    /// OnEnable stays subscribed.
+    /// Unregisters from type tracking and drops the input reference; the bind-event handler added in
+    /// OnEnable is unsubscribed.
     /// </summary>
     protected override void OnDisable() {
         TypedObjectTracking<PlayerControllerLander>.OnDisable(this);
+        SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventLanderBindToController -= OnLanderBindToController;
         input = null;
     }
 
