@@ -61,8 +61,8 @@ public class PlayerThirdPersonCamera : MonoBehaviour {
 			DOTween.To(() => endGameOffset, (x) => endGameOffset = x, 10f, 0.25f);
 		}
 		else {
-			// Assumes at least one tracked Lander exists.
-			target = TypedObjectTracking<Lander>.Instances[0].gameObject;
+			// Uses the first tracked Lander, or no target until LateUpdate finds one.
+			target = TypedObjectTracking<Lander>.Instances.Count > 0 ? TypedObjectTracking<Lander>.Instances[0].gameObject : null;
 			range = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.CameraDistance;
 
 			DOTween.To(() => endGameOffset, (x) => endGameOffset = x, 0f, 0.25f);

@@ -20,6 +20,20 @@ public class RigTests : RigWorld
         Assert.Same(controller, lander.controller);
     }
 
+    [Fact]
+    public void ChaseCameraWithItsLanderGoneLetsAStateChangeReachEveryListener()
+    {
+        Scene();
+        StepUntil(() => GameStateManager.Instance.gameState == GameState.FirstTimeStartup);
+        Object.Destroy(lander.gameObject);
+        EngineHost.Step();
+        var seen = new List<GameState>();
+        EventManager.Instance.EventGameStateChanged += (from, to) => seen.Add(to);
+        GameStateManager.Instance.ChangeGameState(GameState.Title);
+        Assert.Equal(new[] { GameState.Title }, seen);
+        Assert.Null(rig.GetComponentInChildren<PlayerThirdPersonCamera>().target);
+    }
+
     [Theory]
     [InlineData("oculus", typeof(PlayerInputManagerOculus), typeof(PlayerControllerInputOculus), 2)]
     [InlineData("oculusgo", typeof(PlayerInputManagerOculusGo), typeof(PlayerControllerInputOculusGo), 1)]
