@@ -24,6 +24,8 @@ public class RadialCheck : MonoBehaviour
 
     private Transform cam;
 
+    private AudioSource sfxChargeLoop;
+
     void OnEnable()
     {
         isFinished = false;
@@ -33,6 +35,15 @@ public class RadialCheck : MonoBehaviour
     void OnDisable()
     {
         SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventGameStateChanged -= OnGameStateChange;
+    }
+
+    void OnDestroy()
+    {
+        if (sfxChargeLoop != null)
+        {
+            sfxChargeLoop.Stop();
+            sfxChargeLoop = null;
+        }
     }
 
     void OnGameStateChange(GameState oldState, GameState newState)
@@ -88,7 +99,7 @@ public class RadialCheck : MonoBehaviour
         Vector3 startScale = Vector3.one * 0.35f;
         Tweener scaleTween = null;
 
-        AudioSource sfxChargeLoop = null;
+        sfxChargeLoop = null;
 
         // Waits until the lander has a controller with input, because every trigger read below
         // goes through it.
@@ -154,12 +165,12 @@ public class RadialCheck : MonoBehaviour
             }
             else
             {
-                if (scaleTween != null)
-                {
-                    scaleTween.Kill();
-                }
                 if (lander.controller != null && lander.controller.input.DeviceGetHairTriggerUp())
                 {
+                    if (scaleTween != null)
+                    {
+                        scaleTween.Kill();
+                    }
                     // The shrink is delayed by the charged time, so a ring released nearly full
                     // lingers before vanishing.
                     scaleTween = transform.DOScale(0, 0.1f).SetEase(Ease.InBack).SetDelay(timer);
@@ -179,6 +190,12 @@ public class RadialCheck : MonoBehaviour
             float percentComplete = timer / timerThreshold;
             radialMaterial.SetFloat("_Filled", percentComplete);
             yield return null;
+        }
+
+        if (sfxChargeLoop != null)
+        {
+            sfxChargeLoop.Stop();
+            sfxChargeLoop = null;
         }
 
         radialMaterial.SetFloat("_Filled", 1);

@@ -13,6 +13,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 	private Vector3 		taxiJointStartPosition;
 	private Vector3 		taxiJointStartScale;
 	private GamePopupMessage	popupSelfText;
+	private AudioSource		sfxChargeLoop;
 
 	public Transform		tutorialNode;
 	public Transform		landerCapture;
@@ -215,6 +216,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			// StopCoroutine on a stale handle would then have nothing to stop.
 			CaptureRoutine = null;
 			TutorialRoutine = null;
+			if (sfxChargeLoop != null) sfxChargeLoop.Stop();
 			StopAllCoroutines();
 
 			tutorialNode.gameObject.SetActive(false);
@@ -366,7 +368,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 		bool beginAudio = false;
 		// The loop sound is created once and stopped at once, so each step can restart it with
 		// Play.
-		AudioSource sfxChargeLoop = AudioManager.PlayEvent("play_ring_charge_loop", transform.position);
+		sfxChargeLoop = AudioManager.PlayEvent("play_ring_charge_loop", transform.position);
 		sfxChargeLoop.Stop();
 		textProgress.text = "??";
 

@@ -77,6 +77,23 @@ public class TutorialTests : RigWorld
     }
 
     [Fact]
+    public void LeavingTheTutorialMidHoldStopsItsChargeLoop()
+    {
+        Scene("oculus");
+        var tutorial = Tutorial();
+        hand = OVRInput.Device(OVRInput.Controller.LTouch);
+        hand.connected = true;
+        StepUntil(() => GameStateManager.Instance.gameState == GameState.Tutorial);
+        Hold(Quaternion.identity, 0.5f, () => tutorial.textReleaseThruster.gameObject.activeSelf);
+        Hold(Quaternion.identity, 0f, () => tutorial.textLeft.gameObject.activeSelf);
+        var chargeLoop = GameObject.Find("play_ring_charge_loop").GetComponent<AudioSource>();
+        Hold(Quaternion.Euler(0f, 0f, 50f), 0.5f, () => chargeLoop.isPlaying);
+        GameStateManager.Instance.ChangeGameState(GameState.Title);
+        EngineHost.Step();
+        Assert.False(chargeLoop.isPlaying);
+    }
+
+    [Fact]
     public void GamepadStaysOutOfTheTutorial()
     {
         Scene();
@@ -162,6 +179,7 @@ public class TutorialTests : RigWorld
         pad.SetAxis("Thruster", 1f);
         StepUntil(() => radial.isFinished, 2);
         Assert.Equal(1f, filled.GetFloat("_Filled"));
+        Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), a => a.name == "play_ring_charge_loop" && a.isPlaying);
         Assert.Equal(Lander.LanderState.WaitingOnRadial, lander.landerState);
         StepUntil(() => radial == null, 2);
     }
