@@ -41,6 +41,7 @@ public class SearchlightCar : CivilianVehicle
     {
         // Spotlight is eased back to its start rotation first, so returning from a chase resets
         // its aim.
+        yield return null;
         yield return Spotlight.DORotateQuaternion(SpotlightStartRotation, 1f).WaitForCompletion();
         while (true)
         {
