@@ -44,9 +44,9 @@ public class SpinSwitch : MonoBehaviour
         {
             float angVel = centerMountBody.angularVelocity.y;
 
-            // Adds angular velocity scaled by fixedDeltaTime over 2π, so roughly one full turn
+            // Adds angular velocity scaled by frame time over 2π, so roughly one full turn
             // fills the counter; reverse spin drains it.
-            spinCounter += angVel / (duration * Mathf.PI * 2 / Time.fixedDeltaTime);
+            spinCounter += angVel / (duration * Mathf.PI * 2 / Time.deltaTime);
             spinCounter = Mathf.Clamp01(spinCounter);
 
             if (spinCounter >= 0.999f)
