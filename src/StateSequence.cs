@@ -29,6 +29,7 @@ public class StateSequence : MonoBehaviour
 	public List<IEnumerator> pastActions = new List<IEnumerator>();
 	public List<IEnumerator> actions = new List<IEnumerator>();
 	public List<Coroutine> actionRoutines = new List<Coroutine>();
+	HashSet<IEnumerator> finishedActions = new HashSet<IEnumerator>();
 
 	IEnumerator runEnumerator;
 
@@ -108,7 +109,7 @@ public class StateSequence : MonoBehaviour
 		while (i < actions.Count)
 		{
 			var action = actions[i];
-			var valid = action.MoveNext();
+			var valid = !finishedActions.Remove(action);
 
 			if (!valid)
 			{
@@ -214,10 +215,19 @@ public class StateSequence : MonoBehaviour
 	{
 		actions.Add(action);
 
-		var actionRoutine = StartCoroutine(action);
+		var actionRoutine = StartCoroutine(RunAction(action));
 		actionRoutines.Add(actionRoutine);
 
 		return actionRoutine;
+	}
+
+	private IEnumerator RunAction(IEnumerator action)
+	{
+		while (action.MoveNext())
+		{
+			yield return action.Current;
+		}
+		finishedActions.Add(action);
 	}
 
 	public void StopAction(IEnumerator action)
@@ -293,7 +303,9 @@ public class StateSequence : MonoBehaviour
 				{
 					if (requestCancel)
 					{
-						break;
+						running = false;
+						StopAllActions();
+						yield break;
 					}
 
 					// The abort condition is checked before and after every loop step, so no
