@@ -105,6 +105,7 @@ public class TextMeshCurved : MonoBehaviour {
                 continue;
             }
 
+            TouchedVertIndex = 0;
             Vector3[] verts = mesh.vertices;
             Bounds meshBound = mesh.bounds;
             float half_x = meshBound.extents.x;
@@ -115,6 +116,10 @@ public class TextMeshCurved : MonoBehaviour {
             for (int char_i = 0; char_i < characterCount; ++char_i)
             {
                 TMP_CharacterInfo curChar = charInfo[char_i];
+                if (curChar.materialReferenceIndex != i)
+                {
+                    continue;
+                }
                 
                 int vertInx = curChar.vertexIndex;
                 

@@ -21,6 +21,7 @@ namespace TMPro
         public char character;
         public int index;
         public int vertexIndex;
+        public int materialReferenceIndex;
         public bool isVisible;
     }
 
