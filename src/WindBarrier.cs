@@ -47,6 +47,9 @@ public class WindBarrier : MonoBehaviour
         if (SingletonMonoBehaviourOnDemand<GameStateManager>.Instance.gameState == GameState.BulletHell)
             return;
 
+        if (!collider.gameObject.IsInLayerMask(LayerMask.GetMask("Lander")))
+            return;
+
         StartCoroutine(DoDelayedCancel());
     }
 

@@ -302,6 +302,22 @@ public class WorldTests : WorldSceneTest
     }
 
     [Fact]
+    public void WindBarrierKeepsPushingTheLanderWhenAnotherBodyLeavesIt()
+    {
+        Support();
+        Box("Barrier", null, Vector3.zero, Vector3.one * 200, "Default", true).AddComponent<WindBarrier>();
+        var crate = Body("Crate", new Vector3(10, 0, 0), "Default");
+        Enter(GameState.Game);
+        var lander = LanderBody(Vector3.zero);
+        Seconds(0.2f);
+        crate.transform.position = Vector3.right * 500;
+        Seconds(1);
+        lander.body.velocity = Vector3.zero;
+        EngineHost.Step(2);
+        Assert.True(lander.body.velocity.y > 0, $"lander not pushed: {lander.body.velocity}");
+    }
+
+    [Fact]
     public void WorldCageShowsTheCageOfTheStateAndItsWallsPushBack()
     {
         Support();
