@@ -171,8 +171,8 @@ public class WorldQuery
         var distance = v.sqrMagnitude;
         var realdist = range * range;
 
-        // Centre-to-point within range passes at once. The fallback subtracts radii from range,
-        // which only shrinks the limit, so it can pass only when the first test already did.
+        // Centre-to-point within range passes at once. The fallback adds the radius to range,
+        // so an object whose surface is within range also passes.
         if (distance < realdist)
         {
             return true;
@@ -182,7 +182,7 @@ public class WorldQuery
             var rad0 = src.EstimateRadius();
 
             var rad1 = 0.0f;
-            var uppermostrange = range - (rad0 + rad1);
+            var uppermostrange = range + (rad0 + rad1);
 
             var uppermost = uppermostrange * uppermostrange;
             if (distance < uppermost)
@@ -210,7 +210,7 @@ public class WorldQuery
             var rad0 = src.EstimateRadius();
             var rad1 = dst.EstimateRadius();
 
-            var uppermostrange = range - (rad0 + rad1);
+            var uppermostrange = range + (rad0 + rad1);
 
             var uppermost = uppermostrange * uppermostrange;
             if (distance < uppermost)
@@ -343,7 +343,8 @@ public class WorldQuery
         if (WQ.results.Count <= 0)
             return null;
 
-        // Not sorted by distance: this is the first overlap hit, whatever its order.
+        // Sorted by distance from pos, so this is the nearest hit.
+        WQ.FilterNearest(pos);
         return WQ.results[0].GetComponent<T>();
     }
 
