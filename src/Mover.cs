@@ -92,17 +92,12 @@ public class Mover : MonoBehaviour {
 
 		float progress	= QEase.Eval	(x,ease,time);
 
-		Vector3		dstPositionLocal2	= Vector3.zero; 
-		Quaternion	dstRotationLocal2	= Quaternion.identity;
-		dstPositionLocal2	= dstPositionLocal;
-		dstRotationLocal2	= dstRotationLocal;
 		// Position is the start plus the local offset scaled by progress, so this is added in
 		// world axes and not rotated.
-		Vector3		dx =	srcPosition																* 1		;
-		dx				+=	dstPositionLocal2														* progress	;
-		Quaternion	transformRotation2		= srcRotation;
+		Vector3		dx =	srcPosition;
+		dx				+=	dstPositionLocal														* progress	;
 		// Using progress%1 means a progress of exactly 1 slerps back to the start rotation.
-		Quaternion	transformRotation3		= Quaternion.Slerp(transformRotation2, transformRotation2 * dstRotationLocal2, progress%1 )	;
+		Quaternion	transformRotation3		= Quaternion.Slerp(srcRotation, srcRotation * dstRotationLocal, progress%1 )	;
 		if	(targetBody) {
 			targetBody.MovePosition(dx);
 			targetBody.MoveRotation(transformRotation3);
