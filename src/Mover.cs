@@ -24,10 +24,10 @@ public class Mover : MonoBehaviour {
 	public	Quaternion			dstRotationLocal	= Quaternion.identity	;
 
 	/// <summary>
-	/// d is the direction of travel, +1 or -1; x is the time position within one cycle.
+	/// direction is the direction of travel, +1 or -1; cycleTime is the time position within one cycle.
 	/// </summary>
-	private	float				d				= 1;
-	private	float				x				= 0;
+	private	float				direction		= 1;
+	private	float				cycleTime		= 0;
 
 
 	//================================================================================
@@ -71,39 +71,39 @@ public class Mover : MonoBehaviour {
 		targetTransform	= targetTransform == null	? transform					: targetTransform;
 		targetBody		= targetBody == null		? targetTransform.GetComponent<Rigidbody>()	: targetBody;
 
-		x			+= dt * d;
+		cycleTime			+= dt * direction;
 		
-		// Restart wraps back to the start, so x=1.2 with time 1 becomes 0.2.
-		if ( loop == LoopType.Restart			&& x > time		) {
-			x			-= time;
+		// Restart wraps back to the start, so cycleTime=1.2 with time 1 becomes 0.2.
+		if ( loop == LoopType.Restart			&& cycleTime > time		) {
+			cycleTime			-= time;
 		}
 		
-		// Yoyo mirrors past an end and reverses direction, so x=1.2 with time 1 becomes 0.8 moving
+		// Yoyo mirrors past an end and reverses direction, so cycleTime=1.2 with time 1 becomes 0.8 moving
 		// backward.
-		if ( loop == LoopType.Yoyo	&& x > time	&& d > 0 ) {
-			d				= -d;
-			x				= time - (x - time);
+		if ( loop == LoopType.Yoyo	&& cycleTime > time	&& direction > 0 ) {
+			direction				= -direction;
+			cycleTime				= time - (cycleTime - time);
 		}
 		
-		if ( loop == LoopType.Yoyo			&& x < 0 && d < 0 ) {
-			d			= -d;
-			x			= 0 - x;
+		if ( loop == LoopType.Yoyo			&& cycleTime < 0 && direction < 0 ) {
+			direction			= -direction;
+			cycleTime			= 0 - cycleTime;
 		}
 
-		float progress	= QEase.Eval	(x,ease,time);
+		float progress	= QEase.Eval	(cycleTime,ease,time);
 
 		// Position is the start plus the local offset scaled by progress, so this is added in
 		// world axes and not rotated.
-		Vector3		dx =	srcPosition;
-		dx				+=	dstPositionLocal														* progress	;
+		Vector3		position =	srcPosition;
+		position				+=	dstPositionLocal														* progress	;
 		// Using progress%1 means a progress of exactly 1 slerps back to the start rotation.
-		Quaternion	transformRotation3		= Quaternion.Slerp(srcRotation, srcRotation * dstRotationLocal, progress%1 )	;
+		Quaternion	rotation		= Quaternion.Slerp(srcRotation, srcRotation * dstRotationLocal, progress%1 )	;
 		if	(targetBody) {
-			targetBody.MovePosition(dx);
-			targetBody.MoveRotation(transformRotation3);
+			targetBody.MovePosition(position);
+			targetBody.MoveRotation(rotation);
 		} else {
-			targetTransform.position	= dx;
-			targetTransform.rotation	= transformRotation3;
+			targetTransform.position	= position;
+			targetTransform.rotation	= rotation;
 		}
 	}
 
