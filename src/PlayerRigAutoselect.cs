@@ -25,16 +25,16 @@ public class PlayerRigAutoselect : MonoBehaviour {
 		// plain panel.
 		if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.PlatformSDK == "steam") {
 			// Choose which UI panel to load
-			PlayerSteamworks waitingForSetup = SingletonMonoBehaviourOnDemand<PlayerSteamworks>.Instance;
-			Object waitingForSetup2 = Resources.Load("Prefabs/UI/PfbGameOverPanelLeaderboard");
-			Object waitingforsetup3 = Object.Instantiate(waitingForSetup2);
+			PlayerSteamworks steamworks = SingletonMonoBehaviourOnDemand<PlayerSteamworks>.Instance;
+			Object gameOverPanelPrefab = Resources.Load("Prefabs/UI/PfbGameOverPanelLeaderboard");
+			Object gameOverPanel = Object.Instantiate(gameOverPanelPrefab);
 
 		} else if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.PlatformSDK == "oculus") {
-			Object waitingForSetup2 = Resources.Load("Prefabs/UI/PfbGameOverPanelLeaderboard");
-			Object waitingforsetup3 = Object.Instantiate(waitingForSetup2);
+			Object gameOverPanelPrefab = Resources.Load("Prefabs/UI/PfbGameOverPanelLeaderboard");
+			Object gameOverPanel = Object.Instantiate(gameOverPanelPrefab);
 		} else {
-			Object waitingForSetup2 = Resources.Load("Prefabs/UI/PfbGameOverPanel");
-			Object waitingforsetup3 = Object.Instantiate(waitingForSetup2);
+			Object gameOverPanelPrefab = Resources.Load("Prefabs/UI/PfbGameOverPanel");
+			Object gameOverPanel = Object.Instantiate(gameOverPanelPrefab);
 		}
 
 		// Platform specific setup
