@@ -66,7 +66,7 @@ public class AmbientSounds : MonoBehaviour
             if (newGameState == GameState.FirstTimeStartup || newGameState == GameState.Title)
             {
                 AudioSource bgm = AudioManager.PlayEvent("music_lobby");
-                bgm.priority = 32;
+                bgm.priority = AudioManager.MusicPriorityOverride;
 
                 while(newGameState == currState)
                 {
@@ -84,7 +84,7 @@ public class AmbientSounds : MonoBehaviour
                 if(Random.Range(0, 2) == 0)
                 {
                     bgm = AudioManager.PlayEvent("music_uke");
-                    bgm.priority = 32;
+                    bgm.priority = AudioManager.MusicPriorityOverride;
                 }
                 // Play intro, then switch to loop
                 else
@@ -99,7 +99,7 @@ public class AmbientSounds : MonoBehaviour
                     }
 
                     bgm = AudioManager.PlayEvent("music_main_loop");
-                    bgm.priority = 32;
+                    bgm.priority = AudioManager.MusicPriorityOverride;
                 }
 
                 while (newGameState == currState)
@@ -143,7 +143,7 @@ public class AmbientSounds : MonoBehaviour
                 if(newGameState == currState)
                 {
                     bgm = AudioManager.PlayEvent("starbear_revenge");
-                    bgm.priority = 32;
+                    bgm.priority = AudioManager.MusicPriorityOverride;
                 }
 
                 while(newGameState == currState)
@@ -188,7 +188,7 @@ public class AmbientSounds : MonoBehaviour
                 AudioSource bgm = AudioManager.PlayEvent("music_leaderboard");
                 if (bgm != null)
                 {
-                    bgm.priority = 32;
+                    bgm.priority = AudioManager.MusicPriorityOverride;
                 }
 
                 while (newGameState == currState)
