@@ -21,7 +21,7 @@ public class BackgroundWisps : MonoBehaviour
     {
         // This must equal numSegmentsPerWisp * 2, which is 32, or the triangle indices will point
         // into other wisps.
-        int numVerticesPerWisp = 32;
+        int numVerticesPerWisp = numSegmentsPerWisp * 2;
 
         List<Vector3> vertices = new List<Vector3>();
         List<int> triangles = new List<int>();
@@ -44,7 +44,7 @@ public class BackgroundWisps : MonoBehaviour
             }
 
             // The 15 quads join the 16 vertex pairs. Each quad spans pair i and pair i+1.
-            for (int i = 0; i < 15; ++i)
+            for (int i = 0; i < numSegmentsPerWisp - 1; ++i)
             {
                 int vertIndex = wispID * numVerticesPerWisp + i * 2;
 
