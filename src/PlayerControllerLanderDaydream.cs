@@ -10,11 +10,11 @@ public class PlayerControllerLanderDaydream : PlayerControllerLander
     Quaternion orientation = GvrControllerInput.Orientation;
     Vector3 eulerAngles = orientation.eulerAngles;
     float angle = eulerAngles.x + SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisOffset;
-    if ((double) angle > 360.0)
+    if (angle > 360f)
       angle -= 360f;
-    if ((double) angle > 180.0)
+    if (angle > 180f)
       angle -= 360f;
-    float scaledAngle = angle * (float) ((double) angle < 0.0 ? (double) SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisScaleBackward : (double) SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisScaleForward);
+    float scaledAngle = angle * (angle < 0f ? SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisScaleBackward : SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisScaleForward);
     float maxLanderRotationAngle = 90f;
     eulerAngles.x = Mathf.Clamp(scaledAngle, -maxLanderRotationAngle, maxLanderRotationAngle);
     rotationTarget = Quaternion.Slerp(rotationTarget, Quaternion.Euler(eulerAngles), SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationLerp);
