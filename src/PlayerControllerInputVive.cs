@@ -37,11 +37,11 @@ public class PlayerControllerInputVive : PlayerControllerInput
 
   protected override Transform GetBeamTip()
   {
-    if ((Object) this.beamTip == (Object) null)
+    if (this.beamTip == null)
       this.beamTip = this.transform.Find("Visual/ControllerFBX/RootJoint/AntennaAnchorJoint");
     // Falls back to the controller itself when the antenna joint path is absent, so callers never
     // get null.
-    if ((Object) this.beamTip == (Object) null)
+    if (this.beamTip == null)
       this.beamTip = this.transform;
     return this.beamTip;
   }
@@ -85,7 +85,7 @@ public class PlayerControllerInputVive : PlayerControllerInput
     Vector3 velocity = headDevice.velocity;
     // Rotates the tracked velocity into world space and scales it by the rig's size, so a scaled
     // rig throws proportionally faster.
-    if ((bool) (Object) this.movableRig)
+    if (this.movableRig)
       velocity = this.movableRig.transform.rotation * velocity * this.movableRig.transform.localScale.magnitude;
     Rigidbody throwVolumeHelper = this.throwVolumeHelper;
     // The helper body borrows this velocity only for GetPointVelocity and is reset to zero
@@ -100,7 +100,7 @@ public class PlayerControllerInputVive : PlayerControllerInput
   public override Vector3 GetThrowAngularVelocity()
   {
     Vector3 angularVelocity = this.GetHeadDevice().angularVelocity;
-    if ((bool) (Object) this.movableRig)
+    if (this.movableRig)
       angularVelocity = this.movableRig.transform.rotation * angularVelocity;
     return angularVelocity;
   }
@@ -179,7 +179,7 @@ public class PlayerControllerInputVive : PlayerControllerInput
   {
     // A negative index means no device yet; callers other than DeviceIsConnected then dereference
     // null.
-    return this.deviceIndex < 0 ? (SteamVR_Controller.Device) null : SteamVR_Controller.Input(this.deviceIndex);
+    return this.deviceIndex < 0 ? null : SteamVR_Controller.Input(this.deviceIndex);
   }
 
   public override bool DeviceIsConnected()
@@ -197,7 +197,7 @@ public class PlayerControllerInputVive : PlayerControllerInput
     // The tracked object is set up even when OpenVR is not running; only an error is logged.
     if (OpenVR.System != null)
       return;
-    Debug.LogError((object) "OpenVR.System: not initialized");
+    Debug.LogError("OpenVR.System: not initialized");
   }
 
   protected override void UpdateHapticFrame(float hapticVal)
@@ -208,7 +208,7 @@ public class PlayerControllerInputVive : PlayerControllerInput
     hapticVal = Mathf.Min(hapticVal, 65534f);
     ushort microSecondsDuration = System.Convert.ToUInt16(hapticVal);
     // A zero duration is skipped so no empty pulse is sent.
-    if (microSecondsDuration <= (ushort) 0)
+    if (microSecondsDuration <= 0)
       return;
     this.GetHeadDevice().TriggerHapticPulse(microSecondsDuration);
   }

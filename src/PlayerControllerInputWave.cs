@@ -45,7 +45,7 @@ public class PlayerControllerInputWave : PlayerControllerInput
     // The pose velocity arrives as three separate fields and is rebuilt into a Unity vector before
     // the rig transform is applied.
     Vector3 velocity = new Vector3(this.input.pose.Velocity.v0, this.input.pose.Velocity.v1, this.input.pose.Velocity.v2);
-    if ((bool) (Object) this.movableRig)
+    if (this.movableRig)
       velocity = this.movableRig.transform.rotation * velocity * this.movableRig.transform.localScale.magnitude;
     Rigidbody throwVolumeHelper = this.throwVolumeHelper;
     throwVolumeHelper.transform.position = this.transform.position;
@@ -58,7 +58,7 @@ public class PlayerControllerInputWave : PlayerControllerInput
   public override Vector3 GetThrowAngularVelocity()
   {
     Vector3 angularVelocity = new Vector3(this.input.pose.AngularVelocity.v0, this.input.pose.AngularVelocity.v1, this.input.pose.AngularVelocity.v2);
-    if ((bool) (Object) this.movableRig)
+    if (this.movableRig)
       angularVelocity = this.movableRig.transform.rotation * angularVelocity;
     return angularVelocity;
   }
