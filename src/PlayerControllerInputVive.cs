@@ -87,13 +87,13 @@ public class PlayerControllerInputVive : PlayerControllerInput
     // rig throws proportionally faster.
     if (this.movableRig)
       velocity = this.movableRig.transform.rotation * velocity * this.movableRig.transform.localScale.magnitude;
-    Rigidbody throwVolumeHelper = this.throwVolumeHelper;
+    Rigidbody body = this.throwVolumeHelper;
     // The helper body borrows this velocity only for GetPointVelocity and is reset to zero
     // afterwards, so it carries no motion between calls.
-    throwVolumeHelper.transform.position = this.transform.position;
-    throwVolumeHelper.velocity = velocity;
-    Vector3 pointVelocity = throwVolumeHelper.GetPointVelocity(pos) * 1f;
-    throwVolumeHelper.velocity = Vector3.zero;
+    body.transform.position = this.transform.position;
+    body.velocity = velocity;
+    Vector3 pointVelocity = body.GetPointVelocity(pos) * 1f;
+    body.velocity = Vector3.zero;
     return pointVelocity;
   }
 

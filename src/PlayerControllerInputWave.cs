@@ -47,11 +47,11 @@ public class PlayerControllerInputWave : PlayerControllerInput
     Vector3 velocity = new Vector3(this.input.pose.Velocity.v0, this.input.pose.Velocity.v1, this.input.pose.Velocity.v2);
     if (this.movableRig)
       velocity = this.movableRig.transform.rotation * velocity * this.movableRig.transform.localScale.magnitude;
-    Rigidbody throwVolumeHelper = this.throwVolumeHelper;
-    throwVolumeHelper.transform.position = this.transform.position;
-    throwVolumeHelper.velocity = velocity;
-    Vector3 pointVelocity = throwVolumeHelper.GetPointVelocity(pos) * 1f;
-    throwVolumeHelper.velocity = Vector3.zero;
+    Rigidbody body = this.throwVolumeHelper;
+    body.transform.position = this.transform.position;
+    body.velocity = velocity;
+    Vector3 pointVelocity = body.GetPointVelocity(pos) * 1f;
+    body.velocity = Vector3.zero;
     return pointVelocity;
   }
 
