@@ -92,7 +92,7 @@ public class PlayerControllerInputVive : PlayerControllerInput
     // afterwards, so it carries no motion between calls.
     body.transform.position = this.transform.position;
     body.velocity = velocity;
-    Vector3 pointVelocity = body.GetPointVelocity(pos) * 1f;
+    Vector3 pointVelocity = body.GetPointVelocity(pos) * throwVelocityBoost;
     body.velocity = Vector3.zero;
     return pointVelocity;
   }

@@ -50,7 +50,7 @@ public class PlayerControllerInputWave : PlayerControllerInput
     Rigidbody body = this.throwVolumeHelper;
     body.transform.position = this.transform.position;
     body.velocity = velocity;
-    Vector3 pointVelocity = body.GetPointVelocity(pos) * 1f;
+    Vector3 pointVelocity = body.GetPointVelocity(pos) * throwVelocityBoost;
     body.velocity = Vector3.zero;
     return pointVelocity;
   }
