@@ -7,7 +7,7 @@ using DG.Tweening;
 /// </summary>
 public class PlayerControllerInputGamepad : PlayerControllerInput
 {
-    private Rewired.Player RewireInput;
+    private Rewired.Player rewiredPlayer;
 
     private PlayerThirdPersonCamera thirdPerson;
 
@@ -27,12 +27,12 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
     public override void Start()
     {
         base.Start();
-        RewireInput = Rewired.ReInput.players.GetPlayer("Lander1");
+        rewiredPlayer = Rewired.ReInput.players.GetPlayer("Lander1");
         // This default is kept unless a controller name below matches a known vendor. If several
         // match, the last one in the list wins.
         HapticIntensity = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionVibrationIntensityOther;
-        var e = RewireInput.controllers.Controllers;
-        foreach (var c in e)
+        var controllers = rewiredPlayer.controllers.Controllers;
+        foreach (var c in controllers)
         {
             var cLower = c.name.ToLower();
             if (cLower.Contains("xbox") || cLower.Contains("microsoft") || cLower.Contains("xinput"))
@@ -54,11 +54,11 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
 
         if (thirdPerson != null)
         {
-            if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionAllowLockedPositionToggle && RewireInput.GetButtonDown("Camera Lock Position"))
+            if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionAllowLockedPositionToggle && rewiredPlayer.GetButtonDown("Camera Lock Position"))
             {
                 thirdPerson.TrackPosition = !thirdPerson.TrackPosition;
             }
-            if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionAllowLockedRotationToggle && RewireInput.GetButtonDown("Debug_LockRotation"))
+            if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionAllowLockedRotationToggle && rewiredPlayer.GetButtonDown("Debug_LockRotation"))
             {
                 thirdPerson.TrackRotation = !thirdPerson.TrackRotation;
                 var cam = thirdPerson.GetComponent<Camera>();
@@ -66,12 +66,12 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
                 // restores perspective.
                 cam.orthographic = !thirdPerson.TrackRotation;
             }
-            if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionAllowFreeformToggle && RewireInput.GetButtonDown("Debug_Freeform"))
+            if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionAllowFreeformToggle && rewiredPlayer.GetButtonDown("Debug_Freeform"))
             {
                 thirdPerson.Freeform = !thirdPerson.Freeform;
             }
 
-            if (RewireInput.GetButtonDown("Camera Zoom"))
+            if (rewiredPlayer.GetButtonDown("Camera Zoom"))
             {
                 // Zoom steps up by 0.1 per press and wraps past 2.5 back to 1. For example, 2.45
                 // becomes 2.55, which is over the limit, so it becomes 1.
@@ -93,10 +93,10 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
 
     public void LateUpdate()
     {
-        var cs = RewireInput.GetAxis("Tilt Horizontal");
-        var sn = RewireInput.GetAxis("Tilt Vertical");
+        var tiltHorizontal = rewiredPlayer.GetAxis("Tilt Horizontal");
+        var tiltVertical = rewiredPlayer.GetAxis("Tilt Vertical");
 
-        var lookAngles = new Vector3(cs, 0f, sn);
+        var lookAngles = new Vector3(tiltHorizontal, 0f, tiltVertical);
         // A 0.6 power curve boosts small deflections and keeps the sign, then scales to at most
         // 0.75. For example, 0.25 becomes about 0.435 × 0.75 ≈ 0.33.
         lookAngles = new Vector3(Mathf.Pow(Mathf.Abs(lookAngles.x), 0.6f) * Mathf.Sign(lookAngles.x) * 0.75f,
@@ -105,16 +105,16 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
 
         if (thirdPerson != null)
         {
-            var camCs = RewireInput.GetAxis("Camera Horizontal");
-            var camSn = RewireInput.GetAxis("Camera Vertical");
+            var cameraHorizontal = rewiredPlayer.GetAxis("Camera Horizontal");
+            var cameraVertical = rewiredPlayer.GetAxis("Camera Vertical");
 
-            var camLookAngles = new Vector3(camCs, 0f, camSn);
+            var camLookAngles = new Vector3(cameraHorizontal, 0f, cameraVertical);
             var landers = TypedObjectTracking<Lander>.Instances;
             if (landers.Count > 0)
             {
                 if (!thirdPerson.Freeform)
                 {
-                    var l = TypedObjectTracking<Lander>.Instances[0];
+                    var lander = TypedObjectTracking<Lander>.Instances[0];
                     
                     if (camLookAngles.IsZeroEpsilon())
                     {
@@ -123,7 +123,7 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
                     {
                         // Orbit and raise only run when the camera stick is off-centre. The orbit
                         // angle is in degrees per frame, scaled by orbitRate and sensitivity.
-                        thirdPerson.transform.RotateAround(l.transform.position, Vector3.up, camLookAngles.x * orbitRate * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionHorizontalSensitivity);
+                        thirdPerson.transform.RotateAround(lander.transform.position, Vector3.up, camLookAngles.x * orbitRate * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionHorizontalSensitivity);
                         var raisevel = camLookAngles.z * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionVerticalSensitivity;
 
                         thirdPerson.raiseOffset += raisevel * Time.unscaledDeltaTime *10f;
@@ -149,7 +149,7 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
             thirdPerson.Targeting = false;
 
 
-            if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionAllowZTarget && RewireInput.GetButton("Camera Target"))
+            if (SingletonMonoBehaviourOnDemand<GameSettings>.Instance.InputOptionAllowZTarget && rewiredPlayer.GetButton("Camera Target"))
             {
                 thirdPerson.Targeting = true;
                 landers = TypedObjectTracking<Lander>.Instances;
@@ -223,7 +223,7 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
         switch (actionBtn)
         {
             case InputActionButton.BTN_MENU:
-                return RewireInput.GetButton("Pause");
+                return rewiredPlayer.GetButton("Pause");
             case InputActionButton.BTN_ONE:
             case InputActionButton.BTN_TWO:
             case InputActionButton.BTN_THREE:
@@ -231,11 +231,11 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
             case InputActionButton.BTN_WINCH:
             case InputActionButton.BTN_RAW_TRACKPAD:
                 // Every face and action button maps to the single start input on a gamepad.
-                return RewireInput.GetButton("CONTROLLER_START_INPUT");
+                return rewiredPlayer.GetButton("CONTROLLER_START_INPUT");
             case InputActionButton.BTN_RAW_TRIGGER:
-                return RewireInput.GetAxis("Thruster") > 0.5f;
+                return rewiredPlayer.GetAxis("Thruster") > 0.5f;
             case InputActionButton.BTN_RAW_GRIP:
-                return RewireInput.GetButton("Debug_Reset");
+                return rewiredPlayer.GetButton("Debug_Reset");
         }
         return false;
     }
@@ -245,20 +245,20 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
         switch (actionBtn)
         {
             case InputActionButton.BTN_MENU:
-                return RewireInput.GetButtonDown("Pause");
+                return rewiredPlayer.GetButtonDown("Pause");
             case InputActionButton.BTN_ONE:
             case InputActionButton.BTN_TWO:
             case InputActionButton.BTN_THREE:
             case InputActionButton.BTN_FOUR:
             case InputActionButton.BTN_WINCH:
             case InputActionButton.BTN_RAW_TRACKPAD:
-                return RewireInput.GetButtonDown("CONTROLLER_START_INPUT");
+                return rewiredPlayer.GetButtonDown("CONTROLLER_START_INPUT");
             case InputActionButton.BTN_RAW_TRIGGER:
                 // Edge detection on the analog thruster axis: a press is a rise starting from
                 // below 0.1.
-                return RewireInput.GetAxisPrev("Thruster") < 0.1f && RewireInput.GetAxisDelta("Thruster") > 0f;
+                return rewiredPlayer.GetAxisPrev("Thruster") < 0.1f && rewiredPlayer.GetAxisDelta("Thruster") > 0f;
             case InputActionButton.BTN_RAW_GRIP:
-                return RewireInput.GetButtonDown("Debug_Reset");
+                return rewiredPlayer.GetButtonDown("Debug_Reset");
         }
         return false;
     }
@@ -268,46 +268,46 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
         switch (actionBtn)
         {
             case InputActionButton.BTN_MENU:
-                return RewireInput.GetButtonUp("Pause");
+                return rewiredPlayer.GetButtonUp("Pause");
             case InputActionButton.BTN_ONE:
             case InputActionButton.BTN_TWO:
             case InputActionButton.BTN_THREE:
             case InputActionButton.BTN_FOUR:
             case InputActionButton.BTN_WINCH:
             case InputActionButton.BTN_RAW_TRACKPAD:
-                return RewireInput.GetButtonUp("CONTROLLER_START_INPUT");
+                return rewiredPlayer.GetButtonUp("CONTROLLER_START_INPUT");
             case InputActionButton.BTN_RAW_TRIGGER:
                 // A release is any fall in the axis, provided the previous value was above -0.1.
-                return RewireInput.GetAxisPrev("Thruster") > -0.1f && RewireInput.GetAxisDelta("Thruster") < 0f;
+                return rewiredPlayer.GetAxisPrev("Thruster") > -0.1f && rewiredPlayer.GetAxisDelta("Thruster") < 0f;
             case InputActionButton.BTN_RAW_GRIP:
-                return RewireInput.GetButtonUp("Debug_Reset");
+                return rewiredPlayer.GetButtonUp("Debug_Reset");
         }
         return false;
     }
 
     public override float DeviceGetTriggerValue()
     {
-        return RewireInput.GetAxis("Thruster");
+        return rewiredPlayer.GetAxis("Thruster");
     }
 
     public override bool DeviceGetHairTrigger()
     {
-        return RewireInput.GetAxis("Thruster") > 0.1f;
+        return rewiredPlayer.GetAxis("Thruster") > 0.1f;
     }
 
     public override bool DeviceGetHairTriggerUp()
     {
-        return RewireInput.GetAxisPrev("Thruster") > -0.1f && RewireInput.GetAxisDelta("Thruster") < 0f;
+        return rewiredPlayer.GetAxisPrev("Thruster") > -0.1f && rewiredPlayer.GetAxisDelta("Thruster") < 0f;
     }
 
     public override bool DeviceGetHairTriggerDown()
     {
-        return RewireInput.GetAxisPrev("Thruster") < 0.1f && RewireInput.GetAxisDelta("Thruster") > 0f;
+        return rewiredPlayer.GetAxisPrev("Thruster") < 0.1f && rewiredPlayer.GetAxisDelta("Thruster") > 0f;
     }
 
     public override Vector2 DeviceGetAxis()
     {
-        return new Vector2(RewireInput.GetAxis("Tilt Horizontal"), RewireInput.GetAxis("Tilt Vertical"));
+        return new Vector2(rewiredPlayer.GetAxis("Tilt Horizontal"), rewiredPlayer.GetAxis("Tilt Vertical"));
     }
 
     public override bool DeviceGetAxisTouch()
@@ -350,6 +350,6 @@ public class PlayerControllerInputGamepad : PlayerControllerInput
         // Vibration is only sent for positive values, so a zero request never stops a running
         // motor from here.
         if (hapticVal > 0f)
-            RewireInput.SetVibration(0, hapticVal * HapticIntensity, hapticVal, false);
+            rewiredPlayer.SetVibration(0, hapticVal * HapticIntensity, hapticVal, false);
     }
 }
