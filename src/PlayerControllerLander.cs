@@ -46,7 +46,7 @@ public class PlayerControllerLander : MonoBehaviour
   {
     TypedObjectTracking<PlayerControllerLander>.OnEnable(this);
     this.input = this.GetComponent<PlayerControllerInput>();
-    if ((Object) this.mesh != (Object) null)
+    if (this.mesh != null)
     {
       // The original materials are cached so a rebind can restore them after the hologram swap.
       this.materialsOriginal = new Material[this.mesh.materials.Length];
@@ -55,18 +55,18 @@ public class PlayerControllerLander : MonoBehaviour
     }
     // Every bind event reaches every controller: the bound one takes the lander and all others
     // unbind.
-    this.bindHandler = (EventManager.LanderBindToControllerEvent) ((currLander, controller) =>
+    this.bindHandler = (currLander, controller) =>
         {
             if (controller == this)
                 this.OnBindToLander(currLander);
             else
                 this.OnUnbindToLander(currLander);
-        });
+        };
     SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventLanderBindToController += this.bindHandler;
     SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventGameStateChanged += new EventManager.GameStateChangeEvent(this.OnGameStateChanged);
     // Jointed chain placement waits 0.1 seconds, then one more frame, so transforms are settled
     // first.
-    DOVirtual.DelayedCall(0.1f, (TweenCallback) (() => this.SetJointsStablePosition()));
+    DOVirtual.DelayedCall(0.1f, () => this.SetJointsStablePosition());
   }
 
   protected virtual void OnDisable()
@@ -78,17 +78,17 @@ public class PlayerControllerLander : MonoBehaviour
 
   protected virtual void OnBindToLander(Lander currLander)
   {
-    Debug.LogFormat("Lander Bound to new controller '{0}'", (object) this.gameObject.name);
+    Debug.LogFormat("Lander Bound to new controller '{0}'", this.gameObject.name);
     // Completing the pending hide tween runs its callback at once, so it fires before the mesh is
     // re-enabled here and cannot hide it afterwards.
     if (this.DisableControllerDelayed != null)
       this.DisableControllerDelayed.Complete();
     this.meshObj.SetActive(true);
     this.lander = currLander;
-    if ((Object) this.tripTrail != (Object) null)
+    if (this.tripTrail != null)
       this.tripTrail.gameObject.SetActive(true);
     this.StartCoroutine("DoHandleLanderCommunication");
-    if ((Object) this.mesh != (Object) null)
+    if (this.mesh != null)
     {
       Material[] materials = this.mesh.materials;
       for (int index = 0; index < materials.Length; ++index)
@@ -100,24 +100,24 @@ public class PlayerControllerLander : MonoBehaviour
 
   protected virtual void OnUnbindToLander(Lander currLander)
   {
-    Debug.LogFormat("Lander unbound to controller '{0}'", (object) this.gameObject.name);
-    this.lander = (Lander) null;
+    Debug.LogFormat("Lander unbound to controller '{0}'", this.gameObject.name);
+    this.lander = null;
     // Stopping by name works because the coroutine was started by name in OnBindToLander.
     this.StopCoroutine("DoHandleLanderCommunication");
-    if ((Object) this.mesh != (Object) null) {
+    if (this.mesh != null) {
       var materials = this.mesh.materials;
       for (var index = 0; index < materials.Length; ++index)
           materials[index] = this.matHologram;
       this.mesh.materials = materials;
     }
     // The hologram shows for one second before the mesh and trail are hidden.
-    this.DisableControllerDelayed = DOVirtual.DelayedCall(1f, (TweenCallback) (() =>
+    this.DisableControllerDelayed = DOVirtual.DelayedCall(1f, () =>
     {
       this.meshObj.SetActive(false);
-      if (!((Object) this.tripTrail != (Object) null))
+      if (this.tripTrail == null)
         return;
       this.tripTrail.gameObject.SetActive(false);
-    }));
+    });
   }
 
   public virtual void CalculateTargetRotationFromController(ref Quaternion rotationTarget)
@@ -125,13 +125,13 @@ public class PlayerControllerLander : MonoBehaviour
     Vector3 eulerAngles = this.transform.rotation.eulerAngles;
     float angle = eulerAngles.x + SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisOffset;
     // Wraps the pitch into -180 to 180, for example 350 plus an offset of 20 becomes 370, then 10.
-    if ((double) angle > 360.0)
+    if (angle > 360f)
       angle -= 360f;
-    if ((double) angle > 180.0)
+    if (angle > 180f)
       angle -= 360f;
     // Forward and backward tilt have separate scales before the result is clamped to plus or minus
     // 90 degrees.
-    float scaledAngle = angle * (float) ((double) angle < 0.0 ? (double) SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisScaleBackward : (double) SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisScaleForward);
+    float scaledAngle = angle * (angle < 0f ? SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisScaleBackward : SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDeviceRotationXAxisScaleForward);
     float maxLanderRotationAngle = 90f;
     eulerAngles.x = Mathf.Clamp(scaledAngle, -maxLanderRotationAngle, maxLanderRotationAngle);
     // Slerps by a settings factor each call, so the lander eases toward the controller rather than
@@ -150,7 +150,7 @@ public class PlayerControllerLander : MonoBehaviour
   {
     this.UpdateFixJoints();
 
-      if (this.input != (Object) null)
+      if (this.input != null)
       {
           var controllerTriggerPos = this.input.DeviceGetTriggerValue();
           // Bends the trigger bone up to 6 degrees in proportion to trigger travel.
@@ -162,15 +162,15 @@ public class PlayerControllerLander : MonoBehaviour
 
   private IEnumerator DoHandleLanderCommunication()
   {
-    if (!((Object) this.mesh == (Object) null))
+    if (this.mesh != null)
     {
-      if (!((Object) this.dynamicJoints == (Object) null))
+      if (this.dynamicJoints != null)
       {
         if (this.dynamicJoints.DynamicJoints.Length != 0)
         {
           // Only the last joint in the chain is pushed on trigger.
           GameObject dynamicJoint = this.dynamicJoints.DynamicJoints[this.dynamicJoints.DynamicJoints.Length - 1];
-          if (!((Object) dynamicJoint == (Object) null))
+          if (dynamicJoint != null)
           {
             Rigidbody jointRb = dynamicJoint.GetComponent<Rigidbody>();
             Material matBody = this.materialsOriginal[0];
@@ -180,10 +180,10 @@ public class PlayerControllerLander : MonoBehaviour
               // running.
               if (SingletonMonoBehaviourOnDemand<GameStateManager>.Instance.gameState == GameState.Finish)
               {
-                yield return (object) null;
+                yield return null;
               }
               else {
-                if ((bool)(Object)this.input && this.input.DeviceGetHairTriggerDown())
+                if (this.input && this.input.DeviceGetHairTriggerDown())
                 {
                   this.input.DoHapticPulsateShort(0.2f);
                   jointRb.AddForce(this.transform.forward * 50f, ForceMode.VelocityChange);
@@ -194,7 +194,7 @@ public class PlayerControllerLander : MonoBehaviour
                   matBody.DOColor(Color.white, "_EmissionColor", 0.1f).SetLoops(2, LoopType.Yoyo);
                   this.lander.PlayEffectPingAntenna();
                 }
-                yield return (object) null;
+                yield return null;
               }
             }
           }
@@ -208,9 +208,9 @@ public class PlayerControllerLander : MonoBehaviour
     // Only entering a play state hides the UI and stops its coroutine.
     if (newState != GameState.Game && newState != GameState.GameHard && newState != GameState.BulletHell)
       return;
-    if ((Object) this.rootUI != (Object) null)
+    if (this.rootUI != null)
       this.rootUI.gameObject.SetActive(false);
-    GameObjectExtension.StopAndNullify((MonoBehaviour) this, ref this.threadUI);
+    GameObjectExtension.StopAndNullify(this, ref this.threadUI);
   }
 
   public void SetJointsStablePosition()
@@ -220,8 +220,8 @@ public class PlayerControllerLander : MonoBehaviour
 
   private IEnumerator DoSetJoinsStablePosition()
   {
-    yield return (object) null;
-    if (!((Object) this.dynamicJoints == (Object) null))
+    yield return null;
+    if (this.dynamicJoints != null)
     {
       // Lays joints out in a line, starting 2 units ahead and spaced 0.5 apart, for example joint
       // 3 at 3.5.
@@ -230,10 +230,10 @@ public class PlayerControllerLander : MonoBehaviour
       for (int i = 0; i < this.dynamicJoints.DynamicJoints.Length; ++i)
       {
         GameObject dynamicJoint = this.dynamicJoints.DynamicJoints[i];
-        if (!((Object) dynamicJoint == (Object) null))
+        if (dynamicJoint != null)
         {
           Rigidbody jointRb = dynamicJoint.GetComponent<Rigidbody>();
-          if (!((Object) jointRb == (Object) null))
+          if (jointRb != null)
           {
             jointRb.position = pos + step * (float) i;
             jointRb.transform.position = pos + step * (float) i;
@@ -243,14 +243,14 @@ public class PlayerControllerLander : MonoBehaviour
           }
         }
       }
-      yield return (object) null;
+      yield return null;
       for (int i = 0; i < this.dynamicJoints.DynamicJoints.Length; ++i)
       {
         GameObject dynamicJoint = this.dynamicJoints.DynamicJoints[i];
-        if (!((Object) dynamicJoint == (Object) null))
+        if (dynamicJoint != null)
         {
           Rigidbody jointRb = dynamicJoint.GetComponent<Rigidbody>();
-          if (!((Object) jointRb == (Object) null))
+          if (jointRb != null)
             jointRb.isKinematic = false;
         }
       }
@@ -260,42 +260,42 @@ public class PlayerControllerLander : MonoBehaviour
   private void UpdateFixJoints()
   {
     // Skipped while time is nearly stopped, since physics is not advancing to absorb the shift.
-    if ((double) Time.timeScale < 0.0010000000474974513 || (Object) this.dynamicJoints == (Object) null)
+    if (Time.timeScale < 0.001f || this.dynamicJoints == null)
       return;
     Vector3 delta = this.transform.localPosition - this.localPosFixedUpdate;
     this.localPosFixedUpdate = this.transform.localPosition;
     for (int index = 0; index < this.dynamicJoints.DynamicJoints.Length; ++index)
     {
       GameObject dynamicJoint = this.dynamicJoints.DynamicJoints[index];
-      if (!((Object) dynamicJoint == (Object) null))
+      if (dynamicJoint != null)
         dynamicJoint.transform.localPosition += delta;
     }
   }
 
   public void DoHapticPulsate(float value = 1f)
   {
-    if (!((Object) this.input != (Object) null))
+    if (this.input == null)
       return;
     this.input.DoHapticPulsate(value);
   }
 
   public void DoHapticPulsateLong(float value = 1f)
   {
-    if (!((Object) this.input != (Object) null))
+    if (this.input == null)
       return;
     this.input.DoHapticPulsateLong(value);
   }
 
   public void DoHapticPulsateShort(float value = 1f)
   {
-    if (!((Object) this.input != (Object) null))
+    if (this.input == null)
       return;
     this.input.DoHapticPulsateShort(value);
   }
 
   private IEnumerator DoUILookAtPlayer()
   {
-    if ((Object) this.rootUI == (Object) null)
+    if (this.rootUI == null)
     {
       yield break;
     }
@@ -304,17 +304,17 @@ public class PlayerControllerLander : MonoBehaviour
       // Unused head reference; the icon only copies the lander rotation.
       Transform playerHead = Player.Instance.head;
       Transform iconShip = this.rootUI.transform.Find("Icon");
-      if ((Object) iconShip == (Object) null)
+      if (iconShip == null)
       {
         yield break;
       }
       else
       {
         // Ends on its own once the lander is unbound and set to null.
-        while (!((Object) this.lander == (Object) null))
+        while (this.lander != null)
         {
           iconShip.rotation = this.lander.transform.rotation;
-          yield return (object) null;
+          yield return null;
         }
       }
     }
