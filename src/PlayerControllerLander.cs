@@ -63,7 +63,7 @@ public class PlayerControllerLander : MonoBehaviour
                 this.OnUnbindToLander(currLander);
         };
     SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventLanderBindToController += this.bindHandler;
-    SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventGameStateChanged += new EventManager.GameStateChangeEvent(this.OnGameStateChanged);
+    SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventGameStateChanged += this.OnGameStateChanged;
     // Jointed chain placement waits 0.1 seconds, then one more frame, so transforms are settled
     // first.
     DOVirtual.DelayedCall(0.1f, () => this.SetJointsStablePosition());
@@ -73,7 +73,7 @@ public class PlayerControllerLander : MonoBehaviour
   {
     TypedObjectTracking<PlayerControllerLander>.OnDisable(this);
     SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventLanderBindToController -= this.bindHandler;
-    SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventGameStateChanged -= new EventManager.GameStateChangeEvent(this.OnGameStateChanged);
+    SingletonMonoBehaviourOnDemand<EventManager>.Instance.EventGameStateChanged -= this.OnGameStateChanged;
   }
 
   protected virtual void OnBindToLander(Lander currLander)
