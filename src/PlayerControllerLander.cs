@@ -36,7 +36,7 @@ public class PlayerControllerLander : MonoBehaviour
 
   public Transform rootUI;
 
-  private Coroutine threadUI;
+  private Coroutine uiLookAtRoutine;
 
   private Tween DisableControllerDelayed;
 
@@ -95,7 +95,7 @@ public class PlayerControllerLander : MonoBehaviour
         materials[index] = this.materialsOriginal[index];
       this.mesh.materials = materials;
     }
-    this.threadUI = this.StartCoroutine(this.DoUILookAtPlayer());
+    this.uiLookAtRoutine = this.StartCoroutine(this.DoUILookAtPlayer());
   }
 
   protected virtual void OnUnbindToLander(Lander currLander)
@@ -210,15 +210,15 @@ public class PlayerControllerLander : MonoBehaviour
       return;
     if (this.rootUI != null)
       this.rootUI.gameObject.SetActive(false);
-    GameObjectExtension.StopAndNullify(this, ref this.threadUI);
+    GameObjectExtension.StopAndNullify(this, ref this.uiLookAtRoutine);
   }
 
   public void SetJointsStablePosition()
   {
-    this.StartCoroutine(this.DoSetJoinsStablePosition());
+    this.StartCoroutine(this.DoSetJointsStablePosition());
   }
 
-  private IEnumerator DoSetJoinsStablePosition()
+  private IEnumerator DoSetJointsStablePosition()
   {
     yield return null;
     if (this.dynamicJoints != null)
