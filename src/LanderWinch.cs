@@ -187,7 +187,6 @@ public  class LanderWinch : LanderWeapon   {
 		float					bestFemaleSqrMagnitude	= 1e+07f;
 		foreach ( GameObject go in scanned ) {
 			ConnectionSlotFemale	female			= go.GetComponent<ConnectionSlotFemale>();
-			ConnectionSlotHost		male2			= female.GetHost();
 			if ( !female.CanConnect(male) ) continue;
 			Vector3 v									= go.transform.position - male.transform.position;
 			float	sqrMagnitude						= v.sqrMagnitude;
