@@ -188,8 +188,8 @@ public  class LanderWinch : LanderWeapon   {
 		foreach ( GameObject go in scanned ) {
 			ConnectionSlotFemale	female			= go.GetComponent<ConnectionSlotFemale>();
 			if ( !female.CanConnect(male) ) continue;
-			Vector3 v									= go.transform.position - male.transform.position;
-			float	sqrMagnitude						= v.sqrMagnitude;
+			Vector3 toSlot									= go.transform.position - male.transform.position;
+			float	sqrMagnitude						= toSlot.sqrMagnitude;
 			if ( sqrMagnitude < bestFemaleSqrMagnitude ) {
 				bestFemale				= female;
 				bestFemaleSqrMagnitude	= sqrMagnitude;
@@ -239,13 +239,13 @@ public  class LanderWinch : LanderWeapon   {
 
 
 
-		// Link v sits (v+1) steps out, so with 4 links and length 4 the links land at 1, 2, 3 and
+		// Link linkIndex sits (linkIndex+1) steps out, so with 4 links and length 4 the links land at 1, 2, 3 and
 		// 4 units from the retract point.
 		float	openStep			= openLen / winchChain.Length;
 
 		for ( int i = 0; i < winchChain.Length; i++ ) {
-			int		v		= winchChain.Length - i - 1;
-			Transform 		chain		= winchChain[v];
+			int		linkIndex		= winchChain.Length - i - 1;
+			Transform 		chain		= winchChain[linkIndex];
 			Rigidbody 		body		= chain.GetComponent<Rigidbody>();
 
 			body		.isKinematic				= true;
@@ -255,7 +255,7 @@ public  class LanderWinch : LanderWeapon   {
 			// back during the extension.
 			chain		.transform.DOKill(false);
 			chain		.transform.DOScale		( 1,											openTime		);
-			chain		.transform.DOMove		( tfmWinchRetract.transform.position + openDir * (v+1) * openStep,	openTime		);
+			chain		.transform.DOMove		( tfmWinchRetract.transform.position + openDir * (linkIndex+1) * openStep,	openTime		);
 		}
 
 		winchTip	.transform.DOKill(false);
@@ -300,8 +300,8 @@ public  class LanderWinch : LanderWeapon   {
 		}
 
 		for ( int i = 0; i < winchChain.Length; i++ ) {
-			int 		v			= i;
-			Transform 	chain		= winchChain[v];
+			int 		linkIndex			= i;
+			Transform 	chain		= winchChain[linkIndex];
 			chain		.transform	.DOKill(false);
 			chain		.transform	.DOScale    ( 0,							0.100f	);
 			chain		.transform	.DOLocalMove( Vector3.zero,					0.100f		);
