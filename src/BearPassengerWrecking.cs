@@ -64,9 +64,7 @@ public class BearPassengerWrecking : BearPassenger
         int num = Physics.SphereCastNonAlloc(position, 1f, vector.normalized, CollisionCache, vector.magnitude, CollisionMask, QueryTriggerInteraction.Collide);
         for (int i = 0; i < num; i++)
         {
-            RaycastHit raycastHit = CollisionCache[i];
-            Collider collider = raycastHit.collider;
-            GameObject gameObject = collider.gameObject;
+            Collider collider = CollisionCache[i].collider;
             TryCrateDamage(collider);
             // Crates take damage at any speed, but birds, cars and missiles only while auto-spin
             // runs or the ball moves faster than 3 units per second.
@@ -89,7 +87,7 @@ public class BearPassengerWrecking : BearPassenger
 			float num = 100000f;
 			foreach (GameObject spawnedCrate in SpawnedCrates)
 			{
-				if (!(spawnedCrate == null))
+				if (spawnedCrate != null)
 				{
 					// Distance is measured from this passenger, not from the given point, and
 					// squared distances are compared, so the start value of 100000 covers about
@@ -164,7 +162,7 @@ public class BearPassengerWrecking : BearPassenger
             SpawnedCrates.Add(gameObject);
             // Spawn sounds are spaced 0.25 s apart by loop index, e.g. the third pass plays at 0.5
             // s.
-            DOVirtual.DelayedCall((float)i * 0.25f, delegate
+            DOVirtual.DelayedCall(i * 0.25f, delegate
             {
                 AudioManager.PlayEvent("crates_spawn", ejectSpawn);
             });
@@ -255,7 +253,7 @@ public class BearPassengerWrecking : BearPassenger
 		int destructableMask = LayerMask.GetMask("Destructable");
 		// Runs while the lander exists and still carries this passenger; pauses without adding
 		// force while the lander is not flying.
-		while ((bool)lander && lander.CurrentPassenger == this)
+		while (lander != null && lander.CurrentPassenger == this)
 		{
 			if (lander.landerState != Lander.LanderState.Flying)
 			{
@@ -304,7 +302,7 @@ public class BearPassengerWrecking : BearPassenger
             AudioManager.PlayEvent("wreck_gold_egg", gameObject.transform.position);
             ParticleManager.PlayEffect("ParticleGoldenBurst", gameObject.transform.position);
             // Gold eggs give 15 pickups, gold birds 5; both are destroyed by the reward routine.
-            StartCoroutine(DoSecretReward(gameObject.gameObject, 15, true));
+            StartCoroutine(DoSecretReward(gameObject, 15, true));
             if (ConnectedLander != null && ConnectedLander.controller != null)
             {
                 ConnectedLander.controller.DoHapticPulsateShort(0.5f);
@@ -320,7 +318,7 @@ public class BearPassengerWrecking : BearPassenger
         {
             AudioManager.PlayEvent("wreck_bear_bird", gameObject.transform.position);
             ParticleManager.PlayEffect("ParticleGoldenBurst", gameObject.transform.position);
-            StartCoroutine(DoSecretReward(gameObject.gameObject, 5, true));
+            StartCoroutine(DoSecretReward(gameObject, 5, true));
             if (ConnectedLander != null && ConnectedLander.controller != null)
             {
                 ConnectedLander.controller.DoHapticPulsateShort(0.5f);
@@ -332,7 +330,7 @@ public class BearPassengerWrecking : BearPassenger
             return;
         }
         BirdUnit component3 = gameObject.GetComponent<BirdUnit>();
-        if (!(component3 == null))
+        if (component3 != null)
         {
             if (AnalyticsManager.CurrentSession != null)
             {
@@ -352,7 +350,7 @@ public class BearPassengerWrecking : BearPassenger
     {
         GameObject gameObject = collider.gameObject;
         CivilianVehicle civilianVehicle = gameObject.GetComponent<CivilianVehicle>();
-        if (!(civilianVehicle == null))
+        if (civilianVehicle != null)
         {
             BanditMagnet banditMagnet = civilianVehicle as BanditMagnet;
             // A magnet that stole pickups returns them all; the count is zeroed so a later hit
@@ -416,13 +414,11 @@ public class BearPassengerWrecking : BearPassenger
 		}
 		for (int i = 0; i < count; i++)
 		{
-			GameObject pickupPrefab = pfbRewardPickup;
-			GameObject pickupObject = Object.Instantiate(pickupPrefab, otherPos, Quaternion.identity);
+			GameObject pickupObject = Object.Instantiate(pfbRewardPickup, otherPos, Quaternion.identity);
 			Pickup pickup = pickupObject.GetComponent<Pickup>();
 			if (lander != null)
 			{
-				PickupCollectionVolume pickupCollectionVolume = lander.pickupCollectionVolume;
-				pickupCollectionVolume.Collect(pickup);
+				lander.pickupCollectionVolume.Collect(pickup);
 			}
 			// Pickups are spawned 0.025 s apart, e.g. 50 take about 1.25 s.
 			yield return new WaitForSeconds(0.025f);
@@ -471,7 +467,7 @@ public class BearPassengerWrecking : BearPassenger
             return;
         }
         DestructableCrate component = gameObject.GetComponent<DestructableCrate>();
-        if (!(component == null))
+        if (component != null)
         {
             // Checked before damaging, since a crate destroyed by Damage may leave the list state
             // unchanged but must still be matched.
@@ -494,11 +490,11 @@ public class BearPassengerWrecking : BearPassenger
 	public override int CalculateRewardTime()
 	{
 		// Wrecking rewards are 1.5 times the base time and twice the base count, truncated.
-		return (int)((float)base.CalculateRewardTime() * 1.5f);
+		return (int)(base.CalculateRewardTime() * 1.5f);
 	}
 
 	public override int CalculateRewardCount()
 	{
-		return (int)((float)base.CalculateRewardCount() * 2f);
+		return (int)(base.CalculateRewardCount() * 2f);
 	}
 }
