@@ -57,12 +57,12 @@ public class BearPassengerWrecking : BearPassenger
             return;
         }
         Vector3 position = ConnectedLander.transform.position;
-        Vector3 vector = base.transform.position - position;
+        Vector3 tether = base.transform.position - position;
         // Sweeps a sphere of radius 1 along the tether from the lander to this passenger, so
         // anything touching the rope or the ball is hit, triggers included; at most 32 hits are
         // read per frame.
-        int num = Physics.SphereCastNonAlloc(position, 1f, vector.normalized, CollisionCache, vector.magnitude, CollisionMask, QueryTriggerInteraction.Collide);
-        for (int i = 0; i < num; i++)
+        int hitCount = Physics.SphereCastNonAlloc(position, 1f, tether.normalized, CollisionCache, tether.magnitude, CollisionMask, QueryTriggerInteraction.Collide);
+        for (int i = 0; i < hitCount; i++)
         {
             Collider collider = CollisionCache[i].collider;
             TryCrateDamage(collider);
@@ -83,8 +83,8 @@ public class BearPassengerWrecking : BearPassenger
 		// destroyed crates show as null and are skipped.
 		if (SpawnedCrates.Count > 0)
 		{
-			GameObject gameObject = null;
-			float num = 100000f;
+			GameObject nearestCrate = null;
+			float nearestSqrDistance = 100000f;
 			foreach (GameObject spawnedCrate in SpawnedCrates)
 			{
 				if (spawnedCrate != null)
@@ -93,16 +93,16 @@ public class BearPassengerWrecking : BearPassenger
 					// squared distances are compared, so the start value of 100000 covers about
 					// 316 units.
 					float sqrMagnitude = (spawnedCrate.transform.position - base.transform.position).sqrMagnitude;
-					if (sqrMagnitude < num)
+					if (sqrMagnitude < nearestSqrDistance)
 					{
-						gameObject = spawnedCrate;
-						num = sqrMagnitude;
+						nearestCrate = spawnedCrate;
+						nearestSqrDistance = sqrMagnitude;
 					}
 				}
 			}
-			if (gameObject != null)
+			if (nearestCrate != null)
 			{
-				result = gameObject.transform;
+				result = nearestCrate.transform;
 				return true;
 			}
 			return false;
@@ -122,12 +122,12 @@ public class BearPassengerWrecking : BearPassenger
         List<DropoffZone> instances = TypedObjectTracking<DropoffZone>.Instances;
         // Starts at a random zone and walks the list cyclically, so crates land at different zones
         // each time.
-        int num = Random.Range(0, instances.Count);
-        int num2 = 3;
+        int startIndex = Random.Range(0, instances.Count);
+        int maxCrates = 3;
         int count = instances.Count;
         for (int i = 0; i < count; i++)
         {
-            DropoffZone dropoffZone = instances[(num + i) % instances.Count];
+            DropoffZone dropoffZone = instances[(startIndex + i) % instances.Count];
             // With more than two zones, the current pickup and drop-off zones get no crate.
             if (count > 2)
             {
@@ -152,14 +152,14 @@ public class BearPassengerWrecking : BearPassenger
             Vector3 position = dropoffRing.transform.position + Vector3.up * 3.5f + (Random.onUnitSphere.FlattenXZ().SafeNormalize() * Random.Range(0.5f, 1.25f));
             int mask = LayerMask.GetMask("WorldSolid", "Default");
             Vector3 ejectSpawn = Helpers.IterativeCollisionEject(position, 7.5f, mask, 24, 1f);
-            GameObject gameObject = Object.Instantiate(PfbCrate, ejectSpawn, Quaternion.identity);
-            Vector3 localScale = gameObject.transform.localScale;
+            GameObject crate = Object.Instantiate(PfbCrate, ejectSpawn, Quaternion.identity);
+            Vector3 localScale = crate.transform.localScale;
             // Grows from near zero to the prefab's own scale; the scale is read before it is
             // shrunk so the tween has a true target.
-            gameObject.transform.localScale = Vector3.one * 0.01f;
-            gameObject.transform.DOScale(localScale, 0.25f).SetEase(Ease.OutBack);
+            crate.transform.localScale = Vector3.one * 0.01f;
+            crate.transform.DOScale(localScale, 0.25f).SetEase(Ease.OutBack);
             ParticleManager.PlayEffect("ShinyBurstRing", position);
-            SpawnedCrates.Add(gameObject);
+            SpawnedCrates.Add(crate);
             // Spawn sounds are spaced 0.25 s apart by loop index, e.g. the third pass plays at 0.5
             // s.
             DOVirtual.DelayedCall(i * 0.25f, delegate
@@ -167,7 +167,7 @@ public class BearPassengerWrecking : BearPassenger
                 AudioManager.PlayEvent("crates_spawn", ejectSpawn);
             });
             // At most three crates are placed, fewer when not enough zones qualify.
-            if (SpawnedCrates.Count >= num2)
+            if (SpawnedCrates.Count >= maxCrates)
             {
                 break;
             }
@@ -295,14 +295,14 @@ public class BearPassengerWrecking : BearPassenger
 
     private void TryDestroyBird(Collider collider)
     {
-        GameObject gameObject = collider.gameObject;
-        GoldenBird component = gameObject.GetComponent<GoldenBird>();
-        if (component != null)
+        GameObject other = collider.gameObject;
+        GoldenBird goldenBird = other.GetComponent<GoldenBird>();
+        if (goldenBird != null)
         {
-            AudioManager.PlayEvent("wreck_gold_egg", gameObject.transform.position);
-            ParticleManager.PlayEffect("ParticleGoldenBurst", gameObject.transform.position);
+            AudioManager.PlayEvent("wreck_gold_egg", other.transform.position);
+            ParticleManager.PlayEffect("ParticleGoldenBurst", other.transform.position);
             // Gold eggs give 15 pickups, gold birds 5; both are destroyed by the reward routine.
-            StartCoroutine(DoSecretReward(gameObject, 15, true));
+            StartCoroutine(DoSecretReward(other, 15, true));
             if (ConnectedLander != null && ConnectedLander.controller != null)
             {
                 ConnectedLander.controller.DoHapticPulsateShort(0.5f);
@@ -313,12 +313,12 @@ public class BearPassengerWrecking : BearPassenger
             }
             return;
         }
-        GoldBirdCollectable component2 = gameObject.GetComponent<GoldBirdCollectable>();
-        if (component2 != null)
+        GoldBirdCollectable goldCollectable = other.GetComponent<GoldBirdCollectable>();
+        if (goldCollectable != null)
         {
-            AudioManager.PlayEvent("wreck_bear_bird", gameObject.transform.position);
-            ParticleManager.PlayEffect("ParticleGoldenBurst", gameObject.transform.position);
-            StartCoroutine(DoSecretReward(gameObject, 5, true));
+            AudioManager.PlayEvent("wreck_bear_bird", other.transform.position);
+            ParticleManager.PlayEffect("ParticleGoldenBurst", other.transform.position);
+            StartCoroutine(DoSecretReward(other, 5, true));
             if (ConnectedLander != null && ConnectedLander.controller != null)
             {
                 ConnectedLander.controller.DoHapticPulsateShort(0.5f);
@@ -329,8 +329,8 @@ public class BearPassengerWrecking : BearPassenger
             }
             return;
         }
-        BirdUnit component3 = gameObject.GetComponent<BirdUnit>();
-        if (component3 != null)
+        BirdUnit bird = other.GetComponent<BirdUnit>();
+        if (bird != null)
         {
             if (AnalyticsManager.CurrentSession != null)
             {
@@ -340,9 +340,9 @@ public class BearPassengerWrecking : BearPassenger
             {
                 ConnectedLander.controller.DoHapticPulsateShort(0.25f);
             }
-            ParticleManager.PlayEffect("FeatherBurst", component3.transform.position);
-            AudioManager.PlayEvent("wreck_bear_bird", gameObject.transform.position);
-            Object.Destroy(component3.gameObject);
+            ParticleManager.PlayEffect("FeatherBurst", bird.transform.position);
+            AudioManager.PlayEvent("wreck_bear_bird", other.transform.position);
+            Object.Destroy(bird.gameObject);
         }
     }
 
@@ -432,27 +432,27 @@ public class BearPassengerWrecking : BearPassenger
         {
             return;
         }
-        BanditMissile component = gameObject.GetComponent<BanditMissile>();
-        if (component == null)
+        BanditMissile missile = gameObject.GetComponent<BanditMissile>();
+        if (missile == null)
         {
             return;
         }
         // Each missile is deflected once only.
-        if (component.DeflectedAway)
+        if (missile.DeflectedAway)
         {
             return;
         }
-        component.DeflectedAway = true;
-        Transform transform = TypedObjectTracking<Lander>.Instances[0].transform;
-        Vector3 vector = collider.transform.position - transform.position;
-        Rigidbody component2 = component.GetComponent<Rigidbody>();
+        missile.DeflectedAway = true;
+        Transform landerTransform = TypedObjectTracking<Lander>.Instances[0].transform;
+        Vector3 fromLander = collider.transform.position - landerTransform.position;
+        Rigidbody missileBody = missile.GetComponent<Rigidbody>();
         // The new direction is at right angles to both the missile's flight and the line from the
         // lander, and the missile flies opposite it at 1.5 times its speed with no drag.
-        Vector3 vector2 = Vector3.Cross(component2.velocity.normalized, vector.normalized).normalized;
-        component2.rotation = Quaternion.LookRotation(vector2, Vector3.up);
-        component2.velocity = -vector2 * component2.velocity.magnitude * 1.5f;
-        component2.drag = 0f;
-        AudioManager.PlayEvent("traffic_crash_soft", component2.position);
+        Vector3 deflectAxis = Vector3.Cross(missileBody.velocity.normalized, fromLander.normalized).normalized;
+        missileBody.rotation = Quaternion.LookRotation(deflectAxis, Vector3.up);
+        missileBody.velocity = -deflectAxis * missileBody.velocity.magnitude * 1.5f;
+        missileBody.drag = 0f;
+        AudioManager.PlayEvent("traffic_crash_soft", missileBody.position);
         if (AnalyticsManager.CurrentSession != null)
         {
             AnalyticsManager.CurrentSession.MissilesWreckingBalled++;
@@ -466,20 +466,20 @@ public class BearPassengerWrecking : BearPassenger
         {
             return;
         }
-        DestructableCrate component = gameObject.GetComponent<DestructableCrate>();
-        if (component != null)
+        DestructableCrate crate = gameObject.GetComponent<DestructableCrate>();
+        if (crate != null)
         {
             // Checked before damaging, since a crate destroyed by Damage may leave the list state
             // unchanged but must still be matched.
-            bool flag = SpawnedCrates.Contains(component.gameObject);
+            bool isOwnCrate = SpawnedCrates.Contains(crate.gameObject);
             if (ConnectedLander != null && ConnectedLander.controller != null)
             {
                 ConnectedLander.controller.DoHapticPulsateShort(0.25f);
             }
-            bool flag2 = component.Damage(1f);
+            bool destroyed = crate.Damage(1f);
             // Only crates spawned for this passenger score a UI point, and only on the hit that
             // breaks them.
-            if (flag2 && flag)
+            if (destroyed && isOwnCrate)
             {
                 SpawnedCrates.Remove(gameObject);
                 pickupUi.AddPoint();
