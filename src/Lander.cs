@@ -336,10 +336,10 @@ public class Lander : MonoBehaviour
 				{
 					ParticleManager.PlayEffect("HitSurface", point);
 					string item = bonkKeys[UnityEngine.Random.Range(0, bonkKeys.Length)];
-					GamePopupMessage.PopupLOC(point + Vector3.up * 0f, item, Color.white, 0.7f).BounceIn(0.6f).Lift(2.5f, 0.75f)
+					GamePopupMessage.PopupLOC(point, item, Color.white, 0.7f).BounceIn(0.6f).Lift(2.5f, 0.75f)
 						.Timer(0.8f);
 					PlayEffectBodyFlash(0.25f);
-					if ((bool)gameObject.GetComponent<Bear>())
+					if (gameObject.GetComponent<Bear>() != null)
 					{
 						AudioManager.PlayEvent("passenger_hit", collision.transform.position);
 						if (AnalyticsManager.CurrentSession != null)
@@ -347,7 +347,7 @@ public class Lander : MonoBehaviour
 							AnalyticsManager.CurrentSession.BearsKilled++;
 						}
 					}
-					else if ((bool)gameObject.GetComponent<CivilianVehicle>())
+					else if (gameObject.GetComponent<CivilianVehicle>() != null)
 					{
 						if (AnalyticsManager.CurrentSession != null)
 						{
@@ -470,7 +470,7 @@ public class Lander : MonoBehaviour
 		num7 *= 1f - takeoffDamping;
 		// Raising to a configured power while keeping the sign lets the damping grow non-linearly
 		// with how far the last step moved away from or toward the target.
-		num7 = Mathf.Pow(Mathf.Abs(num7), SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueApproachDampenPower) * (float)Mathf.Sign(num7);
+		num7 = Mathf.Pow(Mathf.Abs(num7), SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueApproachDampenPower) * Mathf.Sign(num7);
 		num6 -= num7 * num5;
 		body.maxAngularVelocity = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueMaxAngularVelocity;
 		// The torque setting is used directly as the lerp factor, so values above 1 overshoot
@@ -766,8 +766,7 @@ public class Lander : MonoBehaviour
 	{
 		Vector3 direction = body.rotation * Vector3.down;
 		int mask = LayerMask.GetMask("Default", "WorldSolid");
-		ParticleSystem[] array = thrusters;
-		foreach (ParticleSystem particleSystem in array)
+		foreach (ParticleSystem particleSystem in thrusters)
 		{
 			RaycastHit hitInfo = default(RaycastHit);
 			bool flag = Physics.Raycast(particleSystem.transform.position, direction, out hitInfo, scanRange, mask, QueryTriggerInteraction.Ignore);
@@ -788,8 +787,7 @@ public class Lander : MonoBehaviour
 				emitParams.startSize = startSize;
 				emitParams.startLifetime = startLifetime;
 				emitParams.startColor = Color.white;
-				ParticleSystem.EmitParams emitParams2 = emitParams;
-				thrusterGroundParticles.Emit(emitParams2, 1);
+				thrusterGroundParticles.Emit(emitParams, 1);
 			}
 		}
 	}
@@ -1215,8 +1213,7 @@ public class Lander : MonoBehaviour
 		yield return transform.DOScale(1f, 0.25f).WaitForCompletion();
 		body.velocity = Vector3.zero;
 		body.angularVelocity = Vector3.zero;
-		TrailRenderer[] array = trails;
-		foreach (TrailRenderer trailRenderer in array)
+		foreach (TrailRenderer trailRenderer in trails)
 		{
 			trailRenderer.Clear();
 		}
@@ -1395,10 +1392,8 @@ public class Lander : MonoBehaviour
 				Vector3 forward = (TimerText.transform.position - player.transform.position).normalized;
 				TimerText.transform.rotation = Quaternion.LookRotation(forward, Vector3.up);
 				TimerText.transform.position = transform.position + Vector3.up * 4f;
-				Color white = Color.white;
 				Color b = Color.Lerp(Color.white, Color.red, 0.75f);
-				Color color = ((remaining < timeSecsDanger) ? b : white);
-				TimerText.color = color;
+				TimerText.color = ((remaining < timeSecsDanger) ? b : Color.white);
 			}
 			yield return null;
 		}
@@ -1441,11 +1436,11 @@ public class Lander : MonoBehaviour
 			// The icon shows when the ship is more than 350 pixels away on screen from the marker
 			// spot, or well behind the camera (a dot below -0.5).
 			bool flag = num > num2;
-			if ((double)y < -0.5)
+			if (y < -0.5f)
 			{
 				flag = true;
 			}
-			Vector3 vector5 = Vector3.one * (float)((!flag) ? 0 : 1) * 1f;
+			Vector3 vector5 = flag ? Vector3.one : Vector3.zero;
 			Vector3 vector6 = vector * 0.06f;
 			lostLanderTransform.localScale = Vector3.MoveTowards(lostLanderTransform.localScale, vector5, 20f * Time.deltaTime);
 			lostLanderTransform.position = position2 + vector6;
@@ -1514,7 +1509,7 @@ public class Lander : MonoBehaviour
 		}
 		PlayEffectRingOutFacingCamera();
 		PlayEffectBodyFlash();
-		if ((bool)pickup.GetComponent<PickupHoney>())
+		if (pickup.GetComponent<PickupHoney>() != null)
 		{
 			AudioSource audioSource = AudioManager.PlayEvent("collect_coin", base.transform.position);
 			float pitch = PickupHoney.NextPickupPitch();
@@ -1527,7 +1522,7 @@ public class Lander : MonoBehaviour
 
 	public void PlayStarbearAnimationEnterShip()
 	{
-		if (!(starbearAnimator == null))
+		if (starbearAnimator != null)
 		{
 			starbearAnimator.ResetTrigger("TriggerExitShip");
 			starbearAnimator.SetTrigger("TriggerEnterShip");
@@ -1536,7 +1531,7 @@ public class Lander : MonoBehaviour
 
 	public void PlayStarbearAnimationExitShip()
 	{
-		if (!(starbearAnimator == null))
+		if (starbearAnimator != null)
 		{
 			starbearAnimator.ResetTrigger("TriggerEnterShip");
 			starbearAnimator.SetTrigger("TriggerExitShip");
@@ -1563,13 +1558,13 @@ public class Lander : MonoBehaviour
 
 	public void PlayEffectPingAntenna()
 	{
-		if ((bool)antennaTipBody)
+		if (antennaTipBody != null)
 		{
 			antennaTipBody.AddForce(transform.up * 80f, ForceMode.VelocityChange);
 			ParticleManager.PlayEffectAttachTransform("LanderTipTriggerRingOut", antennaTip.transform);
 			AudioManager.PlayEvent("ship_signal_ping", antennaTip.transform.position);
 		}
-		if ((bool)matSpaceAntenna)
+		if (matSpaceAntenna != null)
 		{
 			matSpaceAntenna.DOKill(complete: true);
 			matSpaceAntenna.DOColor(Color.white, "_EmissionColor", 0.1f).SetLoops(2, LoopType.Yoyo);
@@ -1587,7 +1582,7 @@ public class Lander : MonoBehaviour
 			float timeScale2 = timeScale * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageInvincibleStunFactor;
 			// With a stun factor of 0.25, velocity is kept at 0.75 per frame during the short
 			// stun.
-			float velocityScale2 = 1f - 1f * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageInvincibleStunFactor;
+			float velocityScale2 = 1f - SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageInvincibleStunFactor;
 			StartCoroutine(DoTakeDamageShake(timeScale2, velocityScale2));
 			return;
 		}
