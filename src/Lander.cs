@@ -194,15 +194,15 @@ public class Lander : MonoBehaviour
 			StartCoroutine(DoThruster(i));
 		}
 		rotationTarget = Quaternion.identity;
-		GameObject gameObject = UnityEngine.Object.Instantiate(pfbWeapon);
-		gameObject.transform.SetParent(weaponSlot);
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localRotation = Quaternion.identity;
-		weapon = gameObject.GetComponent<LanderWeapon>();
+		GameObject weaponObject = UnityEngine.Object.Instantiate(pfbWeapon);
+		weaponObject.transform.SetParent(weaponSlot);
+		weaponObject.transform.localPosition = Vector3.zero;
+		weaponObject.transform.localRotation = Quaternion.identity;
+		weapon = weaponObject.GetComponent<LanderWeapon>();
 		// The weapon object is parented under weaponSlot for placement, and the lander transform
 		// is passed separately to the weapon.
 		weapon.SetParent(base.transform);
-		winch = gameObject.GetComponent<LanderWinch>();
+		winch = weaponObject.GetComponent<LanderWinch>();
 		fuelMax = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderFuelMax;
 		fuel = fuelMax;
 		pickupCollectionVolume.onFilter += OnPickupFilter;
@@ -301,16 +301,16 @@ public class Lander : MonoBehaviour
 
 	public void OnCollisionEnter(Collision collision)
 	{
-		GameObject gameObject = collision.gameObject;
+		GameObject other = collision.gameObject;
 		// WorldKill layers respawn the ship at once unless frenzy invincibility is on.
-		int mask = LayerMask.GetMask("WorldKill");
-		if (!Invincible && gameObject.IsInLayerMask(mask))
+		int killMask = LayerMask.GetMask("WorldKill");
+		if (!Invincible && other.IsInLayerMask(killMask))
 		{
 			Respawn();
 			return;
 		}
-		int mask2 = LayerMask.GetMask("Default", "WorldSolid", "Friendly");
-		if (gameObject.IsInLayerMask(mask2))
+		int solidMask = LayerMask.GetMask("Default", "WorldSolid", "Friendly");
+		if (other.IsInLayerMask(solidMask))
 		{
 			// Bumps closer than 0.4 s after the last solid contact are ignored. Every contact,
 			// shown or not, pushes the window forward, so sliding along a wall produces one bump
@@ -322,24 +322,24 @@ public class Lander : MonoBehaviour
 					Vector3 velocity = body.velocity;
 					// Haptic strength scales with impact speed: full 0.5 is reached at 12 units/s,
 					// so 6 units/s gives 0.25.
-					float num = 0.5f * Mathf.Clamp01(velocity.magnitude / 12f);
-					controller.DoHapticPulsateShort(num);
+					float hapticStrength = 0.5f * Mathf.Clamp01(velocity.magnitude / 12f);
+					controller.DoHapticPulsateShort(hapticStrength);
 				}
 				Vector3 point = collision.contacts[0].point;
 				Vector3 normal = collision.contacts[0].normal;
 				// Maps how much the contact faces the ship's underside onto 0..1. A head-on hit
 				// from below gives 1, a hit on the top gives 0; hits at or below 0.05 get no
 				// effect and no bounce.
-				float num2 = Vector3.Dot(-base.transform.up, normal);
-				num2 = num2 * 0.5f + 0.5f;
-				if (num2 > 0.05f)
+				float undersideFacing = Vector3.Dot(-base.transform.up, normal);
+				undersideFacing = undersideFacing * 0.5f + 0.5f;
+				if (undersideFacing > 0.05f)
 				{
 					ParticleManager.PlayEffect("HitSurface", point);
-					string item = bonkKeys[UnityEngine.Random.Range(0, bonkKeys.Length)];
-					GamePopupMessage.PopupLOC(point, item, Color.white, 0.7f).BounceIn(0.6f).Lift(2.5f, 0.75f)
+					string bonkKey = bonkKeys[UnityEngine.Random.Range(0, bonkKeys.Length)];
+					GamePopupMessage.PopupLOC(point, bonkKey, Color.white, 0.7f).BounceIn(0.6f).Lift(2.5f, 0.75f)
 						.Timer(0.8f);
 					PlayEffectBodyFlash(0.25f);
-					if (gameObject.GetComponent<Bear>() != null)
+					if (other.GetComponent<Bear>() != null)
 					{
 						AudioManager.PlayEvent("passenger_hit", collision.transform.position);
 						if (AnalyticsManager.CurrentSession != null)
@@ -347,7 +347,7 @@ public class Lander : MonoBehaviour
 							AnalyticsManager.CurrentSession.BearsKilled++;
 						}
 					}
-					else if (gameObject.GetComponent<CivilianVehicle>() != null)
+					else if (other.GetComponent<CivilianVehicle>() != null)
 					{
 						if (AnalyticsManager.CurrentSession != null)
 						{
@@ -365,7 +365,7 @@ public class Lander : MonoBehaviour
 					// Bounce impulse along the contact normal, scaled by the facing value above
 					// and the configured bounce force.
 					Vector3 force = normal;
-					force *= num2;
+					force *= undersideFacing;
 					force *= SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderHitSurfaceBounceForce;
 					body.AddForceAtPosition(force, point, ForceMode.Impulse);
 				}
@@ -397,12 +397,12 @@ public class Lander : MonoBehaviour
 		// Skips take-off while the game is paused by a near-zero timescale.
 		if (!(Time.timeScale < 0.001f))
 		{
-			bool flag = false;
+			bool triggerHeld = false;
 			if (controller != null)
 			{
-				flag = controller.input.DeviceGetHairTrigger();
+				triggerHeld = controller.input.DeviceGetHairTrigger();
 			}
-			if (flag)
+			if (triggerHeld)
 			{
 				PlayTakeOffSeq();
 				// Suppresses bump reactions for 1.5 s so the launch past nearby geometry does not
@@ -431,76 +431,76 @@ public class Lander : MonoBehaviour
 		{
 			return;
 		}
-		float num = 0f;
+		float thrustInput = 0f;
 		if (controller != null)
 		{
-			bool flag = controller.input.DeviceGetHairTrigger();
-			if (flag)
+			bool triggerHeld = controller.input.DeviceGetHairTrigger();
+			if (triggerHeld)
 			{
-				float num2 = controller.input.DeviceGetTriggerValue();
-				controller.DoHapticPulsateShort(Mathf.Lerp(0.4f, 1f, Mathf.Pow(num2, 2f)) * 0.03f);
-				num = num2;
+				float triggerValue = controller.input.DeviceGetTriggerValue();
+				controller.DoHapticPulsateShort(Mathf.Lerp(0.4f, 1f, Mathf.Pow(triggerValue, 2f)) * 0.03f);
+				thrustInput = triggerValue;
 				thrusterBoostParticles.Emit(1);
 			}
 			// The airfoil thrust offset rises quickly (0.2 per step) while the trigger is held and
 			// falls at half that rate once released.
-			airfoil.thrustOffset = Mathf.Lerp(airfoil.thrustOffset, flag ? 1f : 0f, flag ? 0.2f : 0.1f);
+			airfoil.thrustOffset = Mathf.Lerp(airfoil.thrustOffset, triggerHeld ? 1f : 0f, triggerHeld ? 0.2f : 0.1f);
 		}
 		if (controller != null)
 		{
 			controller.CalculateTargetRotationFromController(ref rotationTarget);
 		}
-		Vector3 a = MathExtension.CalcTorqueTorwards(base.transform, body, rotationTarget);
+		Vector3 torque = MathExtension.CalcTorqueTorwards(base.transform, body, rotationTarget);
 		// Tiny torque results are snapped to zero so the ship settles instead of jittering around
 		// the target.
-		if (VectorExtension.IsZeroEpsilon(a))
+		if (VectorExtension.IsZeroEpsilon(torque))
 		{
-			a = Vector3.zero;
+			torque = Vector3.zero;
 		}
-		Quaternion to = body.rotation * Quaternion.Euler(a * Time.fixedDeltaTime);
-		float num3 = Quaternion.Angle(body.rotation, rotationTarget);
-		float num4 = Quaternion.Angle(to, rotationTarget);
+		Quaternion nextRotation = body.rotation * Quaternion.Euler(torque * Time.fixedDeltaTime);
+		float angleNow = Quaternion.Angle(body.rotation, rotationTarget);
+		float angleNext = Quaternion.Angle(nextRotation, rotationTarget);
 		// Positive when the planned angular step would move away from the target rotation,
 		// negative when it closes in; this drives the approach damping below.
-		float num5 = num4 - num3;
-		float num6 = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueForce;
-		float num7 = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueApproachDampen;
-		num7 *= num5;
+		float angleChange = angleNext - angleNow;
+		float torqueLerp = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueForce;
+		float approachDamping = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueApproachDampen;
+		approachDamping *= angleChange;
 		// takeoffDamping weakens the approach damping; at 1 it removes it entirely.
-		num7 *= 1f - takeoffDamping;
+		approachDamping *= 1f - takeoffDamping;
 		// Raising to a configured power while keeping the sign lets the damping grow non-linearly
 		// with how far the last step moved away from or toward the target.
-		num7 = Mathf.Pow(Mathf.Abs(num7), SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueApproachDampenPower) * Mathf.Sign(num7);
-		num6 -= num7 * num5;
+		approachDamping = Mathf.Pow(Mathf.Abs(approachDamping), SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueApproachDampenPower) * Mathf.Sign(approachDamping);
+		torqueLerp -= approachDamping * angleChange;
 		body.maxAngularVelocity = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderTorqueMaxAngularVelocity;
 		// The torque setting is used directly as the lerp factor, so values above 1 overshoot
 		// toward the target angular velocity.
-		body.angularVelocity = Vector3.Lerp(body.angularVelocity, a, num6);
-		float num8 = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderThrustForce;
+		body.angularVelocity = Vector3.Lerp(body.angularVelocity, torque, torqueLerp);
+		float thrustForce = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderThrustForce;
 		if (winch != null)
 		{
-			float num9 = 0f;
+			float passengerMass = 0f;
 			BearPassenger currentPassenger = CurrentPassenger;
 			if (currentPassenger != null)
 			{
-				num9 = currentPassenger.GetComponent<Rigidbody>().mass;
+				passengerMass = currentPassenger.GetComponent<Rigidbody>().mass;
 			}
 			// Carrying a passenger lowers thrust by its rigidbody mass times the configured
 			// penalty factor. The thrust can go negative if the passenger is heavy enough.
-			num8 -= num9 * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderThrustCarryPenaltyMassFactor;
+			thrustForce -= passengerMass * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderThrustCarryPenaltyMassFactor;
 		}
-		float num10 = Mathf.Pow(num, SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderThrustTriggerPower);
+		float thrustAmount = Mathf.Pow(thrustInput, SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderThrustTriggerPower);
 		// No thrust is applied until nextSlamTime has passed.
-		Vector3 vector = ((Time.time > nextSlamTime) ? (base.transform.up * num10 * num8) : Vector3.zero);
+		Vector3 thrust = ((Time.time > nextSlamTime) ? (base.transform.up * thrustAmount * thrustForce) : Vector3.zero);
 		// Above the ceiling, only the upward part of thrust is removed, so the ship can still
 		// steer sideways and fall back down.
 		if (ceiling != null && base.transform.position.y > ceiling.transform.position.y)
 		{
-			vector.y = Mathf.Min(vector.y, 0f);
+			thrust.y = Mathf.Min(thrust.y, 0f);
 		}
 		// Stored every physics step so that audio, particles and trails read this frame's trigger
 		// value. FixedUpdate clears it first, so it reads zero in states with no flight.
-		lastTriggerThrust = num;
+		lastTriggerThrust = thrustInput;
 		var rawTriggerUsage = RoundDropoffCountForThruster;
 		// Thrust strength ramps with the number of drop-offs made this round: the count maps onto
 		// 0..1 over the first five drop-offs (e.g. 2 drop-offs give 0.4), then samples
@@ -511,17 +511,17 @@ public class Lander : MonoBehaviour
 		// the base force.
 		if(SingletonMonoBehaviourOnDemand<GameStateManager>.Instance.gameState == GameState.GameHard || SingletonMonoBehaviourOnDemand<GameStateManager>.Instance.gameState == GameState.BulletHell)
 			triggerCurve = 1.25f;
-        body.AddForce(vector * triggerLimitFactor * triggerCurve, ForceMode.Acceleration);
+        body.AddForce(thrust * triggerLimitFactor * triggerCurve, ForceMode.Acceleration);
 		// Adds gravity cancellation in proportion to trigger pressure, reduced as the thrust
 		// vector points more upward. Only applied while the body uses gravity.
-		Vector3 b = -Physics.gravity * num10 * Mathf.Clamp01(1f - Vector3.Dot(vector, Vector3.up));
+		Vector3 gravityCancel = -Physics.gravity * thrustAmount * Mathf.Clamp01(1f - Vector3.Dot(thrust, Vector3.up));
 		// Offsets gravity by however far the thrust curve sits below 1. With a curve value of 0.5,
 		// half of gravity is cancelled; above 1 (e.g. 1.25) it adds a quarter extra gravity
 		// instead.
-		Vector3 b2 = -Physics.gravity * (1f - triggerCurve);
+		Vector3 curveGravityOffset = -Physics.gravity * (1f - triggerCurve);
 		if (body.useGravity)
 		{
-			body.AddForce(b + b2, ForceMode.Acceleration);
+			body.AddForce(gravityCancel + curveGravityOffset, ForceMode.Acceleration);
 		}
 	}
 
@@ -551,23 +551,23 @@ public class Lander : MonoBehaviour
 
 	private void UpdateTrails()
 	{
-		bool flag = false;
-		bool flag2 = false;
+		bool triggerHeld = false;
+		bool triggerPressed = false;
 		if (controller != null)
 		{
-			flag = controller.input.DeviceGetHairTrigger();
-			flag2 = controller.input.DeviceGetHairTriggerDown();
+			triggerHeld = controller.input.DeviceGetHairTrigger();
+			triggerPressed = controller.input.DeviceGetHairTriggerDown();
 		}
 		for (int i = 0; i < trails.Length; i++)
 		{
 			TrailRenderer trailRenderer = trails[i];
-			float num = 0.15f * (flag ? 1f : 0f);
+			float targetWidth = 0.15f * (triggerHeld ? 1f : 0f);
 			// Trails widen slowly while thrusting (rate 2) and shrink quickly when released (rate
 			// 15).
-			trailRenderer.widthMultiplier = Mathf.Lerp(trailRenderer.widthMultiplier, num, (flag ? 2f : 15f) * UnityEngine.Time.deltaTime);
+			trailRenderer.widthMultiplier = Mathf.Lerp(trailRenderer.widthMultiplier, targetWidth, (triggerHeld ? 2f : 15f) * UnityEngine.Time.deltaTime);
 			// Trails are cleared at the moment of a new trigger press so the new streak starts
 			// without a link to the old one.
-			if (flag2)
+			if (triggerPressed)
 			{
 				trailRenderer.Clear();
 			}
@@ -583,11 +583,11 @@ public class Lander : MonoBehaviour
 		else
 		{
 			Vector3 velocity = body.velocity;
-			Vector3 normalized = velocity.normalized;
-			Vector3 forward = VectorExtension.FlattenXZ(body.transform.InverseTransformVector(normalized));
-			Quaternion b = Quaternion.LookRotation(forward, Vector3.up);
+			Vector3 travelDir = velocity.normalized;
+			Vector3 forward = VectorExtension.FlattenXZ(body.transform.InverseTransformVector(travelDir));
+			Quaternion travelRotation = Quaternion.LookRotation(forward, Vector3.up);
 			// Pivot tilt toward the direction of travel reaches full strength at 7 units/s.
-			rotationPivot.localRotation = Quaternion.Slerp(Quaternion.identity, b, Mathf.Clamp01(velocity.magnitude / 7f));
+			rotationPivot.localRotation = Quaternion.Slerp(Quaternion.identity, travelRotation, Mathf.Clamp01(velocity.magnitude / 7f));
 		}
 	}
 
@@ -637,10 +637,10 @@ public class Lander : MonoBehaviour
 
 	public void UpdateLanded()
 	{
-		float num = 0f;
+		float winchPressed = 0f;
 		if (controller != null && controller.input.DeviceGetPressDown(InputActionButton.BTN_WINCH))
 		{
-			num = 1f;
+			winchPressed = 1f;
 		}
 		audioFly.volume = Mathf.MoveTowards(audioFly.volume, 0f, 5f * Time.deltaTime);
 		audioThrust.volume = Mathf.MoveTowards(audioThrust.volume, 0f, 5f * Time.deltaTime);
@@ -652,28 +652,28 @@ public class Lander : MonoBehaviour
 
 	public void UpdateFlying()
 	{
-		float num = 0f;
+		float shootPressed = 0f;
 		if (controller != null && controller.input.DeviceGetPressDown(InputActionButton.BTN_WINCH))
 		{
 			controller.DoHapticPulsateShort(0.5f);
-			num = 1f;
+			shootPressed = 1f;
 		}
-		bool flag = false;
+		bool canShoot = false;
 		if (allowWeaponShoot)
 		{
-			flag = true;
+			canShoot = true;
 		}
 		// Shooting is allowed either by the general flag, or by the passenger flag while a
 		// passenger is carried.
 		if (allowWeaponShootIfPassengerHeld && CurrentPassenger != null)
 		{
-			flag = true;
+			canShoot = true;
 		}
-		if (!flag)
+		if (!canShoot)
 		{
-			num = 0f;
+			shootPressed = 0f;
 		}
-		if (num >= 1f)
+		if (shootPressed >= 1f)
 		{
 			weapon.Shoot();
 			if (weapon.DoesRepeat())
@@ -754,12 +754,12 @@ public class Lander : MonoBehaviour
 
 	public void UpdateThrusterGroundEffects()
 	{
-		float num = 0f;
+		float scanRange = 0f;
 		// The scan range grows with both trigger use and speed, so ground dust shows from further
 		// away when thrusting hard or moving fast.
-		num += Mathf.Pow(lastTriggerThrust * 2.2f, 0.7f);
-		num += Mathf.Pow(body.velocity.SafeMagnitude() * 0.1f, 0.9f);
-		EmitThrusterGroupdPfx(num);
+		scanRange += Mathf.Pow(lastTriggerThrust * 2.2f, 0.7f);
+		scanRange += Mathf.Pow(body.velocity.SafeMagnitude() * 0.1f, 0.9f);
+		EmitThrusterGroupdPfx(scanRange);
 	}
 
 	private void EmitThrusterGroupdPfx(float scanRange = 1f)
@@ -769,8 +769,8 @@ public class Lander : MonoBehaviour
 		foreach (ParticleSystem particleSystem in thrusters)
 		{
 			RaycastHit hitInfo = default(RaycastHit);
-			bool flag = Physics.Raycast(particleSystem.transform.position, direction, out hitInfo, scanRange, mask, QueryTriggerInteraction.Ignore);
-			if (flag)
+			bool hitGround = Physics.Raycast(particleSystem.transform.position, direction, out hitInfo, scanRange, mask, QueryTriggerInteraction.Ignore);
+			if (hitGround)
 			{
 				// Lifted slightly above the hit point so the particles do not clip into the
 				// surface.
@@ -1017,10 +1017,10 @@ public class Lander : MonoBehaviour
 			{
 				controller.DoHapticPulsateShort(0.5f);
 			}
-			Collider component = CurrentPassenger.GetComponent<Collider>();
-			if (component != null)
+			Collider passengerCollider = CurrentPassenger.GetComponent<Collider>();
+			if (passengerCollider != null)
 			{
-				component.enabled = true;
+				passengerCollider.enabled = true;
 			}
 			if (winch != null)
 			{
@@ -1082,8 +1082,8 @@ public class Lander : MonoBehaviour
 		}
 		if (CurrentPassenger != null && CurrentPassenger.GetComponent<BearPassengerTaxi>() != null)
 		{
-			BearPassengerTaxi component = CurrentPassenger.GetComponent<BearPassengerTaxi>();
-			DropoffZone dropoff = component.Dropoff;
+			BearPassengerTaxi taxi = CurrentPassenger.GetComponent<BearPassengerTaxi>();
+			DropoffZone dropoff = taxi.Dropoff;
 			if (dropoff != null)
 			{
 				base.transform.position = dropoff.DropoffRing.transform.position;
@@ -1091,15 +1091,15 @@ public class Lander : MonoBehaviour
 		}
 		if (CurrentPassenger != null && CurrentPassenger.GetComponent<BearPassengerWrecking>() != null)
 		{
-			BearPassengerWrecking component2 = CurrentPassenger.GetComponent<BearPassengerWrecking>();
-			List<GameObject> spawnedCrates = component2.SpawnedCrates;
+			BearPassengerWrecking wrecking = CurrentPassenger.GetComponent<BearPassengerWrecking>();
+			List<GameObject> spawnedCrates = wrecking.SpawnedCrates;
 			spawnedCrates.RemoveAll(crate => crate == null);
 			if (spawnedCrates.Count > 0)
 			{
-				DestructableCrate component3 = spawnedCrates[0].GetComponent<DestructableCrate>();
-				Vector3 position = component3.transform.position;
-				component2.SpawnedCrates.Remove(component3.gameObject);
-				component3.Damage(100f);
+				DestructableCrate firstCrate = spawnedCrates[0].GetComponent<DestructableCrate>();
+				Vector3 position = firstCrate.transform.position;
+				wrecking.SpawnedCrates.Remove(firstCrate.gameObject);
+				firstCrate.Damage(100f);
 				base.transform.position = position + Vector3.right * 2f;
 				body.velocity = Vector3.zero;
 				body.angularVelocity = Vector3.zero;
@@ -1107,18 +1107,18 @@ public class Lander : MonoBehaviour
 			}
 			else
 			{
-				DropoffZone dropoff2 = component2.Dropoff;
-				if (dropoff2 != null)
+				DropoffZone wreckingDropoff = wrecking.Dropoff;
+				if (wreckingDropoff != null)
 				{
-					base.transform.position = dropoff2.DropoffRing.transform.position;
+					base.transform.position = wreckingDropoff.DropoffRing.transform.position;
 				}
 			}
 		}
 		if (CurrentPassenger != null && CurrentPassenger.GetComponent<BearPassengerCollection>() != null)
 		{
-			BearPassengerCollection component4 = CurrentPassenger.GetComponent<BearPassengerCollection>();
+			BearPassengerCollection collection = CurrentPassenger.GetComponent<BearPassengerCollection>();
 			Transform nearest = null;
-			if (component4.FindNearestArrowGoal(base.transform.position, ref nearest))
+			if (collection.FindNearestArrowGoal(base.transform.position, ref nearest))
 			{
 				base.transform.position = nearest.transform.position;
 				body.velocity = Vector3.zero;
@@ -1348,34 +1348,34 @@ public class Lander : MonoBehaviour
 			currSeconds = (int)Mathf.Floor(remaining);
 			if (currShow)
 			{
-				bool flag = false;
+				bool tick = false;
 				if (currSeconds != prevSeconds)
 				{
-					flag = true;
+					tick = true;
 				}
 				// Under 5 seconds it ticks every half second; under 2.5 seconds every quarter
 				// second. E.g. going from 2.30 to 2.24 crosses 9 into 8 quarters and ticks.
-				bool flag2 = currSeconds < timeSecsDanger;
-				if (flag2)
+				bool underDanger = currSeconds < timeSecsDanger;
+				if (underDanger)
 				{
-					int num = (int)(currSecondsFloat * 2f);
-					int num2 = (int)(prevSecondsFloat * 2f);
-					if (num != num2)
+					int halfSecondsNow = (int)(currSecondsFloat * 2f);
+					int halfSecondsPrev = (int)(prevSecondsFloat * 2f);
+					if (halfSecondsNow != halfSecondsPrev)
 					{
-						flag = true;
+						tick = true;
 					}
 				}
-				bool flag3 = currSeconds < timeSecsDanger2;
-				if (flag3)
+				bool underDanger2 = currSeconds < timeSecsDanger2;
+				if (underDanger2)
 				{
-					int num3 = (int)(currSecondsFloat * 4f);
-					int num4 = (int)(prevSecondsFloat * 4f);
-					if (num3 != num4)
+					int quarterSecondsNow = (int)(currSecondsFloat * 4f);
+					int quarterSecondsPrev = (int)(prevSecondsFloat * 4f);
+					if (quarterSecondsNow != quarterSecondsPrev)
 					{
-						flag = true;
+						tick = true;
 					}
 				}
-				if (flag)
+				if (tick)
 				{
 					TimerText.transform.DOKill(true);
 					TimerText.transform.DOPunchScale(Vector3.one * 0.3f, 0.2f);
@@ -1392,8 +1392,8 @@ public class Lander : MonoBehaviour
 				Vector3 forward = (TimerText.transform.position - player.transform.position).normalized;
 				TimerText.transform.rotation = Quaternion.LookRotation(forward, Vector3.up);
 				TimerText.transform.position = transform.position + Vector3.up * 4f;
-				Color b = Color.Lerp(Color.white, Color.red, 0.75f);
-				TimerText.color = ((remaining < timeSecsDanger) ? b : Color.white);
+				Color dangerColor = Color.Lerp(Color.white, Color.red, 0.75f);
+				TimerText.color = ((remaining < timeSecsDanger) ? dangerColor : Color.white);
 			}
 			yield return null;
 		}
@@ -1414,38 +1414,38 @@ public class Lander : MonoBehaviour
 		Transform iconShip = landerLostIcon.transform.Find("PfbNotificationArrowLander/ArrowPickupCrate/Icon");
 		Camera mainCam = Player.Instance.mainCamera;
 		Transform mainCamTransform = mainCam.transform;
-		Transform transform = gameObject.transform;
+		Transform shipTransform = gameObject.transform;
 		Transform lostLanderTransform = landerLostIcon.transform;
 		while (true)
 		{
-			Vector3 position = mainCamTransform.position;
-			Vector3 vector = transform.position - position;
-			Vector3 vector2 = VectorExtension.SafeNormalizeOr(vector, Vector3.forward);
-			float y = Vector3.Dot(vector2, mainCamTransform.forward);
-			Vector3 vector3 = Vector3.ProjectOnPlane(vector2, mainCamTransform.forward);
+			Vector3 camPos = mainCamTransform.position;
+			Vector3 camToShip = shipTransform.position - camPos;
+			Vector3 camToShipDir = VectorExtension.SafeNormalizeOr(camToShip, Vector3.forward);
+			float forwardDot = Vector3.Dot(camToShipDir, mainCamTransform.forward);
+			Vector3 sideways = Vector3.ProjectOnPlane(camToShipDir, mainCamTransform.forward);
 			// The marker sits 15 units ahead of the camera, pushed 7 units sideways toward the
 			// ship's direction.
-			Vector3 position2 = position + vector3 * 7f + mainCamTransform.forward * 15f;
-			Vector3 from = mainCam.WorldToScreenPoint(transform.position);
-			Vector3 to = mainCam.WorldToScreenPoint(position2);
-			from.z = 0f;
-			to.z = 0f;
-			Vector3 vector4 = to - from;
-			float num = vector4.sqrMagnitude;
-			float num2 = 350f * 350f;
+			Vector3 markerPos = camPos + sideways * 7f + mainCamTransform.forward * 15f;
+			Vector3 shipScreen = mainCam.WorldToScreenPoint(shipTransform.position);
+			Vector3 markerScreen = mainCam.WorldToScreenPoint(markerPos);
+			shipScreen.z = 0f;
+			markerScreen.z = 0f;
+			Vector3 screenOffset = markerScreen - shipScreen;
+			float screenDistSqr = screenOffset.sqrMagnitude;
+			float showDistSqr = 350f * 350f;
 			// The icon shows when the ship is more than 350 pixels away on screen from the marker
 			// spot, or well behind the camera (a dot below -0.5).
-			bool flag = num > num2;
-			if (y < -0.5f)
+			bool showIcon = screenDistSqr > showDistSqr;
+			if (forwardDot < -0.5f)
 			{
-				flag = true;
+				showIcon = true;
 			}
-			Vector3 vector5 = flag ? Vector3.one : Vector3.zero;
-			Vector3 vector6 = vector * 0.06f;
-			lostLanderTransform.localScale = Vector3.MoveTowards(lostLanderTransform.localScale, vector5, 20f * Time.deltaTime);
-			lostLanderTransform.position = position2 + vector6;
-			lostLanderTransform.rotation = Quaternion.LookRotation(vector2, Vector3.up);
-			iconShip.transform.rotation = transform.rotation;
+			Vector3 targetScale = showIcon ? Vector3.one : Vector3.zero;
+			Vector3 iconOffset = camToShip * 0.06f;
+			lostLanderTransform.localScale = Vector3.MoveTowards(lostLanderTransform.localScale, targetScale, 20f * Time.deltaTime);
+			lostLanderTransform.position = markerPos + iconOffset;
+			lostLanderTransform.rotation = Quaternion.LookRotation(camToShipDir, Vector3.up);
+			iconShip.transform.rotation = shipTransform.rotation;
 			yield return null;
 		}
 	}
@@ -1573,28 +1573,28 @@ public class Lander : MonoBehaviour
 
 	public void TakeDamageShake(float timeScale = 1f, float velocityScale = 0f)
 	{
-		float num = Time.time - lastDamageTime;
+		float sinceLastDamage = Time.time - lastDamageTime;
 		// A hit inside the invincibility window costs no time. It only stuns, shortened by the
 		// stun factor, and the window restarts from this hit.
-		if (num < SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageInvincibleTime)
+		if (sinceLastDamage < SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageInvincibleTime)
 		{
 			lastDamageTime = Time.time;
-			float timeScale2 = timeScale * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageInvincibleStunFactor;
+			float stunTimeScale = timeScale * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageInvincibleStunFactor;
 			// With a stun factor of 0.25, velocity is kept at 0.75 per frame during the short
 			// stun.
-			float velocityScale2 = 1f - SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageInvincibleStunFactor;
-			StartCoroutine(DoTakeDamageShake(timeScale2, velocityScale2));
+			float stunVelocityScale = 1f - SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageInvincibleStunFactor;
+			StartCoroutine(DoTakeDamageShake(stunTimeScale, stunVelocityScale));
 			return;
 		}
 		lastDamageTime = Time.time;
-		string content2 = "TAXI/SHIP_OUCH_" + UnityEngine.Random.Range(0, 2);
-		GamePopupMessage.PopupLOC(base.transform.position + Vector3.up * 0.5f, content2, Color.red, 1.3f).Lift(2.5f, 1.35f).Timer(1.5f);
+		string ouchKey = "TAXI/SHIP_OUCH_" + UnityEngine.Random.Range(0, 2);
+		GamePopupMessage.PopupLOC(base.transform.position + Vector3.up * 0.5f, ouchKey, Color.red, 1.3f).Lift(2.5f, 1.35f).Timer(1.5f);
 		float timeLoss = SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageStunLoseGameTime;
 		if (CurrentPassenger != null)
 		{
-			float num2 = CurrentPassenger.CalculateLossTime();
-			float b = num2 * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageStunLoseGameTimePassengerTimeFactor;
-			timeLoss += b;
+			float passengerLossTime = CurrentPassenger.CalculateLossTime();
+			float passengerLoss = passengerLossTime * SingletonMonoBehaviourOnDemand<GameSettings>.Instance.LanderDamageStunLoseGameTimePassengerTimeFactor;
+			timeLoss += passengerLoss;
 		}
 		// Time lost is the base amount, plus a passenger share, plus a fifth of the trouble level.
 		// It is floored and never below 1 s; e.g. 2 + 1.6 + 0.8 gives 4 seconds.
