@@ -759,10 +759,10 @@ public class Lander : MonoBehaviour
 		// away when thrusting hard or moving fast.
 		scanRange += Mathf.Pow(lastTriggerThrust * 2.2f, 0.7f);
 		scanRange += Mathf.Pow(body.velocity.SafeMagnitude() * 0.1f, 0.9f);
-		EmitThrusterGroupdPfx(scanRange);
+		EmitThrusterGroundPfx(scanRange);
 	}
 
-	private void EmitThrusterGroupdPfx(float scanRange = 1f)
+	private void EmitThrusterGroundPfx(float scanRange = 1f)
 	{
 		Vector3 direction = body.rotation * Vector3.down;
 		int mask = LayerMask.GetMask("Default", "WorldSolid");
@@ -852,7 +852,7 @@ public class Lander : MonoBehaviour
 		}
 		ParticleManager.PlayEffect("SingleRingTakeOff", base.transform.position, Quaternion.Euler(90f, 0f, 0f));
 		PlayEffectBodyFlash(0.5f);
-		EmitThrusterGroupdPfx();
+		EmitThrusterGroundPfx();
 		AudioManager.PlayEvent("ship_land", body.transform.position);
 	}
 
@@ -956,14 +956,14 @@ public class Lander : MonoBehaviour
 		}
 		AudioManager.PlayEventAttachTransform("ship_takeoff_start", transform);
 		yield return new WaitForSeconds(0.17f);
-		EmitThrusterGroupdPfx();
-		EmitThrusterGroupdPfx();
+		EmitThrusterGroundPfx();
+		EmitThrusterGroundPfx();
 		if (controller != null)
 		{
 			controller.DoHapticPulsateShort(0.2f);
 		}
 		ParticleManager.PlayEffect("SingleRingTakeOff", transform.position + Vector3.up * 0.05f, Quaternion.Euler(90f, 0f, 0f));
-		EmitThrusterGroupdPfx(5f);
+		EmitThrusterGroundPfx(5f);
 		yield return body.DOMove(transform.position + Vector3.up * 4.5f, 0.2f).SetEase(Ease.OutBack).WaitForCompletion();
 		// Physics is handed back only after the scripted rise; velocity is zeroed so the launch
 		// impulse alone sets the speed.
