@@ -1,4 +1,4 @@
-// Job 19: the analytics session and its upload to a loopback listener of the test's own.
+// The analytics session and its upload to a loopback listener of the test's own.
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Job 16: attract mode (F1) and the skybox presets.
+// Attract mode (F1) and the skybox presets.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

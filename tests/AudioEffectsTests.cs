@@ -1,4 +1,4 @@
-// Job 17: audio events, music by state, the particle effects registry and popups.
+// Audio events, music by state, the particle effects registry and popups.
 using System.Linq;
 using I2.Loc;
 using TMPro;

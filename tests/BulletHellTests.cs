@@ -1,4 +1,4 @@
-// Job 11: bullet hell (BulletHellManager, BanditBulletHellBoss) and hard mode (GameHard in LevelManager2 and TroubleManager).
+// Bullet hell (BulletHellManager, BanditBulletHellBoss) and hard mode (GameHard in LevelManager2 and TroubleManager).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

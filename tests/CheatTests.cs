@@ -1,4 +1,4 @@
-// Job 13: cheat codes entered on the gamepad while the lander is paused.
+// Cheat codes entered on the gamepad while the lander is paused.
 using System.Linq;
 using TMPro;
 using UnityEngine;

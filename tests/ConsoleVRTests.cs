@@ -1,4 +1,4 @@
-// Job 1: the VR console's command menu, opened and used through a SteamVR controller.
+// The VR console's command menu, opened and used through a SteamVR controller.
 using System.Linq;
 using UnityEngine;
 using Valve.VR;

@@ -1,4 +1,4 @@
-// Job 8: orders at drop-off zones, pickup, the destination ring, rewards, abort and the end of a game.
+// Orders at drop-off zones, pickup, the destination ring, rewards, abort and the end of a game.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -66,7 +66,7 @@ public class DeliveryTests : DeliveryScene
         AssertNoExceptions();
     }
 
-    [Fact] // Job 9: with the drop chance sure to pass, a delivery's rewards end with a golden bear fragment.
+    [Fact] // With the drop chance sure to pass, a delivery's rewards end with a golden bear fragment.
     public void DeliveryDropsAGoldenBearFragmentWhenTheDropChancePasses()
     {
         var golden = new[] { typeof(PickupGoldenBear), typeof(PickupGoldenBearFragment) }.Select(t => EngineHost.BuildPrefab(() =>

@@ -1,4 +1,4 @@
-// Job 4: lander flight on the gamepad rig: take-off, thrust, steering, landing, respawn, damage, frenzy, pickups, winch and cannon.
+// Lander flight on the gamepad rig: take-off, thrust, steering, landing, respawn, damage, frenzy, pickups, winch and cannon.
 using UnityEngine;
 using Xunit;
 

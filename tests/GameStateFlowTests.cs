@@ -1,4 +1,4 @@
-// Job 1: the game state flow from the start.
+// The game state flow from the start.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

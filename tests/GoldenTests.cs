@@ -1,4 +1,4 @@
-// Job 9: golden bear fragments and the coin frenzy (PickupManager), the golden car, golden eggs and their birds.
+// Golden bear fragments and the coin frenzy (PickupManager), the golden car, golden eggs and their birds.
 using System.Reflection;
 using UnityEngine;
 using Xunit;

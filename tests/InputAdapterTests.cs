@@ -1,4 +1,4 @@
-// Job 3: each input adapter turns its device stand-in's state into buttons, trigger, stick and the lander's target rotation.
+// Each input adapter turns its device stand-in's state into buttons, trigger, stick and the lander's target rotation.
 using UnityEngine;
 using Valve.VR;
 using wvr;

@@ -1,4 +1,4 @@
-// Job 20: Steam leaderboards on Finish: upload keeping the best, global and friends rows, offline message.
+// Steam leaderboards on Finish: upload keeping the best, global and friends rows, offline message.
 using System.Linq;
 using Steamworks;
 using TMPro;

@@ -1,4 +1,4 @@
-// Job 18: LOC picks the language from LanguageCodeDefault and returns each term's text.
+// LOC picks the language from LanguageCodeDefault and returns each term's text.
 using System;
 using System.IO;
 using Steamworks;

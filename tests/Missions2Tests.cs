@@ -1,4 +1,4 @@
-// Job 8, the missions' rules: Basket, Police chase, Artist, StopGo and OnFire.
+// The missions' rules: Basket, Police chase, Artist, StopGo and OnFire.
 using System;
 using System.Collections.Generic;
 using System.Linq;

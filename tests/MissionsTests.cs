@@ -1,4 +1,4 @@
-// Job 8: the missions' own rules: Taxi, Collection, Wrecking and Scientist.
+// The missions' own rules: Taxi, Collection, Wrecking and Scientist.
 using System;
 using System.Linq;
 using UnityEngine;

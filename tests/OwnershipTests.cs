@@ -1,4 +1,4 @@
-// Job 21: the Oculus Go ownership check.
+// The Oculus Go ownership check.
 using System.Collections.Generic;
 using Oculus.Platform;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 14: the pause menu and time scale (PauseMenu, PlayerControllerInput, PauseTimeScaleManager), quitting (wrapper, Android and Oculus Go back keys).
+// The pause menu and time scale (PauseMenu, PlayerControllerInput, PauseTimeScaleManager), quitting (wrapper, Android and Oculus Go back keys).
 using System;
 using UnityEngine;
 using Xunit;

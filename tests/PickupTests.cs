@@ -1,4 +1,4 @@
-// Job 9: honey, coin bursts, honey pots and crates collected through the lander's collection volume; the pickup counter.
+// Honey, coin bursts, honey pots and crates collected through the lander's collection volume; the pickup counter.
 using System.Linq;
 using TMPro;
 using UnityEngine;

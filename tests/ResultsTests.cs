@@ -1,4 +1,4 @@
-// Job 6: the results (GameOverPanel) and the HUD (PlayerGui, LanderPopupScoreUI, BlimpTimer).
+// The results (GameOverPanel) and the HUD (PlayerGui, LanderPopupScoreUI, BlimpTimer).
 using System.Linq;
 using TMPro;
 using UnityEngine;

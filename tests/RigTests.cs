@@ -1,4 +1,4 @@
-// Job 3: rig and device set-up from the detected or overridden devices.
+// Rig and device set-up from the detected or overridden devices.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

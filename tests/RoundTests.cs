@@ -1,4 +1,4 @@
-// Job 5: the round timer and money (GameStatusManager).
+// The round timer and money (GameStatusManager).
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

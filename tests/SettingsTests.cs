@@ -1,4 +1,4 @@
-// Job 2: settings from Default.json, a --config override, SettingsHash and reload.
+// Settings from Default.json, a --config override, SettingsHash and reload.
 using System.Diagnostics;
 using System.IO;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,4 @@
-// Job 7: the title rings (InteractiveRing kinds, LevelManager's ring hooks): start, auto-start, hard mode, bullet hell, exit.
+// The title rings (InteractiveRing kinds, LevelManager's ring hooks): start, auto-start, hard mode, bullet hell, exit.
 using System;
 using System.IO;
 using System.Net;

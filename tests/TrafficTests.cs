@@ -1,4 +1,4 @@
-// Job 12: traffic (node spawners, convoys, crashes, road rage, clearing) and the police and fire station rounds.
+// Traffic (node spawners, convoys, crashes, road rage, clearing) and the police and fire station rounds.
 using System.Linq;
 using UnityEngine;
 using Xunit;

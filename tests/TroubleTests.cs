@@ -1,4 +1,4 @@
-// Job 10: trouble, bandit magnets, missile launchers and missiles, mine droppers and mines, drills and lasers.
+// Trouble, bandit magnets, missile launchers and missiles, mine droppers and mines, drills and lasers.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

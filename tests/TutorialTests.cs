@@ -1,4 +1,4 @@
-// Job 15: the tutorial, the first-start tooltip, the radial check and the height calibration.
+// The tutorial, the first-start tooltip, the radial check and the height calibration.
 using I2.Loc;
 using TMPro;
 using UnityEngine;

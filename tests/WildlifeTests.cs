@@ -1,4 +1,4 @@
-// Job 12: birds (flocks, landing, hopping, scaring) and bears (spawning and the idle AI).
+// Birds (flocks, landing, hopping, scaring) and bears (spawning and the idle AI).
 using System.Linq;
 using UnityEngine;
 using Xunit;

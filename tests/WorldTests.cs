@@ -1,4 +1,4 @@
-// Job 12: platforms, grid pathfinding, rocket orders and the props that act on what enters them.
+// Platforms, grid pathfinding, rocket orders and the props that act on what enters them.
 using System.Linq;
 using UnityEngine;
 using Xunit;
