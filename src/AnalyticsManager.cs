@@ -213,7 +213,7 @@ public static class DeliveryTypeMatcher
 [Serializable]
 public class Snapshot
 {
-    public float Time;
+    public long Time;
     public float Frametime;
 
     public int CurrentScore;

@@ -77,6 +77,7 @@ public class AnalyticsTests : WorldTest
             Assert.Equal(6, PlayerPrefs.GetInt("SessionNumber"));
             Assert.Equal("anon", session.AnonymousId);
             Assert.Equal(DeliveryType.Timed, session.Snapshots.Single().CurrentDelivery);
+            Assert.InRange(System.DateTime.Now.Ticks / System.TimeSpan.TicksPerSecond - (double)session.Snapshots.Single().Time, 0, 30);
             var stats = session.DeliveryStats.Single();
             Assert.Equal((DeliveryType.Timed, 1), (stats.BearType, stats.DeliveryCount));
             Assert.InRange(stats.AverageDeliveryTime, 0.99f, 1.01f);
