@@ -175,9 +175,7 @@ public class GamePopupMessage : MonoBehaviour {
 
     public IEnumerator DoLocalLift(float distance, float time)
     {
-        // The local move target is built from the world Y position. It only matches the intent
-        // when there is no parent offset.
-        transform.DOLocalMoveY(transform.position.y + distance, time).SetUpdate(true);
+        transform.DOLocalMoveY(transform.localPosition.y + distance, time).SetUpdate(true);
         yield break;
     }
 

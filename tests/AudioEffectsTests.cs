@@ -192,11 +192,12 @@ public class AudioEffectsTests : WorldTest
         var popup = GamePopupMessage.Popup(Vector3.zero, "+5$").Lift(2f, 0.5f).Timer(1f);
         var term = GamePopupMessage.PopupLOC(Vector3.zero, "TAXI/THANKS_FOR_PLAYING", Color.green, 1f);
         var parent = new GameObject("Parent");
+        parent.transform.position = Vector3.up * 3f;
         var local = GamePopupMessage.Popup(Vector3.zero, "local");
-        local.transform.SetParent(parent.transform);
+        local.transform.SetParent(parent.transform, false);
         local.LocalLift(2f, 0.5f);
         EngineHost.Step(10);
-        parent.transform.position = Vector3.up * 3f;
+        parent.transform.position = Vector3.up * 6f;
         EngineHost.Step(20);
 
         Assert.Equal("+5$", popup.GetComponentInChildren<TextMeshPro>().text);
