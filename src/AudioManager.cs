@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Audio;
 using System.Collections;
+using System.Collections.Generic;
 
 
 public class AudioManager : MonoBehaviour
@@ -15,6 +16,8 @@ public class AudioManager : MonoBehaviour
   public Audio3DSettingsPreset[] SpatialSettingPresets = new Audio3DSettingsPreset[] { };
 
   public float IncrementalPlayDeadzone = 0.0f;
+
+  Dictionary<AudioSource, Coroutine> pendingDeactivations = new Dictionary<AudioSource, Coroutine>();
 
   /// <summary>
   /// Ratios above the base pitch; each entry is a step up, e.g. 16/15 ≈ 1.067 and 5/4 = 1.25 times
@@ -127,6 +130,12 @@ public class AudioManager : MonoBehaviour
         mostTime = source.time;
         best = source;
       }
+    }
+    // A stolen source is moved to the new play's place, as a reused one is.
+    if (best != null)
+    {
+      best.transform.SetParent(Instance.transform);
+      best.transform.position = position;
     }
     return best;
   }
@@ -305,11 +314,19 @@ public class AudioManager : MonoBehaviour
       UnityEngine.GameObject.Destroy(source.gameObject, source.clip.length);
     }
 
-    else if (!e.DoNotPool && e.DeactivateWhenFinished)
+    // A looping event's source was made outside the pool (see GetAudioSource above), so it is
+    // left playing for its caller to stop.
+    else if (!(e.DoNotPool || e.Loop) && e.DeactivateWhenFinished)
     {
       // Deactivating the object frees it for reuse, since GetAudioSource skips sources that are
-      // inactive in the hierarchy.
-      Instance.StartCoroutine(Instance.DoDeactivateDelayed(source.gameObject, source.clip.length));
+      // inactive in the hierarchy. A deactivation still pending from the source's earlier play
+      // is cancelled, so it cannot cut this play short.
+      Coroutine pending;
+      if (Instance.pendingDeactivations.TryGetValue(source, out pending))
+      {
+        Instance.StopCoroutine(pending);
+      }
+      Instance.pendingDeactivations[source] = Instance.StartCoroutine(Instance.DoDeactivateDelayed(source.gameObject, source.clip.length));
     }
 
     return source;

@@ -46,16 +46,31 @@ public class AudioEffectsTests : WorldTest
         var e = AudioScene.Event("hit");
         e.PoolSize = 2;
         AudioScene.Register(e);
-        var a = AudioManager.PlayEvent("hit");
+        var a = AudioManager.PlayEventAttachTransform("hit", new GameObject("Holder").transform);
         EngineHost.Step();
         var b = AudioManager.PlayEvent("hit");
-        EngineHost.Step();
+        EngineHost.Step(25);
         Assert.NotSame(a, b);
-        Assert.Same(a, AudioManager.PlayEvent("hit"));
-        EngineHost.Step(60);
+        Assert.Same(a, AudioManager.PlayEvent("hit", Vector3.right));
+        Assert.Equal(("AudioManager", Vector3.right), (a.transform.parent.name, a.transform.position));
+        // The stolen source plays on past the end of its first play.
+        EngineHost.Step(30);
+        Assert.True(a.gameObject.activeSelf && a.isPlaying);
+        EngineHost.Step(25);
         Assert.False(a.gameObject.activeSelf || b.gameObject.activeSelf);
         Assert.Same(a, AudioManager.PlayEvent("hit"));
         Assert.Equal(2, AudioManager.Instance.transform.childCount);
+    }
+
+    [Fact]
+    public void PooledLoopingEventPlaysOnPastItsClip()
+    {
+        var e = AudioScene.Event("hum");
+        e.Loop = true;
+        AudioScene.Register(e);
+        var hum = AudioManager.PlayEvent("hum");
+        EngineHost.Step(90);
+        Assert.True(hum.gameObject.activeSelf && hum.isPlaying);
     }
 
     // The ambient sounds of a scene with the given audio events, once the game has reached FirstTimeStartup.
