@@ -478,10 +478,11 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			if (thrust < 0.1f && d >= 0) {
 				arrowMat.SetColor("_EmissionColor", Color.black);
 			}
-			// Once set, this flag forces every later step to finish on its next frame, because
-			// nothing in the shown code clears it.
+			// ForceCompleteStep finishes the current step on its next frame; the flag is then
+			// cleared for the steps after it.
 			if (forceSkipTutorialStep) {
 				counter = 1;
+				forceSkipTutorialStep = false;
 			}
 			
 			// The progress readout shows 0 to 98 while the step runs, because the loop exits once
@@ -567,6 +568,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			}
 			if (forceSkipTutorialStep) {
 				counter = 1;
+				forceSkipTutorialStep = false;
 			}
 			textProgress.text = string.Format("{0}", (int)(counter * 99));
 
@@ -646,6 +648,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			}
 			if (forceSkipTutorialStep) {
 				counter = 1;
+				forceSkipTutorialStep = false;
 			}
 			textProgress.text = string.Format("{0}", (int)(counter * 99));
 	
@@ -724,6 +727,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			}
 			if (forceSkipTutorialStep) {
 				counter = 1;
+				forceSkipTutorialStep = false;
 			}
 			textProgress.text = string.Format("{0}", (int)(counter * 99));
 	
@@ -781,6 +785,7 @@ public class TutorialState : SingletonMonoBehaviourOnDemand<TutorialState>
 			}
 			if (forceSkipTutorialStep) {
 				counter = 1;
+				forceSkipTutorialStep = false;
 			}
 			textProgress.text = string.Format("{0}", (int)(counter * 99));
 			

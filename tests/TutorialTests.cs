@@ -76,8 +76,8 @@ public class TutorialTests : RigWorld
         Assert.Equal(1, PlayerPrefs.GetInt("TutorialPlayed"));
     }
 
-    [Fact]
-    public void LeavingTheTutorialMidHoldStopsItsChargeLoop()
+    // The tutorial on an Oculus rig, past its first thrust, showing the left step.
+    TutorialState TutorialAtLeftStep()
     {
         Scene("oculus");
         var tutorial = Tutorial();
@@ -86,11 +86,28 @@ public class TutorialTests : RigWorld
         StepUntil(() => GameStateManager.Instance.gameState == GameState.Tutorial);
         Hold(Quaternion.identity, 0.5f, () => tutorial.textReleaseThruster.gameObject.activeSelf);
         Hold(Quaternion.identity, 0f, () => tutorial.textLeft.gameObject.activeSelf);
+        return tutorial;
+    }
+
+    [Fact]
+    public void LeavingTheTutorialMidHoldStopsItsChargeLoop()
+    {
+        var tutorial = TutorialAtLeftStep();
         var chargeLoop = GameObject.Find("play_ring_charge_loop").GetComponent<AudioSource>();
         Hold(Quaternion.Euler(0f, 0f, 50f), 0.5f, () => chargeLoop.isPlaying);
         GameStateManager.Instance.ChangeGameState(GameState.Title);
         EngineHost.Step();
         Assert.False(chargeLoop.isPlaying);
+    }
+
+    [Fact]
+    public void ForceCompleteStepSkipsOnlyTheCurrentStep()
+    {
+        var tutorial = TutorialAtLeftStep();
+        tutorial.ForceCompleteStep();
+        Hold(Quaternion.identity, 0f, () => tutorial.textRight.gameObject.activeSelf);
+        EngineHost.Step(150);
+        Assert.True(tutorial.textRight.gameObject.activeSelf);
     }
 
     [Fact]
