@@ -232,7 +232,6 @@ public class Bear : MonoBehaviour
             {
                 // general wander
                 Vector3 walkTarget = transform.position + (Random.onUnitSphere * Random.Range(2f, 5f)).FlattenXZ(); 
-                // walkValid is computed here, but the wander walk below is taken either way.
                 bool walkValid = IsValidWalkTarget(walkTarget);
 
                 if (RandomExtension.Roll(0.2f))
@@ -244,7 +243,10 @@ public class Bear : MonoBehaviour
                     TrySetAnimation("Yawn");
                 }
 
-                yield return DoWalkToward(walkTarget);
+                if (walkValid)
+                {
+                    yield return DoWalkToward(walkTarget);
+                }
                 if (RandomExtension.Roll(0.25f))
                 {
                     yield return DoMumble();
@@ -500,9 +502,9 @@ public class Bear : MonoBehaviour
         float time = 0.5f;
         while(time > 0f)
         {
-            // The target is built from body.rotation times the correction, and the result is
+            // The world-space correction is applied on top of body.rotation, and the result is
             // blended at 10 × deltaTime per frame.
-            Quaternion target = body.rotation * Quaternion.FromToRotation(body.transform.up, Vector3.up);
+            Quaternion target = Quaternion.FromToRotation(body.transform.up, Vector3.up) * body.rotation;
             Quaternion rot = Quaternion.Lerp(body.rotation, target, 10f * Time.deltaTime);
             body.MoveRotation(rot);
 

@@ -60,21 +60,23 @@ public class WildlifeTests : WorldSceneTest
         StepUntil(() => bird == null);
     }
 
+    static GameObject BearPrefab() => EngineHost.BuildPrefab(() =>
+    {
+        var go = Go("Bear", null, Vector3.zero, typeof(CapsuleCollider), typeof(Rigidbody));
+        go.layer = LayerMask.NameToLayer("Friendly");
+        var body = go.GetComponent<Rigidbody>();
+        body.useGravity = false;
+        body.drag = body.angularDrag = 5;
+        Go("Model", go.transform, Vector3.zero, typeof(Animator));
+        go.AddComponent<Bear>();
+        return go;
+    });
+
     [Fact]
     public void BearSpawnPopulatesHalfItsNodesAndIdleBearsWalkAndAct()
     {
         Support();
-        var bear = EngineHost.BuildPrefab(() =>
-        {
-            var go = Go("Bear", null, Vector3.zero, typeof(CapsuleCollider), typeof(Rigidbody));
-            go.layer = LayerMask.NameToLayer("Friendly");
-            var body = go.GetComponent<Rigidbody>();
-            body.useGravity = false;
-            body.drag = body.angularDrag = 5;
-            Go("Model", go.transform, Vector3.zero, typeof(Animator));
-            go.AddComponent<Bear>();
-            return go;
-        });
+        var bear = BearPrefab();
         RegisterPrefabs(Enumerable.Range(0, (int)PrefabNames.Bear + 1).Select(i => i == (int)PrefabNames.Bear ? bear : Prefab(((PrefabNames)i).ToString())).ToArray());
         Box("Ground", null, Vector3.down * 0.5f, new Vector3(100, 1, 100), "Default");
         LanderBody(new Vector3(0, 5, -10));
@@ -117,5 +119,26 @@ public class WildlifeTests : WorldSceneTest
         Assert.Equal(0, Named("Bear(Clone)"));
         Seconds(1);
         Assert.Equal(1, Named("Bear(Clone)"));
+    }
+
+    [Fact]
+    public void TiltedBearRightsItselfAndNeverWandersOffItsGround()
+    {
+        Support();
+        Box("Ground", null, Vector3.up * 0.25f, Vector3.one, "Default");
+        Random.InitState(7);
+        var bear = Object.Instantiate(BearPrefab(), Vector3.up * 0.75f, Quaternion.Euler(40f, 0f, 0f) * Quaternion.Euler(0f, 180f, 0f)).GetComponent<Bear>();
+        bear.StartCoroutine(bear.DoUpright());
+        Seconds(0.6f);
+        Assert.True(Vector3.Dot(bear.transform.up, Vector3.up) > 0.97f);
+
+        // Every wander target lies off the one-metre ground, so none is walked to.
+        float strayed = 0;
+        for (int i = 0; i < 120; i++)
+        {
+            Seconds(1);
+            strayed = Mathf.Max(strayed, bear.transform.position.FlattenXZ().magnitude);
+        }
+        Assert.True(strayed < 0.3f, $"strayed {strayed}");
     }
 }
