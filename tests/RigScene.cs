@@ -39,7 +39,7 @@ public abstract class RigWorld : WorldTest, IDisposable
             var audio = new GameObject("AudioManager", typeof(AudioManager)).GetComponent<AudioManager>();
             audio.AudioSourcePrefab = new GameObject("Source", typeof(AudioSource));
             audio.Events = Array.ConvertAll(new[] { "ship_flying", "ship_thruster", "game_timer_low_alert", "game_timer_mid_alert", "play_ring_charge_loop", "collect_coin" },
-                n => new AudioEvent { Name = n, Clips = new[] { clip }, Loop = n != "collect_coin", DeactivateWhenFinished = n == "collect_coin" });
+                n => new AudioEvent { Name = n, Clips = new[] { clip }, Loop = n != "collect_coin" });
             EngineHost.RegisterResource("Prefabs/Support/ParticleManager", new GameObject("ParticleManager", typeof(ParticleManager)));
             foreach (var name in new[] { "PfbPopupMessage", "PfbPopupMessageLOC" })
             {
